@@ -1,0 +1,9 @@
+namespace Welsavex.Pdf
+{
+	/// <summary>
+	/// Compression settings
+	/// </summary>
+	public class Compression
+	{
+	}
+}

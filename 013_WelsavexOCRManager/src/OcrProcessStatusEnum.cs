@@ -1,0 +1,17 @@
+using Welsavex.OCR.Definitions;
+using Welsavex.Imaging;
+using Welsavex.Ocr;
+using Welsavex.Settings;
+
+namespace Welsavex.OCR.Manager
+{
+    internal enum OcrProcessStatusEnum
+    {
+        Stopping = 0,
+        Stopped = 1,
+        Starting = 2,
+        Ready = 3,
+        Processing = 4,
+        Restart = 5
+    }
+}
