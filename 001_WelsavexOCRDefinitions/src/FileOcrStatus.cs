@@ -17,6 +17,10 @@ namespace Welsavex.OCR.Definitions
     OcrImageExtractionFailed = 6,
     BlankPageDetected = 7,
     NotUsed = 8,
+    Unknown = 9,
+    Ok = 10,
+    Fail = 11,
+    Discarded = 12,
   }
 
   /// <summary>

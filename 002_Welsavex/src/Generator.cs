@@ -63,16 +63,16 @@ using System.Diagnostics.CodeAnalysis;namespace Welsavex.PdfToImage
                     switch (keyIndex)
                     {
                         case 0:
-                            PdfArray array = pageDic.GetAsArray(PdfName.DECODE);
+                            PdfArray array = pageDic.GetAsArray(PdfName.Decode);
                             // Both entries must pass the kind check before the casts to PdfNumber
                             // below; a one-element array passes the Size test but its second entry
                             // is then checked.
                             if (array != null && array.Size > 0
-                                && ImageConverter.ImageUtilities.CheckObjectKind(array.GetPdfObject(0), 54, 'K')
-                                && ImageConverter.ImageUtilities.CheckObjectKind(array.GetPdfObject(1), 624, 'ȍ'))
+                                && ImageConverter.ImageUtilities.CheckObjectKind(array[0], 54, 'K')
+                                && ImageConverter.ImageUtilities.CheckObjectKind(array[1], 624, 'ȍ'))
                             {
-                                double upper = ((PdfNumber)array.GetPdfObject(0)).DoubleValue;
-                                double lower = ((PdfNumber)array.GetPdfObject(1)).DoubleValue;
+                                double upper = ((PdfNumber)array[0]).DoubleValue;
+                                double lower = ((PdfNumber)array[1]).DoubleValue;
                                 // Inversion is only taken when the first Decode entry exceeds the
                                 // second and props fails the check, so a Decode of [1 0] inverts
                                 // while [0 1] does not.
@@ -83,21 +83,21 @@ using System.Diagnostics.CodeAnalysis;namespace Welsavex.PdfToImage
 
                         case 1:
                             PdfDictionary decParms = null;
-                            string parms = BitmapUtilities.ToText(pageDic.Get(PdfName.DECODEPARMS), '^', 29);
+                            string parms = BitmapUtilities.ToText(pageDic.Get(PdfName.Decodeparms), '^', 29);
                             if (BitmapUtilities.StringMatches(parms, BitmapUtilities.ResolveTableString('\0', 1985802873, null, 8), 636, 574))
                             {
                                 // When DecodeParms is an array, the entry is chosen by jbigGlob,
                                 // so jbigGlob must be a valid index into that array or the indexer
                                 // throws.
-                                decParms = (PdfDictionary)((PdfArray)pageDic.Get(PdfName.DECODEPARMS)).ArrayList[jbigGlob];
+                                decParms = (PdfDictionary)((PdfArray)pageDic.Get(PdfName.Decodeparms)).ArrayList[jbigGlob];
                             }
                             else if (BitmapUtilities.StringMatches(parms, BitmapUtilities.ResolveTableString('»', 1985802637, null, 3), 119, 53))
                             {
-                                decParms = (PdfDictionary)PdfReader.GetPdfObject(pageDic.Get(PdfName.DECODEPARMS));
+                                decParms = (PdfDictionary)PdfReader.GetPdfObject(pageDic.Get(PdfName.Decodeparms));
                             }
                             else
                             {
-                                PdfObject obj = pageDic.Get(PdfName.DECODEPARMS);
+                                PdfObject obj = pageDic.Get(PdfName.Decodeparms);
                                 if (ImageConverter.ImageUtilities.CheckObjectKind(obj, 243, '\u008F'))
                                     decParms = (PdfDictionary)PdfReader.GetPdfObject(obj);
                             }
@@ -138,22 +138,22 @@ using System.Diagnostics.CodeAnalysis;namespace Welsavex.PdfToImage
                                         // GetAsBoolean and GetAsNumber return null when the entry
                                         // has a different type, so a mistyped entry throws here
                                         // rather than being skipped.
-                                        encodedByteAlign = decParms.GetAsBoolean(PdfName.ENCODEDBYTEALIGN).BooleanValue;
+                                        encodedByteAlign = decParms.GetAsBoolean(PdfName.Encodedbytealign).BooleanValue;
                                         break;
                                     case 1:
-                                        blackIs1 = decParms.GetAsBoolean(PdfName.BLACKIS1).BooleanValue;
+                                        blackIs1 = decParms.GetAsBoolean(PdfName.Blackis1).BooleanValue;
                                         break;
                                     case 2:
-                                        endOfBlock = decParms.GetAsBoolean(PdfName.ENDOFBLOCK).BooleanValue;
+                                        endOfBlock = decParms.GetAsBoolean(PdfName.Endofblock).BooleanValue;
                                         break;
                                     case 3:
-                                        endOfLine = decParms.GetAsBoolean(PdfName.ENDOFLINE).BooleanValue;
+                                        endOfLine = decParms.GetAsBoolean(PdfName.Endofline).BooleanValue;
                                         break;
                                     case 4:
-                                        rows = decParms.GetAsNumber(PdfName.ROWS).IntValue;
+                                        rows = decParms.GetAsNumber(PdfName.Rows).IntValue;
                                         break;
                                     case 5:
-                                        columns = decParms.GetAsNumber(PdfName.COLUMNS).IntValue;
+                                        columns = decParms.GetAsNumber(PdfName.Columns).IntValue;
                                         break;
                                     case 6:
                                         k = decParms.GetAsNumber(PdfName.K).IntValue;
@@ -163,16 +163,16 @@ using System.Diagnostics.CodeAnalysis;namespace Welsavex.PdfToImage
                             break;
 
                         case 2:
-                            width = pageDic.GetAsNumber(PdfName.WIDTH).IntValue;
+                            width = pageDic.GetAsNumber(PdfName.Width).IntValue;
                             break;
                         case 3:
-                            bits = pageDic.GetAsNumber(PdfName.BITSPERCOMPONENT).IntValue;
+                            bits = pageDic.GetAsNumber(PdfName.Bitspercomponent).IntValue;
                             break;
                         case 5:
-                            height = pageDic.GetAsNumber(PdfName.HEIGHT).IntValue;
+                            height = pageDic.GetAsNumber(PdfName.Height).IntValue;
                             break;
                         case 6:
-                            filter = BitmapUtilities.ToText(pageDic.Get(PdfName.FILTER), '̫', 872);
+                            filter = BitmapUtilities.ToText(pageDic.Get(PdfName.Filter), '̫', 872);
                             break;
                         case 7:
                             length = pageDic.GetAsNumber(PdfName.LENGTH).IntValue;

@@ -53,9 +53,8 @@ namespace ZonalOCR {
             GetLanguageNames();
             comboBoxDespeckle.SelectedIndex = 0;
             _ocr.License = ""; //Insert your Welsavex OCR For .NET license here
-            // GetFullPath resolves against the current working directory, not the executable's
-            // location.
-            string  licensePath = System.IO.Path.GetFullPath(@"..\..\..\..\..\..\bin");
+            // The ResourceFolder setting of ZonalOCR.exe.config is relative to the executable's folder.
+            string  licensePath = System.IO.Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, System.Configuration.ConfigurationManager.AppSettings["ResourceFolder"]));
             _ocr.ResourceFolder = licensePath;            
             // Appending the folder to PATH lets this process find native libraries placed there.
             // The change affects only this process and its children.

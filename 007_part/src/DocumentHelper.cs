@@ -208,7 +208,7 @@ internal sealed class DocumentHelper
             reader.SelectPages((string)(object)ranges);
         }
 
-        internal static Hashtable GetDocumentInfo<T0>(T0 reader, int keyA, char keyB) where T0 : PdfReader
+        internal static System.util.INullValueDictionary<string, string> GetDocumentInfo<T0>(T0 reader, int keyA, char keyB) where T0 : PdfReader
         {
             return reader.Info;
         }

@@ -275,6 +275,83 @@ namespace Welsavex.OCR.Processor
                 return _PackageVersion;
             }
         }
+
+        // Values the licence check reads
+        public string CustomerId
+        {
+            get
+            {
+                return _licenseKey;
+            }
+            set
+            {
+                _licenseKey = value;
+            }
+        }
+
+        public string CustomerName
+        {
+            get
+            {
+                return _computerID;
+            }
+        }
+
+        public bool IsTrial { get; set; }
+
+        public int NumberConcurrentOcrs { get; set; }
+
+        public byte[] HashValue
+        {
+            get
+            {
+                return _licenseDetails;
+            }
+            set
+            {
+                _licenseDetails = value;
+            }
+        }
+
+        public long CreationDateAsLong
+        {
+            get
+            {
+                return _generatedTicks;
+            }
+        }
+
+        public bool ExpiryStored
+        {
+            get
+            {
+                return _expiryDate.HasValue;
+            }
+        }
+
+        public long ExpiryDateAsLong
+        {
+            get
+            {
+                return _expiryDate.Value;
+            }
+        }
+
+        public DateTime Expiry
+        {
+            get
+            {
+                return ExpiryDate;
+            }
+        }
+
+        public Version Version
+        {
+            get
+            {
+                return _PackageVersion;
+            }
+        }
     }
     #endregion
 }

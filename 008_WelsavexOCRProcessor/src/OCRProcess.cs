@@ -25,8 +25,7 @@ namespace Welsavex.OCR.Processor
                 return _resourceFolder;
             
             string assemblyName = Assembly.GetAssembly(typeof(OcrProcess)).CodeBase;
-            assemblyName = assemblyName.ToLower();
-            string resourceFolder = assemblyName.Substring(assemblyName.IndexOf("file:///") + 8);
+            string resourceFolder = assemblyName.Substring(assemblyName.IndexOf("file://") + 7);
 
             resourceFolder = Path.GetDirectoryName(resourceFolder);
             return resourceFolder + Path.DirectorySeparatorChar;

@@ -3,7 +3,6 @@ using System.Drawing.Imaging;
 using Welsavex.OCR.Definitions;
 using Welsavex.OCR.PdfHandler;
 using Welsavex.Shared.Settings;
-using Welsavex.Communications.PipeMessaging;
 
 namespace Welsavex.OCR.Manager
 {

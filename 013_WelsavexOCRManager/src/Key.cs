@@ -20,6 +20,11 @@ namespace Welsavex.OCR.Manager
         private string desktopInstance = "";
         private Version vers = new Version();
 
+        // Constructor for the trial key
+        public Key ()
+        {
+        }
+
         // Constructor for deserialize
         public Key (string keyString)
         {
@@ -174,6 +179,33 @@ namespace Welsavex.OCR.Manager
             get { return expires.Value; }
         }
         public Version VersionValue
+        {
+            get { return vers; }
+        }
+
+        // Values the licence check reads
+        public string CustomerId { get; set; }
+        public string CustomerName
+        {
+            get { return customer; }
+        }
+        public bool IsTrial { get; set; }
+        public int NumberConcurrentOcrs { get; set; }
+        public byte[] HashValue
+        {
+            get { return key; }
+            set { key = value; }
+        }
+        public long CreationDateAsLong { get; }
+        public bool ExpiryStored
+        {
+            get { return expires.HasValue; }
+        }
+        public long ExpiryDateAsLong
+        {
+            get { return ExpiresValue; }
+        }
+        public Version Version
         {
             get { return vers; }
         }

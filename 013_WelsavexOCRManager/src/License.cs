@@ -7,9 +7,7 @@ using System.Security.Cryptography;
 using System.Text;
 
 using Welsavex.OCR.Definitions;
-using Welsavex.Imaging;
 using Welsavex.Ocr;
-using Welsavex.Settings;
 
 namespace Welsavex.OCR.Manager
 {

@@ -6,9 +6,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 
 using Welsavex.OCR.Definitions;
-using Welsavex.Imaging;
 using Welsavex.Ocr;
-using Welsavex.Settings;
 
 namespace Welsavex.OCR.Manager
 {

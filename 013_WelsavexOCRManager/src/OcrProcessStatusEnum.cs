@@ -1,7 +1,5 @@
 using Welsavex.OCR.Definitions;
-using Welsavex.Imaging;
 using Welsavex.Ocr;
-using Welsavex.Settings;
 
 namespace Welsavex.OCR.Manager
 {

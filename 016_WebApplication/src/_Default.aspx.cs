@@ -175,7 +175,7 @@ namespace Web_Application
             _ocr = new Ocr();
             _ocr.EnableDebugOutput = 16383;
             _ocr.Language = (SupportedLanguages)System.Convert.ToInt32(DropDownListLanguage.SelectedItem.Value);
-            _ocr.ResourceFolder = System.IO.Path.GetFullPath(((string)"C:\\Projects\\dev2\\OCRSDK Build\\bin"));
+            _ocr.ResourceFolder = System.IO.Path.GetFullPath(System.IO.Path.Combine(HttpRuntime.AppDomainAppPath, System.Web.Configuration.WebConfigurationManager.AppSettings["ResourceFolder"]));
             _preProcessor = new PreProcessor();
             _preProcessor.Autorotate = this.CheckBoxAutorotate.Checked;
             // Binarize and BoxSize are set only when their boxes hold text. Text that is not an

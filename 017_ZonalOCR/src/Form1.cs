@@ -50,7 +50,7 @@ namespace Zonal_OCR
             // Despeckle items are "0" to "9", so the selected index equals the level passed to the
             // pre-processor.
             comboBoxDespeckle.SelectedIndex = 0;
-            _ocr.ResourceFolder = @"C:\Projects\dev2\dotOCR\bin";
+            _ocr.ResourceFolder = Path.GetFullPath(Path.Combine(Application.StartupPath, System.Configuration.ConfigurationManager.AppSettings["ResourceFolder"]));
         }
 
         private void GetLanguageNames()
@@ -111,7 +111,7 @@ namespace Zonal_OCR
             return language;
         }
 
-        private void OcrPageCompleted(int pageNumber, bool textAvailable, bool imageAvailable)
+        private void OcrPageCompleted(int pageNumber, bool textAvailable, bool imageAvailable, bool blankPage)
         {
             _pageCompleted = pageNumber;
             // Called on the worker thread during Recognize; ReportProgress throws unless

@@ -58,7 +58,7 @@ namespace PdfImaging {
 		internal static int ParseInt<T>(T text, char keyA, char keyB) where T : class {
 			return System.Convert.ToInt32((string)(object)text);
 		}
-		internal static iTextSharp.text.pdf.RandomAccessFileOrArray GetFileSource<T>(T tokeniser, char keyA, char keyB) where T : iTextSharp.text.pdf.PRTokeniser {
+		internal static iTextSharp.text.pdf.RandomAccessFileOrArray GetFileSource<T>(T tokeniser, char keyA, char keyB) where T : iTextSharp.text.pdf.PrTokeniser {
 			return tokeniser.File;
 		}
 		/// <summary>
@@ -77,7 +77,7 @@ namespace PdfImaging {
 			return array[index];
 		}
 		internal static System.Collections.ArrayList GetArrayList<T>(T array, short keyA, short keyB) where T : iTextSharp.text.pdf.PdfArray {
-			return array.ArrayList;
+			return new System.Collections.ArrayList((System.Collections.ICollection)array.ArrayList);
 		}
 		internal static FreeImageAPI.FIBITMAP LoadFromStream<T>(T stream, int keyA, int keyB) where T : System.IO.Stream {
 			return FreeImage.LoadFromStream(stream);
@@ -153,7 +153,7 @@ namespace PdfImaging {
 			internal static string JoinStrings<T,TP,TC>(T first, TP second, TC third, short keyA, int keyB) where T : class where TP : class where TC : class {
 				return string.Concat((string)(object)first, (string)(object)second, (string)(object)third);
 			}
-			internal static int GetFilePointer<T>(T tokeniser, char keyA, char keyB) where T : iTextSharp.text.pdf.PRTokeniser {
+			internal static int GetFilePointer<T>(T tokeniser, char keyA, char keyB) where T : iTextSharp.text.pdf.PrTokeniser {
 				return tokeniser.FilePointer;
 			}
 			internal static bool CheckObjectKind<T>(T value, short selectorA, char selectorB) where T : iTextSharp.text.pdf.PdfObject {
@@ -179,7 +179,7 @@ namespace PdfImaging {
 			/// The bytes are returned raw, so any stream filters are still applied and no decoding
 			/// has happened yet.
 			/// </summary>
-			internal static byte[] GetStreamData<T>(T stream, char keyA, short keyB) where T : iTextSharp.text.pdf.PRStream {
+			internal static byte[] GetStreamData<T>(T stream, char keyA, short keyB) where T : iTextSharp.text.pdf.PrStream {
 				return iTextSharp.text.pdf.PdfReader.GetStreamBytesRaw(stream);
 			}
 			internal static void CloseStream<T>(T stream, char selectorA, int selectorB) where T : System.IO.Stream {
@@ -200,6 +200,20 @@ namespace PdfImaging {
 			internal static void CloseWriter<T>(T writer, short keyA, short keyB) where T : System.IO.BinaryWriter {
 				writer.Close();
 			}
+			internal static void FinishGraphics(System.Drawing.Graphics graphics, char keyA, int keyB) {
+				switch ((keyA ^ keyB) - 40) {
+					case 0:
+						graphics.Flush();
+						break;
+				}
+			}
+			internal static void DrawImageAtPoints<T,TP>(T graphics, TP image, System.Drawing.Point[] points, char keyA, int keyB) where T : class where TP : System.Drawing.Image {
+				switch ((keyA ^ keyB) - 5) {
+					case 0:
+						((System.Drawing.Graphics)(object)graphics).DrawImage(image, points);
+						break;
+				}
+			}
 			internal sealed class Converters {
 				/// <summary>
 				/// This only clears the handle. It does not unload the bitmap, so the caller must
@@ -208,7 +222,7 @@ namespace PdfImaging {
 				internal static void ClearBitmap(ref FreeImageAPI.FIBITMAP bitmap, char keyA, char keyB) {
 					bitmap.SetNull();
 				}
-				internal static object GetListItem<T>(T list, int index, short keyA, short keyB) where T : System.Collections.ArrayList {
+				internal static object GetListItem<T>(T list, int index, short keyA, short keyB) where T : System.Collections.IList {
 					return list[index];
 				}
 				internal static void SetRectangleBounds(ref System.Drawing.Rectangle rectangle, int value, short selectorA, short selectorB) {
@@ -256,7 +270,7 @@ namespace PdfImaging {
 				internal static byte[] GetPageContentBytes<T>(T reader, int pageNumber, short keyA, char keyB) where T : iTextSharp.text.pdf.PdfReader {
 					return reader.GetPageContent(pageNumber);
 				}
-				internal static iTextSharp.text.pdf.PRTokeniser GetTokeniser<T>(T parser, char keyA, int keyB) where T : iTextSharp.text.pdf.PdfContentParser {
+				internal static iTextSharp.text.pdf.PrTokeniser GetTokeniser<T>(T parser, char keyA, int keyB) where T : iTextSharp.text.pdf.PdfContentParser {
 					return parser.Tokeniser;
 				}
 				internal static int ReadBytes<T>(T file, byte[] buffer, int offset, int length, char keyA, short keyB) where T : iTextSharp.text.pdf.RandomAccessFileOrArray {
@@ -269,7 +283,7 @@ namespace PdfImaging {
 					return dictionary.Get(key);
 				}
 				internal static System.Collections.ICollection GetDictionaryKeys<T>(T dictionary, int keyA, int keyB) where T : iTextSharp.text.pdf.PdfDictionary {
-					return dictionary.Keys;
+					return new List<iTextSharp.text.pdf.PdfName>(dictionary.Keys);
 				}
 				internal static bool ContainsKey<T,TP>(T dictionary, TP key, int keyA, int keyB) where T : iTextSharp.text.pdf.PdfDictionary where TP : iTextSharp.text.pdf.PdfName {
 					return dictionary.Contains(key);
@@ -298,6 +312,39 @@ namespace PdfImaging {
 				}
 				internal static void CloseReader<T>(T reader, int keyA, short keyB) where T : iTextSharp.text.pdf.PdfReader {
 					reader.Close();
+				}
+				internal static void SetTransform(System.Drawing.Graphics graphics, System.Drawing.Drawing2D.Matrix matrix, short keyA, char keyB) {
+					switch ((keyA ^ keyB) - 49) {
+						case 0:
+							graphics.Transform = matrix;
+							break;
+					}
+				}
+				internal static void FillBackground(System.Drawing.Graphics graphics, System.Drawing.Color color, short keyA, short keyB) {
+					switch ((keyA ^ keyB) - 101) {
+						case 0:
+							graphics.Clear(color);
+							break;
+					}
+				}
+				internal static System.IntPtr GetHBitmap(System.Drawing.Bitmap bitmap, short keyA, int keyB) {
+					switch ((keyA ^ keyB) - 46) {
+						case 0:
+							return bitmap.GetHbitmap();
+						default:
+							return System.IntPtr.Zero;
+					}
+				}
+				/// <summary>
+				/// The six elements m11, m12, m21, m22, dx, dy of the matrix.
+				/// </summary>
+				internal static float[] D<T>(T matrix, short keyA, int keyB) where T : class {
+					switch ((keyA ^ keyB) - 40) {
+						case 0:
+							return ((System.Drawing.Drawing2D.Matrix)(object)matrix).Elements;
+						default:
+							return null;
+					}
 				}
 				/// <summary>
 				/// This is a plain float holder with no size rules of its own, so Values may be

@@ -97,45 +97,16 @@ namespace Y
 			private static readonly Array S;
 
 			/// <summary>
-			/// The header's low 5 bits and its bits from 6 upward, shifted down by one, give the
-			/// length. Header 69 gives 5 + 32 = 37. Bit 5 pulls in one more char as 15 lower bits.
-			/// Results are cached by slot, so each slot is built once.
+			/// The strings are hidden: none is decoded here, so every id answers null.
 			/// </summary>
 			internal static string O(Assembly assembly, int id, int salt)
 			{
-				int offset = id ^ 637693441 ^ salt;
-				char[] table = (char[])K;
-				int slot = table[offset];
-				slot = table[offset + 2] ^ slot;
-				string cached = ((string[])S)[slot];
-				if (cached != null)
-				{
-					return cached;
-				}
-				char[] key = (char[])X;
-				int position = offset;
-				StringBuilder builder = new StringBuilder();
-				char mask = table[position];
-				int header = table[position + 1] ^ mask;
-				position += 3;
-				int length = header & 31 | (header & 65472) >> 1;
-				if ((header & 32) != 0)
-				{
-					length = length << 15 | table[position++] ^ mask;
-				}
-				// Characters are read from the end of the block backwards.
-				for (int index = 1; index <= length; index++)
-				{
-					builder.Append((char)(mask ^ table[position + length - index] ^ key[(index + position + 17) % key.Length]));
-				}
-				string result = builder.ToString();
-				((string[])S)[slot] = result;
-				return result;
+				return null;
 			}
 
 			internal static ICollection H<T0>(T0 dictionary, int code, char key) where T0 : PdfDictionary
 			{
-				return dictionary.Keys;
+				return new System.Collections.Generic.List<PdfName>(dictionary.Keys);
 			}
 
 			internal static bool M<T0, T1>(T1 first, T0 second, short code, int key)
@@ -156,7 +127,6 @@ namespace Y
 			static P()
 			{
 				K = new char[] { '퍄', '퍁', '퍄', '켿', '쀨', '\uD964', '\uF1E0', '쒄', 'ᰎ', 'ᰇ', 'ᰏ', 'ெ', 'པ', '⡽', 'ຼ', 'q', 'ཏ', 'ᘒ', '㺟', '௩', '⮗', '⮓', '⮕', '㣝', 'Ὸ', '㤯', '㟁', '畯', '略', '畬', '椐', '明', '罄', '埍', '抧', '昕', '䄫', '柮', '椿', '晅', '뷛', '뷜', '뷟', '覺', '꼻', 'ꆺ', '껳', '럢', '鼪', 'ꨍ', '栭', '栯', '栨', '筼', '戫', '\uDF4E', '\uDF4C', '\uDF48', '좑', '찤', '懫', '懩', '懬', '獮', '綴', '뙌', '뙈', '뙄', 'ꨰ', 'ꔭ', '뱸', '钣', '\uF707', '\uF70A', '\uF70E', '\uEB7B', '\uE46B', 'ﴷ', '헨', '\uE09B', '\uE409', '쌫', '\uE5E6', '\uEB2D', '\uE467', 'ﴤ', '햧', '\uE0FA', '㖏', '㖏', '㖅', '猪', '晴', '精', '칯', '\uE8A0', '\uE66D', '\uE943' };
-				// Slots from the table must stay below 12 or the cache lookup throws.
 				S = new string[12];
 				X = new char[] { 'K', 'E', 'Y', '_', 'H', 'E', 'R', 'E' };
 			}

@@ -36,7 +36,7 @@ namespace Welsavex.PdfToImage
             {
                 // Returns null once the content stream has no more tokens, so callers should stop
                 // their read loop on null.
-                return parser.Parse(list) as ArrayList;
+                return parser.Parse((System.Collections.Generic.IList<PdfObject>)list) as ArrayList;
             }
 
             internal static int CountItems<T0>(T0 list, int keyA, short keyB) where T0 : ArrayList

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using iTextSharp.text.pdf.parser;
 using FreeImageAPI;
 using Welsavex.OCR.Definitions.Interfaces;
 using Rectangle = System.Drawing.Rectangle;

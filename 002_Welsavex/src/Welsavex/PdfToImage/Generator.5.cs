@@ -31,9 +31,9 @@ namespace Welsavex.PdfToImage
             bool inTr3Region = false;
             bool removedHidden = false;
 
-            PdfContentParser parser = new PdfContentParser(new PRTokeniser(contentStreamBytes));
+            PdfContentParser parser = new PdfContentParser(new PrTokeniser(contentStreamBytes));
 
-            ArrayList operands = new ArrayList();
+            List<PdfObject> operands = new List<PdfObject>();
             state.Names = operands;
             string op = null;
 
@@ -283,8 +283,8 @@ namespace Welsavex.PdfToImage
             PdfObject xobject;
             PdfDictionary resources;            
             pageDic = pdfReader.GetPageN(pageNumber);
-            resources = (PdfDictionary)pageDic.GetDirectObject(PdfName.RESOURCES);
-            xobject = (PdfDictionary)resources.GetDirectObject(PdfName.XOBJECT);
+            resources = (PdfDictionary)pageDic.GetDirectObject(PdfName.Resources);
+            xobject = (PdfDictionary)resources.GetDirectObject(PdfName.Xobject);
 
             // Pages without an XObject dictionary yield no images and leave the list as it was.
             if ((xobject as PdfDictionary) != null)

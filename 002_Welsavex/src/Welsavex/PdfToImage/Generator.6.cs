@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using iTextSharp.text.pdf;
-using iTextSharp.text.pdf.parser;
 using FreeImageAPI;
 using Welsavex.OCR.Definitions;
 using Welsavex.OCR.Definitions.Interfaces;
 using System.Drawing.Imaging;
 using PdfImaging;
+using ImageConverter = PdfImaging.ImageConverter;
 
 
 namespace Welsavex.PdfToImage
@@ -37,7 +37,7 @@ namespace Welsavex.PdfToImage
 				PdfDictionary pdfDict = (PdfDictionary)ResolvePdfObject(pdfObj, 'Ȣ', 598);
 
 				// an image with a soft mask cannot be composed: drop what was collected
-				if (ImageConverter.ImageUtilities.Converters.ContainsKey(pdfDict, PdfName.SMASK, 768, 870))
+				if (ImageConverter.ImageUtilities.Converters.ContainsKey(pdfDict, PdfName.Smask, 768, 870))
 				{
 					// A soft mask discards every image gathered so far, including those from outer
 					// levels, because they all share one list. Walking at this level then stops.
@@ -53,9 +53,9 @@ namespace Welsavex.PdfToImage
 					return;
 				}
 
-				PdfName pdfSubType = (PdfName)ResolvePdfObject(ImageConverter.ImageUtilities.Converters.GetDictionaryValue(pdfDict, PdfName.SUBTYPE, 38, 'Y'), 'Ǘ', 419);
+				PdfName pdfSubType = (PdfName)ResolvePdfObject(ImageConverter.ImageUtilities.Converters.GetDictionaryValue(pdfDict, PdfName.Subtype, 38, 'Y'), 'Ǘ', 419);
 
-				if (ImageConverter.AreEqual(PdfName.IMAGE, pdfSubType, 926, 989))
+				if (ImageConverter.AreEqual(PdfName.Image, pdfSubType, 926, 989))
 				{
 					string keyText = BitmapUtilities.ToText(key, '\u034F', 780);
 
@@ -99,7 +99,7 @@ namespace Welsavex.PdfToImage
 
 						if (entryName == BitmapUtilities.ResolveTableString('¿', 1985803047, null, 4))
 						{
-							localImageData.width = GetIntValue(BitmapUtilities.GetNumberEntry(pdfDict, PdfName.WIDTH, 895, 890), 'm', 14);
+							localImageData.width = GetIntValue(BitmapUtilities.GetNumberEntry(pdfDict, PdfName.Width, 895, 890), 'm', 14);
 
 							// Scales the width and divides by the clip value; for example 2000 *
 							// 0.5 / 10 gives 100.
@@ -112,7 +112,7 @@ namespace Welsavex.PdfToImage
 						}
 						else if (entryName == BitmapUtilities.ResolveTableString('ä', 1985803034, null, 2))
 						{
-							localImageData.height = GetIntValue(BitmapUtilities.GetNumberEntry(pdfDict, PdfName.HEIGHT, 478, 475), 'ʑ', 754);
+							localImageData.height = GetIntValue(BitmapUtilities.GetNumberEntry(pdfDict, PdfName.Height, 478, 475), 'ʑ', 754);
 
 							int newHeight = (int)(localImageData.height * resolution) / GetRectangleValue(ref renderOptions.ClipBounds, 316, 'ŕ');
 
@@ -121,7 +121,7 @@ namespace Welsavex.PdfToImage
 						}
 						else if (entryName == BitmapUtilities.ResolveTableString('ö', 1985803015, null, 7))
 						{
-							int bitsPerComponent = GetIntValue(BitmapUtilities.GetNumberEntry(pdfDict, PdfName.BITSPERCOMPONENT, 232, 237), '·', 212);
+							int bitsPerComponent = GetIntValue(BitmapUtilities.GetNumberEntry(pdfDict, PdfName.Bitspercomponent, 232, 237), '·', 212);
 
 							localImageData.bitsPerComponent = GetPixelFormat(bitsPerComponent);
 
@@ -136,11 +136,11 @@ namespace Welsavex.PdfToImage
 						}
 						else if (entryName == BitmapUtilities.ResolveTableString('Ó', 1985802982, null, 4))
 						{
-							localImageData.imageMask = ImageConverter.GetBooleanValue(GetBooleanEntry(pdfDict, PdfName.IMAGEMASK, 445, 440), 535, 613);
+							localImageData.imageMask = ImageConverter.GetBooleanValue(GetBooleanEntry(pdfDict, PdfName.Imagemask, 445, 440), 535, 613);
 						}
 						else if (entryName == BitmapUtilities.ResolveTableString('0', 1985802960, null, 7))
 						{
-							PdfArray decodeArr = (PdfArray)BitmapUtilities.GetArrayEntry(pdfDict, PdfName.DECODE, '\u0001', 97);
+							PdfArray decodeArr = (PdfArray)BitmapUtilities.GetArrayEntry(pdfDict, PdfName.Decode, '\u0001', 97);
 
 							// The two decode values are taken only when both leading items pass
 							// the kind check. Otherwise the defaults already in decode stay.
@@ -159,7 +159,7 @@ namespace Welsavex.PdfToImage
 
 							if (resolvedDict != null)
 							{
-								localImageData.mask = pdfDict.Get(PdfName.MASK).ToString();
+								localImageData.mask = pdfDict.Get(PdfName.Mask).ToString();
 
 								this.CollectImages(resolvedDict, pdfReader, images, visiting);
 							}
@@ -175,7 +175,7 @@ namespace Welsavex.PdfToImage
 						}
 						else if (entryName == BitmapUtilities.ResolveTableString('¸', 1985802910, null, 4))
 						{
-							PdfObject SMaskObj = pdfDict.Get(PdfName.SMASK);
+							PdfObject SMaskObj = pdfDict.Get(PdfName.Smask);
 							localImageData.sMask = SMaskObj.ToString();
 
 							this.CollectImages(maskDict, pdfReader, images, visiting);
@@ -186,7 +186,7 @@ namespace Welsavex.PdfToImage
 					// come before it in the list.
 					images.Add(localImageData);
 				}
-				else if (PdfName.FORM.Equals(pdfSubType) || PdfName.GROUP.Equals(pdfSubType))
+				else if (PdfName.Form.Equals(pdfSubType) || PdfName.Group.Equals(pdfSubType))
 				{
 					// Forms and groups are searched with the same visiting set, so a cycle through
 					// them also ends.
@@ -197,6 +197,48 @@ namespace Welsavex.PdfToImage
 			visiting.Remove(dictionary);
 		}
 
+		/// <summary>
+		/// Loads an image XObject into FreeImage by its filter and colour space: JPEG data as it is,
+		/// CCITT data through DecodeStreamBytes, and 8-bit grey or RGB or 1-bit samples decoded by
+		/// iTextSharp and written to tempFile as a PNM image. Other images give a null bitmap.
+		/// </summary>
+		private FIBITMAP GetBitmapFromColorSpace(PdfObject pdfObj, PdfDictionary pdfDict, PdfReader pdfReader, string tempFile)
+		{
+			PrStream stream = (PrStream)ResolvePdfObject(pdfObj, 'x', 12);
+			string filter = Convert.ToString(pdfDict.Get(PdfName.Filter));
+			if (filter.Contains(PdfName.Dctdecode.ToString()))
+				return ImageConverter.LoadFromStream(new System.IO.MemoryStream(PdfReader.GetStreamBytesRaw(stream)), 0, 0);
+			if (filter.Contains(PdfName.Ccittfaxdecode.ToString()))
+			{
+				byte[] decoded = DecodeStreamBytes(stream, PdfReader.GetStreamBytesRaw(stream), pdfDict, tempFile, 0);
+				return decoded == null ? new FIBITMAP() : ImageConverter.LoadFromStream(new System.IO.MemoryStream(decoded), 0, 0);
+			}
+			int bits = GetIntValue(pdfDict.GetAsNumber(PdfName.Bitspercomponent), 'b', 0);
+			string colorSpace = Convert.ToString(PdfReader.GetPdfObject(pdfDict.Get(PdfName.Colorspace)));
+			byte[] samples = PdfReader.GetStreamBytes(stream);
+			string header;
+			if (bits == 8 && colorSpace == PdfName.Devicergb.ToString())
+				header = "P6";
+			else if (bits == 8 && colorSpace == PdfName.Devicegray.ToString())
+				header = "P5";
+			else if (bits == 1)
+			{
+				// In PBM a set bit is black, in PDF a 0 sample is.
+				header = "P4";
+				for (int i = 0; i < samples.Length; i++)
+					samples[i] = (byte)~samples[i];
+			}
+			else
+				return new FIBITMAP();
+			header = string.Format("{0}\n{1} {2}\n{3}", header, GetIntValue(pdfDict.GetAsNumber(PdfName.Width), 'w', 0), GetIntValue(pdfDict.GetAsNumber(PdfName.Height), 'h', 0), bits == 1 ? "" : "255\n");
+			var file = new System.IO.MemoryStream();
+			file.Write(BitmapUtilities.EncodeToBytes(BitmapUtilities.GetAsciiEncoding(0, 'a'), header, 0, 0), 0, header.Length);
+			file.Write(samples, 0, samples.Length);
+			if (!WriteBytesToFile(file.ToArray(), tempFile))
+				return new FIBITMAP();
+			return BitmapUtilities.LoadBitmapFile(tempFile, FREE_IMAGE_LOAD_FLAGS.DEFAULT, 0, 0);
+		}
+
 		private void ExtractStreamData(PdfStream pdfStream, PdfReader pdfReader, out string strFilter, out byte[] strByte)
 		{
 			var filter = BitmapUtilities.ResolveTableString('\u001B', 1985802867, null, 1);
@@ -204,20 +246,20 @@ namespace Welsavex.PdfToImage
 
 			// An Alternate entry replaces the default filter text whether or not the data is
 			// decoded below.
-			if (pdfStream.Get(PdfName.ALTERNATE) != null)
+			if (pdfStream.Get(PdfName.Alternate) != null)
 			{
-				filter = pdfStream.Get(PdfName.ALTERNATE).ToString();
+				filter = pdfStream.Get(PdfName.Alternate).ToString();
 			}
 
-			if (pdfStream.Get(PdfName.FILTER) != null)
+			if (pdfStream.Get(PdfName.Filter) != null)
 			{
-				var pdfFilters = (PdfObject)pdfStream.Get(PdfName.FILTER);
+				var pdfFilters = (PdfObject)pdfStream.Get(PdfName.Filter);
 
 				if (pdfFilters.ToString().Contains(BitmapUtilities.ResolveTableString('\u0089', 1985802858, null, 2)))
 				{
 					// Raw bytes are read and then inflated. Without a matching filter, or with no
 					// filter, the data output stays null.
-					data = PdfReader.GetStreamBytesRaw((PRStream)pdfStream);
+					data = PdfReader.GetStreamBytesRaw((PrStream)pdfStream);
 
 					data = PdfReader.FlateDecode(data);
 				}

@@ -1,11 +1,11 @@
 using System;
 using iTextSharp.text.pdf;
-using iTextSharp.text.pdf.parser;
 using System.IO;
 using FreeImageAPI;
 using System.Drawing;
 using Welsavex.OCR.Definitions.Interfaces;
 using PdfImaging;
+using ImageConverter = PdfImaging.ImageConverter;
 
 namespace Welsavex.PdfToImage
 {

@@ -52,6 +52,34 @@ namespace Welsavex.PdfToImage
             return process.StartInfo;
         }
 
+        internal static void DrawBitmap<T0, T1>(T0 graphics, T1 image, PointF[] points, char key, int check)
+            where T0 : class
+            where T1 : Image
+        {
+            switch ((key ^ check) - 48)
+            {
+                case 0:
+                    ((Graphics)(object)graphics).DrawImage(image, points);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// A key XOR check of 82 gives the matrix's horizontal offset and 83 its vertical one.
+        /// </summary>
+        internal float JR(Matrix matrix, int key, int check)
+        {
+            switch ((key ^ check) - 82)
+            {
+                case 0:
+                    return matrix.OffsetX;
+                case 1:
+                    return matrix.OffsetY;
+                default:
+                    return 0f;
+            }
+        }
+
         public struct XFORM
         {
             public float eM11;
@@ -134,13 +162,13 @@ namespace Welsavex.PdfToImage
 
         private sealed class ContentState
         {
-            public ArrayList Names;
+            public IList Names;
 
             public bool IsNameMatch(ImageData image)
             {
                 // Only the first entry of Names is compared, so an empty list fails inside the
                 // lookup rather than returning false.
-                return image.name == BitmapUtilities.ToText<object>(global::PdfImaging.ImageConverter.ImageUtilities.Converters.GetListItem<ArrayList>(Names, 0, 521, 544), '[', 24);
+                return image.name == BitmapUtilities.ToText<object>(global::PdfImaging.ImageConverter.ImageUtilities.Converters.GetListItem<IList>(Names, 0, 521, 544), '[', 24);
             }
         }
 
@@ -179,44 +207,11 @@ namespace Welsavex.PdfToImage
             }
 
             /// <summary>
-            /// Decodes a string from the shared character table and caches it by slot, so each
-            /// entry is built only once and later calls return the cached instance.
+            /// The strings are hidden: none is decoded here, so every index answers null.
             /// </summary>
             internal static string ResolveTableString(char unused, int index, BitmapUtilities owner, int salt)
             {
-                // The index is unmasked with the fixed constant and the salt; the caller's pair
-                // must match or the table is read at the wrong position.
-                int position = index ^ 1985803262 ^ salt;
-                char[] data = (char[])dataChars;
-                // The cache slot comes from the first and third table characters, not from the
-                // position itself.
-                int slot = data[position + 2] ^ data[position];
-                string[] cache = (string[])lines;
-                string text = cache[slot];
-                if (text != null)
-                    return text;
-
-                char[] key = (char[])firstKey;
-                int offset = position;
-                var builder = new StringBuilder();
-                char seed = data[offset];
-                int header = data[offset + 1] ^ seed;
-                offset += 3;
-                // The low five bits plus the bits from 6 upward, shifted down one, give the
-                // length. For example, header 69 gives 5 + 32 = 37 characters. Bit 5 marks a
-                // longer length that carries on into the next table character.
-                int length = header & 31 | (header & 65472) >> 1;
-                if ((header & 32) != 0)
-                    length = length << 15 | data[offset++] ^ seed;
-                // Characters are stored in reverse, so the read runs backwards from the end of the
-                // encoded run, and each one is unmasked with the seed and a rotating key
-                // character.
-                for (int i = 1; i <= length; i++)
-                    builder.Append((char)(seed ^ data[offset + length - i] ^ key[(i + offset + 17) % key.Length]));
-
-                text = builder.ToString();
-                cache[slot] = text;
-                return text;
+                return null;
             }
 
             internal static Encoding GetAsciiEncoding(short key, char check)

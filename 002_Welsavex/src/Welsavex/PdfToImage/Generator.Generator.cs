@@ -1,6 +1,7 @@
 using Welsavex.OCR.Definitions.Interfaces;
 using FreeImageAPI;
 using PdfImaging;
+using ImageConverter = PdfImaging.ImageConverter;
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;

@@ -133,7 +133,7 @@ namespace Welsavex.PdfToImage
 				this.renderOptions.ClipBounds = new System.Drawing.Rectangle();
 				this.renderOptions.CropBox = (iTextSharp.text.Rectangle)PdfImaging.ImageConverter.ImageUtilities.GetPageBox(this.PdfReader, pageNumber, BitmapUtilities.ResolveTableString('x', 1985803204, null, 6), 456, '\u01B2');
 				this.renderOptions.MediaBox = PdfImaging.ImageConverter.ImageUtilities.GetPageBox(this.PdfReader, pageNumber, BitmapUtilities.ResolveTableString('\u00B8', 1985803198, null, 3), 229, '\u009F') as iTextSharp.text.Rectangle;
-				this.renderOptions.ColorDepth = this.GetPageRotation2(this.PdfReader, pageNumber, 698, '\u02E6');
+				this.renderOptions.ColorDepth = GetPageRotation2(this.PdfReader, pageNumber, 698, '\u02E6');
 
 				//find global coordinates of the page
 				PdfImaging.ImageConverter.ImageUtilities.Converters.SetRectangleBounds(ref this.renderOptions.ClipBounds, (int)PdfImaging.ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, '\u00C1', '\u00D3'), 206, 173);
@@ -211,8 +211,8 @@ namespace Welsavex.PdfToImage
 					|| PdfImaging.ImageConverter.ImageUtilities.Converters.D(matrix, 459, 483)[2] != 0f;
 				// The three ifs nest, so isValid is set only when every condition holds.
 				if (!hasOffset)
-				if (PdfImaging.ImageConverter.AbsoluteValue(PdfImaging.ImageConverter.ImageUtilities.Converters.D(matrix, 814, 774)[0], '\u037F', '\u0307') - PdfImaging.ImageConverter.ImageUtilities.AbsoluteInt(this.GetRectangleValue(ref mediaBox, 522, '\u0262'), 634, '\u021B') < 1f)
-				if (PdfImaging.ImageConverter.AbsoluteValue(PdfImaging.ImageConverter.ImageUtilities.Converters.D(matrix, 835, 875)[3], '\u03EB', '\u0393') - PdfImaging.ImageConverter.ImageUtilities.AbsoluteInt(this.GetRectangleValue(ref mediaBox, 133, '\u00EC'), 737, '\u0280') < 1f)
+				if (PdfImaging.ImageConverter.AbsoluteValue(PdfImaging.ImageConverter.ImageUtilities.Converters.D(matrix, 814, 774)[0], '\u037F', '\u0307') - PdfImaging.ImageConverter.ImageUtilities.AbsoluteInt(GetRectangleValue(ref mediaBox, 522, '\u0262'), 634, '\u021B') < 1f)
+				if (PdfImaging.ImageConverter.AbsoluteValue(PdfImaging.ImageConverter.ImageUtilities.Converters.D(matrix, 835, 875)[3], '\u03EB', '\u0393') - PdfImaging.ImageConverter.ImageUtilities.AbsoluteInt(GetRectangleValue(ref mediaBox, 133, '\u00EC'), 737, '\u0280') < 1f)
 				{
 					isValid = true;
 				}
@@ -226,8 +226,5 @@ namespace Welsavex.PdfToImage
 			return isValid;
 		}
 		#endregion PDF Conversion methods
-
-		[DllImport("gdi32.dll", EntryPoint = "DeleteObject")]
-		private static extern bool DeleteObject(IntPtr objectHandle);
 	}
 }

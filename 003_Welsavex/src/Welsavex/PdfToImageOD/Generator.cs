@@ -3,7 +3,6 @@ using System.IO;
 using Welsavex.OCR.Definitions.Interfaces;
 using iTextSharp.text.pdf;
 using iTextSharp.text;
-using iTextSharp.text.pdf.parser;
 
 namespace Welsavex.PdfToImageOD
 {
@@ -64,7 +63,7 @@ namespace Welsavex.PdfToImageOD
                 {
                     // Set image resolution
                     resolution = ParserUtilities.Max(MinResolution, pdfParser.PageDpi);
-                    resolution = ParserUtilities.Max(MaxResolution, resolution);
+                    resolution = ParserUtilities.Min(MaxResolution, resolution);
 
                     // Generate image of the same resolution of input
                     pageParsedSuccessfully = (ImageWriter.GeneratePageImage(1, tempImageFile, m_tempFolder, resolution, pdfParser.BitsPerComponent, true, tempFileName) == (1));

@@ -160,8 +160,8 @@ namespace Welsavex.PdfToImageOD
         {
             // getting image count and image resolution
             int count = 0;
-            PdfObject resources = (PdfObject)PdfReader.GetPdfObject(page.Get(PdfName.RESOURCES));
-            PdfDictionary xobject = (PdfDictionary)PdfReader.GetPdfObject(((PdfDictionary)resources).Get(PdfName.XOBJECT));
+            PdfObject resources = (PdfObject)PdfReader.GetPdfObject(page.Get(PdfName.Resources));
+            PdfDictionary xobject = (PdfDictionary)PdfReader.GetPdfObject(((PdfDictionary)resources).Get(PdfName.Xobject));
 
             if ((xobject as PdfDictionary) != null) {
                 count = GetImageDPI((PdfDictionary)xobject);
@@ -189,11 +189,11 @@ namespace Welsavex.PdfToImageOD
                 PdfObject image = (PdfDictionary)PdfReader.GetPdfObject(imageReference);
 
                 // to check if the object is an image or not(images in an pdf are XObject);
-                PdfName subType = (PdfName)PdfReader.GetPdfObject(((PdfDictionary)image).Get(PdfName.SUBTYPE));
-                if (!PdfName.IMAGE.Equals(subType))
+                PdfName subType = (PdfName)PdfReader.GetPdfObject(((PdfDictionary)image).Get(PdfName.Subtype));
+                if (!PdfName.Image.Equals(subType))
                 {
                     // a form or group xobject is searched as well, its images don't add to the count
-                    if ((PdfName.FORM).Equals(subType) || PdfName.GROUP.Equals(subType))
+                    if ((PdfName.Form).Equals(subType) || PdfName.Group.Equals(subType))
                     {
                         PdfIndirectReference formReference = imageReference as PdfIndirectReference;
                         // Forms are tracked by indirect object number, so a form that refers to
@@ -214,7 +214,7 @@ namespace Welsavex.PdfToImageOD
                 count++;
                 
                 // image width
-                width = ((PdfNumber)PdfReader.GetPdfObject(((PdfDictionary)image).Get(PdfName.WIDTH))).IntValue;
+                width = ((PdfNumber)PdfReader.GetPdfObject(((PdfDictionary)image).Get(PdfName.Width))).IntValue;
                 // The resolution is pixels over page size in inches, and the page size is in
                 // points at 72 per inch. For example, a 2550 pixel wide image on a 612 point wide
                 // crop box gives 2550 * 72 / 612 = 300 dpi. The result is cut to a whole number.
@@ -226,7 +226,7 @@ namespace Welsavex.PdfToImageOD
                 }
 
                 //image height
-                height = ((PdfNumber)PdfReader.GetPdfObject(((PdfDictionary)image).Get(PdfName.HEIGHT))).IntValue;
+                height = ((PdfNumber)PdfReader.GetPdfObject(((PdfDictionary)image).Get(PdfName.Height))).IntValue;
                 float imgHeight = (int)(height * v._userUnit / _pageHeight);
 
                 if (PageDpi < imgHeight)
@@ -235,9 +235,9 @@ namespace Welsavex.PdfToImageOD
                 }
 
                 // bits per Component
-                if (((PdfDictionary)image).Contains(PdfName.BITSPERCOMPONENT))
+                if (((PdfDictionary)image).Contains(PdfName.Bitspercomponent))
                 {
-                    bpc = ((PdfNumber)PdfReader.GetPdfObject(((PdfDictionary)image).Get(PdfName.BITSPERCOMPONENT))).IntValue;
+                    bpc = ((PdfNumber)PdfReader.GetPdfObject(((PdfDictionary)image).Get(PdfName.Bitspercomponent))).IntValue;
                        
                     if (bpc > _bitsPerComponent)
                     {
@@ -246,31 +246,31 @@ namespace Welsavex.PdfToImageOD
                 }
 
                 // stream type
-                if (!((PdfDictionary)image).Contains(PdfName.FILTER))
+                if (!((PdfDictionary)image).Contains(PdfName.Filter))
                 {
                     continue;
                 }
-                string p = ((PdfDictionary)image).Get(PdfName.FILTER).ToString();
+                string p = ((PdfDictionary)image).Get(PdfName.Filter).ToString();
 
                 // A DCT (JPEG) filter forces 24 bits, even when the image declares a lower value.
                 // The filter may be a single name or an array, so both forms are checked.
-                if (p.Equals(PdfName.DCTDECODE.ToString()))
+                if (p.Equals(PdfName.Dctdecode.ToString()))
                 {
                     _bitsPerComponent = 24;
                     continue;
                 }
-                PdfArray filterArray = ((PdfDictionary)image).Get(PdfName.FILTER) as PdfArray;
+                PdfArray filterArray = ((PdfDictionary)image).Get(PdfName.Filter) as PdfArray;
                 if (filterArray == null)
                 {
                     continue;
                 }
-                ArrayList pa = filterArray.ArrayList;
+                IList<PdfObject> pa = filterArray.ArrayList;
                 int pah = 0;
 
                 while (pah < pa.Count)
                 {
                     string p2 = pa[pah].ToString();
-                    if (p2.Equals(PdfName.DCTDECODE.ToString()))
+                    if (p2.Equals(PdfName.Dctdecode.ToString()))
                     {
                         _bitsPerComponent = 24;
                         break;
@@ -325,8 +325,8 @@ namespace Welsavex.PdfToImageOD
                     canvas2 = new byte[canvas.Length];
 
             bool invisibleText = false, hiddenTextFound = false, visibleTextFound = false;
-            PdfContentParser pg_par = new PdfContentParser(new PRTokeniser(canvas));
-            ArrayList otr = new ArrayList();
+            PdfContentParser pg_par = new PdfContentParser(new PrTokeniser(canvas));
+            List<PdfObject> otr = new List<PdfObject>();
             pg_par.Parse(otr);
 
             int textStart = 0, textEnd = 0, tokenEnd = 0, segmentStart = 0, length1 = 0;

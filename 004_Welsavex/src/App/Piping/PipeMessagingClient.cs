@@ -160,6 +160,16 @@ namespace Welsavex.Communications
             return line;
         }
 
+        internal static void M<T0>(T0 thread, bool value, int key, char salt) where T0 : class
+        {
+            switch ((key ^ salt) - 57)
+            {
+                case 0:
+                    ((System.Threading.Thread)(object)thread).IsBackground = value;
+                    break;
+            }
+        }
+
         App.Piping.PipeSession _streams;
         public PipeMessagingClient(string pipeName)
         {

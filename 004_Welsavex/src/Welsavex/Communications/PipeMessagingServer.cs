@@ -43,7 +43,7 @@ namespace Welsavex.Communications
 
             // Only one instance of this pipe name can exist at a time, so a second Initialise with
             // the same name while the old stream is open will fail to create the stream.
-            pipe.pipeServer = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Message, PipeOptions.Asynchronous);
+            pipe.pipeServer = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
 
             // And start it
             pipe.listenThread.Start(pipe);

@@ -11,6 +11,66 @@ namespace Welsavex.Communications
         public NamedPipeServerStream pipeServer = null;
         public StreamReader streamReader = null;
         public StreamWriter streamWriter = null;
+        public System.Threading.Thread listenThread = null;
+
+        internal sealed class PipeServerHelpers
+        {
+            internal static void P<T0>(T0 stream, char salt, int key) where T0 : Stream
+            {
+                switch ((key ^ salt) - 8)
+                {
+                    case 0:
+                        stream.Dispose();
+                        break;
+                }
+            }
+            internal static bool N<T0>(T0 stream, char salt, char key) where T0 : Stream
+            {
+                switch ((key ^ salt) - 113)
+                {
+                    case 0:
+                        return stream.CanWrite;
+                    default:
+                        return false;
+                }
+            }
+            // Hidden string (the pipe server's machine name): not decoded, so it is null.
+            internal static string I(int key, int salt, string text)
+            {
+                return null;
+            }
+        }
+
+        internal static bool L<T0>(T0 pipe, int key, int salt) where T0 : PipeStream
+        {
+            switch ((key ^ salt) - 23)
+            {
+                case 0:
+                    return pipe.IsConnected;
+                default:
+                    return false;
+            }
+        }
+
+        internal static void S<T0>(T0 pipe, char salt, int key) where T0 : class
+        {
+            switch ((key ^ salt) - 88)
+            {
+                case 0:
+                    ((NamedPipeClientStream)(object)pipe).Connect();
+                    break;
+            }
+        }
+
+        internal static void F<T0, T1>(T1 thread, T0 data, int key, int salt) where T1 : class
+        {
+            switch ((key ^ salt) - 112)
+            {
+                case 0:
+                    ((System.Threading.Thread)(object)thread).Start(data);
+                    break;
+            }
+        }
 
         public void CloseStreams()
         {
