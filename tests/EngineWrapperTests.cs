@@ -13,11 +13,11 @@ namespace Welsavex.Tests
     private static string MakePage(string dir, bool upsideDown)
     {
       string path = Path.Combine(dir, "1_1.bmp");
-      using (var bitmap = new Bitmap(2000, 900))
+      using (var bitmap = new Bitmap(2400, 1000))
       {
         bitmap.SetResolution(300, 300);
         using (var g = Graphics.FromImage(bitmap))
-        using (var font = new Font("DejaVu Serif", 14))
+        using (var font = new Font("DejaVu Serif", 40, GraphicsUnit.Pixel))
         {
           g.Clear(Color.White);
           g.DrawString("The quick brown foxes jumped over the lazy sleeping dogs.\n" +
@@ -67,6 +67,13 @@ namespace Welsavex.Tests
       Assert.Equal(180, engine.BestRotation);
       Assert.Contains("quick brown foxes", File.ReadAllText(Path.Combine(dir, "1_1.txt")));
       Directory.Delete(dir, true);
+    }
+
+    [Fact]
+    public void HocrParserStopsAtHiddenMarkers()
+    {
+      // PumaHelper.DecodeString hides the parser's markers and entity table: it returns null.
+      Assert.Throws<ArgumentNullException>(() => new CuneiformVer1HocrParser());
     }
   }
 }

@@ -11,9 +11,14 @@ using Xunit;
 
 namespace Welsavex.Tests
 {
-  public class PdfWriterTests
+  public class PdfWriterTests : IDisposable
   {
     private readonly string _dir = Path.Combine(Path.GetTempPath(), "pdfwriter_" + Guid.NewGuid().ToString("N"));
+
+    public void Dispose()
+    {
+      Directory.Delete(_dir, true);
+    }
 
     // Draws the words on a white page, stores it at the dpi given (ImageMagick writes the
     // resolution, which Mono's encoders leave out) and returns the words' boxes in pixels.

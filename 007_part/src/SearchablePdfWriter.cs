@@ -34,7 +34,7 @@ namespace Welsavex.OCR.PdfHandler
             _state = new DocumentState();
             _state.Language = (LanguageEnum)languageCode;
             // This writer holds no key reader, so no licence passes here: every document is a
-            // trial and its pages carry the watermark image.
+            // trial and its pages carry the watermark image (or a "Trial" text stamp without one).
             _state.IsEnabled = false;
             _outputPath = outputFilePath;
             _aquaImage = aquaImage;
@@ -113,25 +113,20 @@ namespace Welsavex.OCR.PdfHandler
         public void AddStampToPageAsImage(string stamp, PagePositionEnum position, int fontSize)
         {
             // The stamp text is drawn into a bitmap at 72 dpi, so one pixel is one point.
-            byte[] data;
             using (System.Drawing.Font font = new System.Drawing.Font(_state.TextFont.FontFamily, fontSize, System.Drawing.GraphicsUnit.Pixel))
-            using (System.Drawing.Bitmap measure = new System.Drawing.Bitmap(1, 1))
-            using (System.Drawing.Graphics measuring = System.Drawing.Graphics.FromImage(measure))
+            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(1, 1))
+            using (System.Drawing.Graphics measuring = System.Drawing.Graphics.FromImage(bitmap))
+            using (System.Drawing.Bitmap stampBitmap = new System.Drawing.Bitmap(bitmap, System.Drawing.Size.Ceiling(measuring.MeasureString(stamp, font))))
+            using (System.Drawing.Graphics canvas = System.Drawing.Graphics.FromImage(stampBitmap))
+            using (MemoryStream stream = new MemoryStream())
             {
-                System.Drawing.Size size = System.Drawing.Size.Ceiling(measuring.MeasureString(stamp, font));
-                using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(size.Width, size.Height))
-                using (System.Drawing.Graphics canvas = System.Drawing.Graphics.FromImage(bitmap))
-                using (MemoryStream stream = new MemoryStream())
-                {
-                    canvas.Clear(System.Drawing.Color.White);
-                    canvas.DrawString(stamp, font, System.Drawing.Brushes.Black, 0, 0);
-                    bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
-                    data = new byte[stream.Length];
-                    Array.Copy(DocumentHelper.DocumentOps.GetStreamBytes(stream, (char)0, 0), data, data.Length);
-                    size = new System.Drawing.Size(DocumentHelper.DocumentOps.GetPixelDimension(bitmap, (char)112, 3), DocumentHelper.DocumentOps.GetPixelDimension(bitmap, (char)112, 4));
-                }
-                Image image = DocumentHelper.LoadImageFromBytes(data, 0, (char)0);
-                PlaceStamp(image, position, size.Width, size.Height);
+                canvas.Clear(System.Drawing.Color.White);
+                canvas.DrawString(stamp, font, System.Drawing.Brushes.Black, 0, 0);
+                stampBitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                // The stream's buffer runs past its length: only the written bytes are the PNG.
+                byte[] data = new byte[stream.Length];
+                Array.Copy(DocumentHelper.DocumentOps.GetStreamBytes(stream, (char)0, 0), data, data.Length);
+                PlaceStamp(DocumentHelper.LoadImageFromBytes(data, 0, (char)0), position, DocumentHelper.DocumentOps.GetPixelDimension(stampBitmap, (char)112, 3), DocumentHelper.DocumentOps.GetPixelDimension(stampBitmap, (char)112, 4));
             }
         }
 

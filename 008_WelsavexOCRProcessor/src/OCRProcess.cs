@@ -489,7 +489,7 @@ namespace Welsavex.OCR.Processor
             if (File.Exists(input))
             {
                 string shortPath = GetShortPath(input);
-                string output = shortPath.Substring(0, shortPath.LastIndexOf('\\')) + Path.DirectorySeparatorChar + outputName;
+                string output = shortPath.Substring(0, shortPath.LastIndexOf(Path.DirectorySeparatorChar)) + Path.DirectorySeparatorChar + outputName;
                 string encoder = GetShortPath(_resourceFolder + "jbig2enc.exe");
                 string args = String.Format(@"{0} ""{1}""", _jbig2EncFlags, shortPath);
                 if ((_debug & (int)ProcessorDebug.PreProcessing) > 0)

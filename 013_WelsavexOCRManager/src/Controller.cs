@@ -65,9 +65,6 @@ namespace Welsavex.OCR.Manager
         private bool _pdfSource;
         private int _setupTimeout;
         private int _ocrTimeout;
-        private bool _autorotate, _deskew, _noPictures, _tables;
-        private int _despeckle, _boxSize;
-        private int? _binarize;
 
         internal Controller()
         {
@@ -88,6 +85,7 @@ namespace Welsavex.OCR.Manager
         internal bool EnableTextOutput { get; set; }
         internal bool EnableRtfOutput { get; set; }
         internal int DebugOutput { get; set; }
+        internal Welsavex.OCR.Api.PreProcessor PreProcessor { get; set; } = new Welsavex.OCR.Api.PreProcessor();
         internal bool EnableConsoleOutput { get { return DebugOutput > 0; } }
         internal string PdfOutputFile { get { return Path.Combine(_tempFolder, "output.pdf"); } }
         internal string TextOutputFile { get { return Path.Combine(_tempFolder, "output.txt"); } }
@@ -100,7 +98,7 @@ namespace Welsavex.OCR.Manager
 
         internal string GetResourceFolder()
         {
-            string folder = String.IsNullOrEmpty(ResourceFolder) ? Path.GetDirectoryName(typeof(Controller).Assembly.Location) : ResourceFolder;
+            string folder = String.IsNullOrEmpty(ResourceFolder) ? Path.GetDirectoryName(new Uri(typeof(Controller).Assembly.CodeBase).LocalPath) : ResourceFolder;
             return folder.EndsWith("\\") || folder.EndsWith("/") ? folder : folder + Path.DirectorySeparatorChar;
         }
 
@@ -173,19 +171,13 @@ namespace Welsavex.OCR.Manager
 
         #region Recognition
 
-        internal bool Recognize(bool autorotate, bool deskew, int despeckle, bool noPictures, bool tables, int? binarize, int boxSize)
+        internal bool Recognize(Welsavex.OCR.Api.PreProcessor preProcessor)
         {
             if (_sourceFile == null || NumberPages == 0)
             {
                 return false;
             }
-            _autorotate = autorotate;
-            _deskew = deskew;
-            _despeckle = despeckle;
-            _noPictures = noPictures;
-            _tables = tables;
-            _binarize = binarize;
-            _boxSize = boxSize;
+            PreProcessor = preProcessor;
             _setupTimeout = Settings.OcrProcessSetupTimeout;
             _ocrTimeout = Settings.OcrTimeout;
             _messaging.DebugOutput = DebugOutput;
@@ -193,30 +185,7 @@ namespace Welsavex.OCR.Manager
             int startPage = StartPage > 0 ? StartPage : 1;
             int endPage = (EndPage > 0 && EndPage <= NumberPages) ? EndPage : NumberPages;
 
-            lock (FileOcrStatus)
-            {
-                _pageTracker = new PageTracker(startPage, endPage);
-                FileOcrStatus.Clear();
-                _pending.Clear();
-                _bestResults.Clear();
-                _optionSets.Clear();
-                _currentJob = null;
-                _fatalError = false;
-                for (int setId = 0; setId < Settings.NumberPreProcessorSets; setId++)
-                {
-                    _optionSets.Add(new PreProcessingOptionSet() { SetID = setId });
-                }
-                for (int page = startPage; page <= endPage; page++)
-                {
-                    foreach (PreProcessingOptionSet set in _optionSets)
-                    {
-                        PageOcrStatus status = new PageOcrStatus(Path.Combine(_tempFolder, set.SetID + "_" + page + ".bmp"));
-                        status.SetID = set.SetID;
-                        FileOcrStatus.Add(status);
-                        _pending.Enqueue(status);
-                    }
-                }
-            }
+            PreparePages(startPage, endPage);
 
             ChildProcessLaunchAttempts = 0;
             OcrProcessState = OcrProcessStatusEnum.Restart;
@@ -259,6 +228,37 @@ namespace Welsavex.OCR.Manager
                 }
                 CloseOutputs();
                 return _bestResults.Count > 0 && !new List<PageOcrStatus>(_bestResults.Values).Exists(s => s.Status == PageStatusEnum.OcrFailed || s.Status == PageStatusEnum.OcrImageExtractionFailed);
+            }
+        }
+
+        /// <summary>
+        /// One page file {setId}_{page}.bmp in the temp folder for each page and pre-processing set.
+        /// </summary>
+        internal void PreparePages(int startPage, int endPage)
+        {
+            lock (FileOcrStatus)
+            {
+                _pageTracker = new PageTracker(startPage, endPage);
+                FileOcrStatus.Clear();
+                _pending.Clear();
+                _bestResults.Clear();
+                _optionSets.Clear();
+                _currentJob = null;
+                _fatalError = false;
+                for (int setId = 0; setId < Settings.NumberPreProcessorSets; setId++)
+                {
+                    _optionSets.Add(new PreProcessingOptionSet() { SetID = setId });
+                }
+                for (int page = startPage; page <= endPage; page++)
+                {
+                    foreach (PreProcessingOptionSet set in _optionSets)
+                    {
+                        PageOcrStatus status = new PageOcrStatus(Path.Combine(_tempFolder, set.SetID + "_" + page + ".bmp"));
+                        status.SetID = set.SetID;
+                        FileOcrStatus.Add(status);
+                        _pending.Enqueue(status);
+                    }
+                }
             }
         }
 
@@ -310,7 +310,7 @@ namespace Welsavex.OCR.Manager
                 _currentJob = job;
                 OcrProcessState = OcrProcessStatusEnum.Processing;
                 OcrProcessCommsTimer.Change(_ocrTimeout, Timeout.Infinite);
-                _messaging.SetMessage(String.Format("/ocr=page*{0}|pp*true|tiff*{1}|autorotate*{2}|ocrsource*{3}", tiffPage, source, _autorotate ? "true" : "false", job.FilePath));
+                _messaging.SetMessage(String.Format("/ocr=page*{0}|pp*true|tiff*{1}|autorotate*{2}|ocrsource*{3}", tiffPage, source, PreProcessor.Autorotate ? "true" : "false", job.FilePath));
                 _messaging.SendMessage();
             }
         }
@@ -348,16 +348,16 @@ namespace Welsavex.OCR.Manager
         {
             StringBuilder args = new StringBuilder();
             args.AppendFormat("/pipeName={0} \"/resources={1}\" \"/tempfolder={2}\" /language={3} /debug={4} /timeout={5} /despeckle={6}",
-                Guid, GetResourceFolder().TrimEnd('\\', '/'), _tempFolder, Language, DebugOutput, _ocrTimeout, _despeckle);
-            if (_deskew)
+                Guid, GetResourceFolder().TrimEnd('\\', '/'), _tempFolder, Language, DebugOutput, _ocrTimeout, PreProcessor.Despeckle);
+            if (PreProcessor.Deskew)
                 args.Append(" /deskew");
-            if (_boxSize > 0)
-                args.Append(" /boxremoval=" + _boxSize);
-            if (_binarize.HasValue)
-                args.Append(" /binarize=" + _binarize);
-            if (_noPictures)
+            if (PreProcessor.BoxSize > 0)
+                args.Append(" /boxremoval=" + PreProcessor.BoxSize);
+            if (PreProcessor.Binarize.HasValue)
+                args.Append(" /binarize=" + PreProcessor.Binarize);
+            if (PreProcessor.NoPictures)
                 args.Append(" /nopictures");
-            if (_tables)
+            if (PreProcessor.Tables)
                 args.Append(" /tables");
             if (_optionSets.Count > 1)
                 args.Append(" /optimiseocr");
@@ -563,7 +563,7 @@ namespace Welsavex.OCR.Manager
             }
         }
 
-        private void CloseOutputs()
+        internal void CloseOutputs()
         {
             if (_pdfWriter != null)
             {

@@ -4,9 +4,11 @@
  *   14 SOURCE.tif PAGE OCR.bmp DESKEW DESPECKLE BOXSIZE OUT FORMAT TRIAL BINARIZE MORPH
  *      SAVEPREDESPECKLE MAXDESKEW REMOVELINES (8 text layer filters) MAXBOXES DEBUG
  *      BLACKPIXELLIMIT MINDESKEWCONFIDENCE GRAYSCALEQUALITY TYPEOUT
- *      pre-processes page PAGE (from 0) with welsavexPreProcess of the welsaveximage stand-in.
+ *      pre-processes page PAGE (from 0) with welsavexPreProcess of the welsaveximage stand-in
+ *      (the text layer filters, MAXBOXES, SAVEPREDESPECKLE and TYPEOUT are taken, not used).
  *   25 IN.jpg TEXT.tif FG.jpg BG.jpg FGFACTOR BGFACTOR QUALITY FILTERWIDTH FILTERHEIGHT ...
- *      splits a page into a text mask (Group 4), a foreground and a background (JPEG, reduced).
+ *      splits a page into a text mask (Group 4: the dark components within the filter width
+ *      and height), a foreground and a background (JPEG, reduced by the factors).
  * Exit code 0 when done, else the error code. */
 #include <stdio.h>
 #include <stdlib.h>
@@ -44,7 +46,7 @@ static int mrc(char **a)
 int main(int argc, char **argv)
 {
     char **a = argv + 2;
-    setLeptDebugOK(0);
+    setMsgSeverity(L_SEVERITY_WARNING);
     if (argc >= 30 && atoi(argv[1]) == 14)
     {
         wxRemoveLines = a[13];

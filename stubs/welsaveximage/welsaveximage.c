@@ -126,7 +126,8 @@ static void stampTrial(PIX *pix)
  * binarized at threshold binarize, cleared of specks up to despeckle pixels and of components
  * boxsize pixels or more both ways, of the lines the wxRemoveLines morph sequence finds, put
  * through the morph sequence, and written to b as the BMP for OCR.
- * Returns 0, 1 (page not read), 2 (morph sequence refused) or 3 (a file not written). */
+ * savepredespeckle is not used. Returns 0, 1 (page not read), 2 (morph sequence refused) or 3
+ * (a file not written). */
 int welsavexPreProcess(const char *t, int p, const char *b, int desk, int despeckle, int boxsize, const char *o, const char *typeout, int isTrial, int binarize, const char *morph, int savepredespeckle, double maxDeskew, int debug)
 {
     float angle = 0, conf = 0;

@@ -42,7 +42,7 @@ namespace Welsavex.OCR.Api
 
         public bool Recognize(PreProcessor preProcessor)
         {
-            return _controller.Recognize(preProcessor.Autorotate, preProcessor.Deskew, preProcessor.Despeckle, preProcessor.NoPictures, preProcessor.Tables, preProcessor.Binarize, preProcessor.BoxSize);
+            return _controller.Recognize(preProcessor);
         }
 
         public Image GetPageImage(int pageNumber) { return _controller.GetPageImage(pageNumber); }

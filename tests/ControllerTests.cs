@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using Welsavex.OCR.Api;
+using Welsavex.OCR.Manager;
+using Xunit;
+using PageStatus = Welsavex.OCR.Definitions.OcrStatusEnum;
+
+namespace Welsavex.Tests
+{
+  public class ControllerTests
+  {
+    // The worker's answers, as Messaging decodes them, set each page's status, scores and event.
+    [Fact]
+    public void WorkerMessagesSetPageStatusScoresAndEvents()
+    {
+      var controller = new Controller();
+      var messaging = new Messaging(controller);
+      var events = new List<string>();
+      controller.PageCompleted += (page, text, image, blank) => events.Add(page + ":" + text + ":" + image + ":" + blank);
+      controller.PreparePages(1, 3);
+      string dir = Path.GetDirectoryName(controller.TextOutputFile);
+
+      controller.OcrProcessState = OcrProcessStatusEnum.Starting;
+      controller.ChildProcessLaunchAttempts = 2;
+      messaging.DecodeMessage("/hocr");
+      Assert.Equal(OcrProcessStatusEnum.Ready, controller.OcrProcessState);
+      Assert.Equal(0, controller.ChildProcessLaunchAttempts);
+
+      messaging.DecodeMessage("/done=" + dir + "/0_1.bmp|rotation=90|sc1=1|sc2=2|sc3=3|sc4=4|sc5=5|goodwords=7|badwords=2");
+      messaging.DecodeMessage("/blank=" + dir + "/0_2.bmp");
+      messaging.DecodeMessage("/failed=" + dir + "/0_3.bmp");
+      Assert.Equal(PageStatus.OcrSecondAttempt, controller.FileOcrStatus[2].Status);
+      messaging.DecodeMessage("/failed=" + dir + "/0_3.bmp");
+
+      Assert.Equal(new[] { 90, 1, 2, 3, 4, 5, 7, 2 }, controller.FileOcrStatus[0].Scores);
+      Assert.Equal(PageStatus.OutputToFinalFile, controller.FileOcrStatus[0].Status);
+      Assert.Equal(PageStatus.BlankPageDetected, controller.FileOcrStatus[1].Status);
+      Assert.Equal(PageStatus.OcrFailed, controller.FileOcrStatus[2].Status);
+      Assert.Equal(new[] { "1:True:False:False", "2:False:False:True", "3:False:False:False" }, events);
+    }
+
+    // Pages reach the text output in page order, whatever order the worker finishes them in.
+    [Fact]
+    public void PagesAreOutputInPageOrder()
+    {
+      var controller = new Controller();
+      var messaging = new Messaging(controller);
+      controller.EnableTextOutput = true;
+      Assert.Equal("txt", controller.GetNextOutputFormat("hocr"));
+      Assert.Equal("", controller.GetNextOutputFormat("txt"));
+      controller.PreparePages(1, 2);
+      string dir = Path.GetDirectoryName(controller.TextOutputFile);
+      Directory.CreateDirectory(dir);
+      File.WriteAllText(Path.Combine(dir, "0_1.txt"), "one\n");
+      File.WriteAllText(Path.Combine(dir, "0_2.txt"), "two\n");
+
+      messaging.DecodeMessage("/done=" + dir + "/0_2.bmp|rotation=0");
+      messaging.DecodeMessage("/done=" + dir + "/0_1.bmp|rotation=0");
+      controller.CloseOutputs();
+
+      Assert.Equal("one\ntwo\n", File.ReadAllText(controller.TextOutputFile));
+      controller.DeleteTemporaryFiles();
+    }
+
+    [Fact]
+    public void PageNumbersAndWorkerArguments()
+    {
+      var controller = new Controller();
+      Assert.Equal(12, controller.GetPageNumberFromFileName("0_12"));
+      Assert.Equal(1, controller.GetPageNumberFromFileName("scan"));
+
+      controller.PreProcessor = new PreProcessor() { Deskew = true, Despeckle = 3, Binarize = 180 };
+      string args = controller.GetOcrWorkerProcessArgs();
+      Assert.StartsWith("/pipeName=" + controller.Guid + " ", args);
+      Assert.Contains(" /despeckle=3 /deskew /binarize=180", args);
+      Assert.DoesNotContain("/boxremoval", args);
+      Assert.DoesNotContain("/tables", args);
+    }
+
+    // A 3-page TIFF and a 2-page PDF list their pages.
+    [Fact]
+    public void SourcesListTheirPages()
+    {
+      string dir = Path.Combine(Path.GetTempPath(), "src_" + Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(dir);
+      WriteTiff(Path.Combine(dir, "three.tif"), 3);
+      var document = new iTextSharp.text.Document();
+      iTextSharp.text.pdf.PdfWriter.GetInstance(document, new FileStream(Path.Combine(dir, "two.pdf"), FileMode.Create));
+      document.Open();
+      document.Add(new iTextSharp.text.Paragraph("one"));
+      document.NewPage();
+      document.Add(new iTextSharp.text.Paragraph("two"));
+      document.Close();
+
+      using (var ocr = new Welsavex.OCR.Api.Ocr())
+      {
+        ocr.ReadTIFFSource(Path.Combine(dir, "three.tif"));
+        Assert.Equal(3, ocr.NumberPages);
+        ocr.ReadPDFSource(Path.Combine(dir, "two.pdf"));
+        Assert.Equal(2, ocr.NumberPages);
+      }
+      Directory.Delete(dir, true);
+    }
+
+    // A worker that never connects is launched a limited number of times, then Recognize fails.
+    [Fact]
+    public void RecognizeFailsWhenTheWorkerNeverConnects()
+    {
+      string dir = Path.Combine(Path.GetTempPath(), "res_" + Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(dir);
+      string properties = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Properties.xml"));
+      File.WriteAllText(Path.Combine(dir, "Properties.xml"), properties.Replace("<OcrProcessSetupTimeout>5000<", "<OcrProcessSetupTimeout>300<"));
+      using (var page = new Bitmap(200, 100))
+      {
+        page.Save(Path.Combine(dir, "page.bmp"), ImageFormat.Bmp);
+      }
+
+      using (var ocr = new Welsavex.OCR.Api.Ocr())
+      {
+        ocr.ResourceFolder = dir;
+        ocr.ReadBMPSource(Path.Combine(dir, "page.bmp"));
+        Stopwatch watch = Stopwatch.StartNew();
+        Assert.False(ocr.Recognize(new PreProcessor()));
+        Assert.InRange(watch.Elapsed.TotalSeconds, 0.9, 10);
+      }
+      Directory.Delete(dir, true);
+    }
+
+    // An uncompressed 8-bit grey TIFF of several pages (libgdiplus cannot add TIFF frames).
+    internal static void WriteTiff(string path, int pages)
+    {
+      using (var writer = new BinaryWriter(File.Create(path)))
+      {
+        writer.Write(new byte[] { 0x49, 0x49, 42, 0, 8, 0, 0, 0 });
+        long link = 4;
+        for (int n = 1; n <= pages; n++)
+        {
+          int width = 100, height = 50;
+          long data = writer.BaseStream.Position;
+          writer.Write(new byte[width * height]);
+          long ifd = writer.BaseStream.Position;
+          int[,] tags = { { 256, 4, width }, { 257, 4, height }, { 258, 3, 8 }, { 259, 3, 1 }, { 262, 3, 1 }, { 273, 4, (int)data }, { 277, 3, 1 }, { 278, 4, height }, { 279, 4, width * height } };
+          writer.Write((short)9);
+          for (int i = 0; i < 9; i++)
+          {
+            writer.Write((short)tags[i, 0]);
+            writer.Write((short)tags[i, 1]);
+            writer.Write(1);
+            writer.Write(tags[i, 2]);
+          }
+          writer.Write(0);
+          writer.BaseStream.Position = link;
+          writer.Write((int)ifd);
+          link = ifd + 2 + 9 * 12;
+          writer.BaseStream.Position = link + 4;
+        }
+      }
+    }
+  }
+}
