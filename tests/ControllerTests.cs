@@ -66,6 +66,32 @@ namespace Welsavex.Tests
       controller.DeleteTemporaryFiles();
     }
 
+    // With two pre-processing sets a page completes once both are in, and the set with more good
+    // words is kept.
+    [Fact]
+    public void TheBestPreProcessingSetIsKept()
+    {
+      string dir = Path.Combine(Path.GetTempPath(), "res_" + Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(dir);
+      string properties = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Properties.xml"));
+      File.WriteAllText(Path.Combine(dir, "Properties.xml"), properties.Replace("</Settings>", "<PreProcessingSet ID=\"1\" /></Settings>"));
+      var controller = new Controller() { ResourceFolder = dir };
+      var messaging = new Messaging(controller);
+      int events = 0;
+      controller.PageCompleted += (page, text, image, blank) => events++;
+      controller.PreparePages(1, 1);
+      Assert.Contains(" /optimiseocr", controller.GetOcrWorkerProcessArgs());
+
+      messaging.DecodeMessage("/done=" + Path.Combine(dir, "0_1.bmp") + "|rotation=0|goodwords=2|badwords=0");
+      Assert.Equal(0, events);
+      messaging.DecodeMessage("/done=" + Path.Combine(dir, "1_1.bmp") + "|rotation=0|goodwords=5|badwords=0");
+
+      Assert.Equal(1, events);
+      Assert.Equal(PageStatus.Discarded, controller.FileOcrStatus[0].Status);
+      Assert.Equal(PageStatus.OutputToFinalFile, controller.FileOcrStatus[1].Status);
+      Directory.Delete(dir, true);
+    }
+
     [Fact]
     public void PageNumbersAndWorkerArguments()
     {
@@ -87,7 +113,11 @@ namespace Welsavex.Tests
     {
       string dir = Path.Combine(Path.GetTempPath(), "src_" + Guid.NewGuid().ToString("N"));
       Directory.CreateDirectory(dir);
-      WriteTiff(Path.Combine(dir, "three.tif"), 3);
+      using (var page = new Bitmap(100, 50))
+      {
+        page.Save(Path.Combine(dir, "page.png"), ImageFormat.Png);
+      }
+      Process.Start("convert", dir + "/page.png " + dir + "/page.png " + dir + "/page.png " + dir + "/three.tif").WaitForExit();
       var document = new iTextSharp.text.Document();
       iTextSharp.text.pdf.PdfWriter.GetInstance(document, new FileStream(Path.Combine(dir, "two.pdf"), FileMode.Create));
       document.Open();
@@ -128,37 +158,6 @@ namespace Welsavex.Tests
         Assert.InRange(watch.Elapsed.TotalSeconds, 0.9, 10);
       }
       Directory.Delete(dir, true);
-    }
-
-    // An uncompressed 8-bit grey TIFF of several pages (libgdiplus cannot add TIFF frames).
-    internal static void WriteTiff(string path, int pages)
-    {
-      using (var writer = new BinaryWriter(File.Create(path)))
-      {
-        writer.Write(new byte[] { 0x49, 0x49, 42, 0, 8, 0, 0, 0 });
-        long link = 4;
-        for (int n = 1; n <= pages; n++)
-        {
-          int width = 100, height = 50;
-          long data = writer.BaseStream.Position;
-          writer.Write(new byte[width * height]);
-          long ifd = writer.BaseStream.Position;
-          int[,] tags = { { 256, 4, width }, { 257, 4, height }, { 258, 3, 8 }, { 259, 3, 1 }, { 262, 3, 1 }, { 273, 4, (int)data }, { 277, 3, 1 }, { 278, 4, height }, { 279, 4, width * height } };
-          writer.Write((short)9);
-          for (int i = 0; i < 9; i++)
-          {
-            writer.Write((short)tags[i, 0]);
-            writer.Write((short)tags[i, 1]);
-            writer.Write(1);
-            writer.Write(tags[i, 2]);
-          }
-          writer.Write(0);
-          writer.BaseStream.Position = link;
-          writer.Write((int)ifd);
-          link = ifd + 2 + 9 * 12;
-          writer.BaseStream.Position = link + 4;
-        }
-      }
     }
   }
 }

@@ -266,9 +266,15 @@ namespace Welsavex.OCR.Manager
         {
             if (ChildProcessLaunchAttempts >= MaxLaunchAttempts)
             {
-                LogMessage("Controller: the OCR worker could not be started.");
+                if (EnableConsoleOutput)
+                    LogMessage("Controller: the OCR worker could not be started.");
                 _fatalError = true;
                 return;
+            }
+            if (OcrProcessThread != null && !OcrProcessThread.IsAlive)
+            {
+                // the last worker has ended, or never started
+                OcrProcess = null;
             }
             ChildProcessLaunchAttempts++;
             OcrProcessState = OcrProcessStatusEnum.Starting;
@@ -402,7 +408,8 @@ namespace Welsavex.OCR.Manager
         {
             if (OcrProcessState == OcrProcessStatusEnum.Starting)
             {
-                LogMessage("Controller: the OCR worker did not start in time.");
+                if (EnableConsoleOutput)
+                    LogMessage("Controller: the OCR worker did not start in time.");
                 OcrProcessState = OcrProcessStatusEnum.Restart;
             }
         }
@@ -411,7 +418,8 @@ namespace Welsavex.OCR.Manager
         {
             if (OcrProcessState == OcrProcessStatusEnum.Processing)
             {
-                LogMessage("Controller: the OCR worker did not answer in time.");
+                if (EnableConsoleOutput)
+                    LogMessage("Controller: the OCR worker did not answer in time.");
                 WorkerLost();
             }
         }
@@ -496,7 +504,7 @@ namespace Welsavex.OCR.Manager
             {
                 return;
             }
-            PageOcrStatus best = ResultPicker.GetBestResult(sets) ?? sets.Find(f => f.Status == PageStatusEnum.OcrPassed) ?? sets[0];
+            PageOcrStatus best = ResultPicker.GetBestResult(sets);
             _bestResults[page] = best;
             _pageTracker.PageComplete(page);
             PageCompleted?.Invoke(page, best.Status == PageStatusEnum.OcrPassed, GetPageImagePath(best) != null, best.Status == PageStatusEnum.BlankPageDetected);
@@ -531,7 +539,8 @@ namespace Welsavex.OCR.Manager
                     }
                     catch (Exception ex)
                     {
-                        LogMessage("Controller: reading the words of page " + status.PageNumber + " failed: " + ex.Message);
+                        if (EnableConsoleOutput)
+                            LogMessage("Controller: reading the words of page " + status.PageNumber + " failed: " + ex.Message);
                     }
                 }
                 if (words == null)
