@@ -3,7 +3,7 @@
 # folder), then runs the tests under Mono. Ends with the line "N passed, N failed".
 set -e
 cd "$(dirname "$0")"
-pkgs="mono-complete libgdiplus xvfb mono-xsp4 libfreeimage3 libleptonica-dev tesseract-ocr tesseract-ocr-eng poppler-utils imagemagick gcc"
+pkgs="mono-complete libgdiplus xvfb libfreeimage3 libleptonica-dev tesseract-ocr tesseract-ocr-eng poppler-utils imagemagick gcc mono-fastcgi-server4 nginx-light"
 missing=$(for p in $pkgs; do dpkg -s "$p" >/dev/null 2>&1 || echo "$p"; done)
 if [ -n "$missing" ]; then
   apt-get update -qq
