@@ -107,6 +107,16 @@ namespace Welsavex.Tests
       Assert.DoesNotContain("/tables", args);
     }
 
+    // A well-formed key whose signature does not match its fields stays a one-worker trial.
+    [Fact]
+    public void KeyWithoutItsSignatureRunsAsTrial()
+    {
+      string value = Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("Customer=ACME;CustomerID=7;Expires=1;Sign=00AA"));
+      Key key = License.CreateKeyFromString(value);
+      Assert.True(key.IsTrial);
+      Assert.Equal(1, key.NumberConcurrentOcrs);
+    }
+
     // A 3-page TIFF and a 2-page PDF list their pages.
     [Fact]
     public void SourcesListTheirPages()
