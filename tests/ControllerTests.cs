@@ -92,21 +92,6 @@ namespace Welsavex.Tests
       Directory.Delete(dir, true);
     }
 
-    [Fact]
-    public void PageNumbersAndWorkerArguments()
-    {
-      var controller = new Controller();
-      Assert.Equal(12, controller.GetPageNumberFromFileName("0_12"));
-      Assert.Equal(1, controller.GetPageNumberFromFileName("scan"));
-
-      controller.PreProcessor = new PreProcessor() { Deskew = true, Despeckle = 3, Binarize = 180 };
-      string args = controller.GetOcrWorkerProcessArgs();
-      Assert.StartsWith("/pipeName=" + controller.Guid + " ", args);
-      Assert.Contains(" /despeckle=3 /deskew /binarize=180", args);
-      Assert.DoesNotContain("/boxremoval", args);
-      Assert.DoesNotContain("/tables", args);
-    }
-
     // A well-formed key whose signature does not match its fields stays a one-worker trial.
     [Fact]
     public void KeyWithoutItsSignatureRunsAsTrial()

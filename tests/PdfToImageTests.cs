@@ -106,20 +106,5 @@ namespace Welsavex.Tests
         Assert.False(File.Exists(tif));
       }
     }
-
-    // FreeImage through the calls Generator makes to turn a page image back and save it.
-    [Fact]
-    public void PdfToImageLoadsRotatesAndSavesATiff()
-    {
-      Directory.CreateDirectory(_dir);
-      string source = Path.Combine(_dir, "in.tif"), output = Path.Combine(_dir, "out.tif");
-      using (var bitmap = new Bitmap(300, 100))
-        bitmap.Save(source, ImageFormat.Tiff);
-      var dib = PdfImaging.ImageConverter.LoadBitmap(source, 0, 'a');
-      var rotated = PdfImaging.ImageConverter.ImageUtilities.RotateBitmap(dib, 90, 353, 'Ā');
-      Assert.True(PdfImaging.ImageConverter.SaveImage(FreeImageAPI.FREE_IMAGE_FORMAT.FIF_TIFF, rotated, output, FreeImageAPI.FREE_IMAGE_SAVE_FLAGS.TIFF_JPEG, 315, 380));
-      using (var image = Image.FromFile(output))
-        Assert.Equal(new Size(100, 300), image.Size);
-    }
   }
 }

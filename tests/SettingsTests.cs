@@ -32,21 +32,15 @@ namespace Welsavex.Tests
     }
 
     [Fact]
-    public void AValueFromTheFileReachesTheParserAndSetZero()
+    public void APreProcessingSetOverridesItsFieldsAndInheritsTheRestFromTheFile()
     {
-      var parser = ParseEdited("<BoxSize>100</BoxSize>", "<BoxSize>55</BoxSize>");
-      Assert.Equal(55, parser.GetSettings(0).BoxSize);
-    }
-
-    [Fact]
-    public void APreProcessingSetOverridesItsFieldsAndInheritsTheRest()
-    {
-      var parser = ParseEdited("</Settings>",
-        "<PreProcessingSet ID=\"1\" /><PreProcessingSet1><BoxSize>20</BoxSize><Morph></Morph></PreProcessingSet1></Settings>");
+      var parser = ParseEdited("<BoxSize>100</BoxSize>",
+        "<BoxSize>55</BoxSize><PreProcessingSet ID=\"1\" /><PreProcessingSet1><BinarizeMethod>20</BinarizeMethod><Morph></Morph></PreProcessingSet1>");
       Assert.Equal(2, parser.NumberPreProcessorSets);
+      Assert.Equal(55, parser.GetSettings(0).BoxSize);
       PreProcessing set1 = parser.GetSettings(1);
-      Assert.Equal(20, set1.BoxSize);
-      Assert.Equal(200, set1.Binarize);
+      Assert.Equal(20, set1.Binarize);
+      Assert.Equal(55, set1.BoxSize);
       Assert.Equal("Welsavex.Shared.Settings.Parser.EmptySetting", set1.Morph);
     }
   }

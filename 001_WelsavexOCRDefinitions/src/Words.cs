@@ -112,10 +112,5 @@ namespace Welsavex.OCR.Definitions
   public class LineData
   {
     public string Line;
-
-    public LineData(string line)
-    {
-      Line = line;
-    }
   }
 }

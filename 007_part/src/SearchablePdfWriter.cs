@@ -22,7 +22,6 @@ namespace Welsavex.OCR.PdfHandler
         private BaseFont _font;
         private DocumentState _state;
         private string _outputPath;
-        private string _aquaImage;
         private bool _useWelsavexImageFontSizing;
         private float _scaleX = 1f;
         private float _scaleY = 1f;
@@ -34,10 +33,9 @@ namespace Welsavex.OCR.PdfHandler
             _state = new DocumentState();
             _state.Language = (LanguageEnum)languageCode;
             // This writer holds no key reader, so no licence passes here: every document is a
-            // trial and its pages carry the watermark image (or a "Trial" text stamp without one).
+            // trial and its pages carry a "Trial" text stamp.
             _state.IsEnabled = false;
             _outputPath = outputFilePath;
-            _aquaImage = aquaImage;
             _useWelsavexImageFontSizing = useWelsavexImageFontSizing;
 
             // The font's code page is the ANSI code page of the recognition language.
@@ -107,7 +105,7 @@ namespace Welsavex.OCR.PdfHandler
             }
 
             if (!_state.IsEnabled)
-                AddTrialWatermark();
+                AddStampToPageAsText("Trial", PagePositionEnum.Center, 48);
         }
 
         public void AddStampToPageAsImage(string stamp, PagePositionEnum position, int fontSize)
@@ -173,18 +171,6 @@ namespace Welsavex.OCR.PdfHandler
             // A page with nothing drawn on it (no image, no words) is still written.
             DocumentHelper.PdfOps.SetPageEmpty(_state.OutputWriter, false, 0, 0);
             _state.PageIndex++;
-        }
-
-        private void AddTrialWatermark()
-        {
-            if (string.IsNullOrEmpty(_aquaImage) || !File.Exists(_aquaImage))
-            {
-                AddStampToPageAsText("Trial", PagePositionEnum.Center, 48);
-                return;
-            }
-            Image image = DocumentHelper.LoadImageFromFile(_aquaImage, (char)0, 0);
-            DocumentHelper.PdfOps.PositionImage(image, _document.PageSize.Width / 2, _document.PageSize.Height / 2, 3, 4);
-            PlaceStamp(image, PagePositionEnum.Center, image.ScaledWidth, image.ScaledHeight);
         }
 
         private void PlaceStamp(Image image, PagePositionEnum position, float width, float height)

@@ -156,11 +156,11 @@ namespace Welsavex.OCR.Processor
             {
                 info.AddValue("_isTrueAdvantage", 0);
             }
-            info.AddValue("_licenseDetails", LicenseDetails, typeof(byte[]));
+            info.AddValue("_licenseDetails", HashValue, typeof(byte[]));
             info.AddValue("_PackageVersion", _PackageVersion.ToString(), typeof(string));
         }
 
-        public string LicenseKey
+        public string CustomerId
         {
             get
             {
@@ -184,7 +184,7 @@ namespace Welsavex.OCR.Processor
             }
         }
 
-        public byte[] LicenseDetails
+        public byte[] HashValue
         {
             get
             {
@@ -196,7 +196,7 @@ namespace Welsavex.OCR.Processor
             }
         }
 
-        public DateTime ExpiryDate 
+        public DateTime Expiry 
         { 
             get
             {
@@ -216,7 +216,7 @@ namespace Welsavex.OCR.Processor
             }
         }
 
-        public string ComputerId
+        public string CustomerName
         {
             get
             {
@@ -252,67 +252,6 @@ namespace Welsavex.OCR.Processor
             }
         }
 
-        public long GeneratedTicks
-        {
-            get
-            {
-                return _generatedTicks;
-            }
-        }
-
-        public long? ExpiryTick
-        {
-            get
-            {
-                return _expiryDate.Value;
-            }
-        }
-
-        public Version PackageVersion
-        {
-            get
-            {
-                return _PackageVersion;
-            }
-        }
-
-        // Values the licence check reads
-        public string CustomerId
-        {
-            get
-            {
-                return _licenseKey;
-            }
-            set
-            {
-                _licenseKey = value;
-            }
-        }
-
-        public string CustomerName
-        {
-            get
-            {
-                return _computerID;
-            }
-        }
-
-        public bool IsTrial { get; set; }
-
-        public int NumberConcurrentOcrs { get; set; }
-
-        public byte[] HashValue
-        {
-            get
-            {
-                return _licenseDetails;
-            }
-            set
-            {
-                _licenseDetails = value;
-            }
-        }
-
         public long CreationDateAsLong
         {
             get
@@ -321,27 +260,11 @@ namespace Welsavex.OCR.Processor
             }
         }
 
-        public bool ExpiryStored
-        {
-            get
-            {
-                return _expiryDate.HasValue;
-            }
-        }
-
-        public long ExpiryDateAsLong
+        public long? ExpiryDateAsLong
         {
             get
             {
                 return _expiryDate.Value;
-            }
-        }
-
-        public DateTime Expiry
-        {
-            get
-            {
-                return ExpiryDate;
             }
         }
 
@@ -350,6 +273,19 @@ namespace Welsavex.OCR.Processor
             get
             {
                 return _PackageVersion;
+            }
+        }
+
+        // Values the licence check reads
+        public bool IsTrial { get; set; }
+
+        public int NumberConcurrentOcrs { get; set; }
+
+        public bool ExpiryStored
+        {
+            get
+            {
+                return _expiryDate.HasValue;
             }
         }
     }

@@ -56,13 +56,11 @@ namespace Welsavex.OCR.Manager
         private IFileWriter _txtWriter;
         private IFileWriter _rtfWriter;
         private PageTracker _pageTracker;
-        private List<PreProcessingOptionSet> _optionSets = new List<PreProcessingOptionSet>();
         private Queue<PageOcrStatus> _pending = new Queue<PageOcrStatus>();
         private Dictionary<int, PageOcrStatus> _bestResults = new Dictionary<int, PageOcrStatus>();
         private PageOcrStatus _currentJob;
         private string _tempFolder;
         private string _sourceFile;
-        private bool _pdfSource;
         private int _setupTimeout;
         private int _ocrTimeout;
 
@@ -122,7 +120,6 @@ namespace Welsavex.OCR.Manager
                 _pdfToImage = null;
             }
             _sourceFile = fileName;
-            _pdfSource = pdf;
             _settings = null;
             if (pdf)
             {
@@ -242,19 +239,14 @@ namespace Welsavex.OCR.Manager
                 FileOcrStatus.Clear();
                 _pending.Clear();
                 _bestResults.Clear();
-                _optionSets.Clear();
                 _currentJob = null;
                 _fatalError = false;
-                for (int setId = 0; setId < Settings.NumberPreProcessorSets; setId++)
-                {
-                    _optionSets.Add(new PreProcessingOptionSet() { SetID = setId });
-                }
                 for (int page = startPage; page <= endPage; page++)
                 {
-                    foreach (PreProcessingOptionSet set in _optionSets)
+                    for (int setId = 0; setId < Settings.NumberPreProcessorSets; setId++)
                     {
-                        PageOcrStatus status = new PageOcrStatus(Path.Combine(_tempFolder, set.SetID + "_" + page + ".bmp"));
-                        status.SetID = set.SetID;
+                        PageOcrStatus status = new PageOcrStatus(Path.Combine(_tempFolder, setId + "_" + page + ".bmp"));
+                        status.SetID = setId;
                         FileOcrStatus.Add(status);
                         _pending.Enqueue(status);
                     }
@@ -302,7 +294,7 @@ namespace Welsavex.OCR.Manager
                 }
                 string source = _sourceFile;
                 int tiffPage = job.PageNumber;
-                if (_pdfSource)
+                if (_pdfToImage != null)
                 {
                     source = Path.Combine(_tempFolder, "pdf_" + job.PageNumber + ".tif");
                     tiffPage = 1;
@@ -365,7 +357,7 @@ namespace Welsavex.OCR.Manager
                 args.Append(" /nopictures");
             if (PreProcessor.Tables)
                 args.Append(" /tables");
-            if (_optionSets.Count > 1)
+            if (Settings.NumberPreProcessorSets > 1)
                 args.Append(" /optimiseocr");
             return args.ToString();
         }

@@ -112,7 +112,7 @@ namespace Welsavex.OCR.Manager
         }
 
         // Properties
-        public string Customer
+        public string CustomerName
         {
             get { return customer; }
             set { customer = value; }
@@ -122,7 +122,7 @@ namespace Welsavex.OCR.Manager
             get { return clientCode; }
             set { clientCode = value; }
         }
-        public byte[] Signature
+        public byte[] HashValue
         {
             get { return key; }
             set { key = value; }
@@ -173,41 +173,24 @@ namespace Welsavex.OCR.Manager
         {
             get { return customerID; }
         }
-        public long ExpiresValue
+        public long ExpiryDateAsLong
         {
             // Throws InvalidOperationException when the key had no Expires field.
             get { return expires.Value; }
         }
-        public Version VersionValue
+        public Version Version
         {
             get { return vers; }
         }
 
         // Values the licence check reads
         public string CustomerId { get; set; }
-        public string CustomerName
-        {
-            get { return customer; }
-        }
         public bool IsTrial { get; set; }
         public int NumberConcurrentOcrs { get; set; }
-        public byte[] HashValue
-        {
-            get { return key; }
-            set { key = value; }
-        }
         public long CreationDateAsLong { get; }
         public bool ExpiryStored
         {
             get { return expires.HasValue; }
-        }
-        public long ExpiryDateAsLong
-        {
-            get { return ExpiresValue; }
-        }
-        public Version Version
-        {
-            get { return vers; }
         }
     }
 }

@@ -4,8 +4,9 @@
  * HTML and hOCR in the Cuneiform form (one ocr_line span a line holding the line's text, then an
  * ocr_cinfo span whose x_bboxes give one box per character, spaces excepted; a character's box is
  * its share of tesseract's word box). PUMA_WordExists looks the word up in the word list of
- * tesseract's model for the language. The Pictures, Tables and DotMatrix options are kept but
- * change nothing: tesseract has no such switches. */
+ * tesseract's model for the language. The Pictures, Tables and DotMatrix options are taken but
+ * change nothing: tesseract has no such switches. Text is written as UTF-8, the code EngineWrapper
+ * asks for. */
 #include <ctype.h>
 #include <glob.h>
 #include <stdint.h>
@@ -15,10 +16,9 @@
 #include <sys/wait.h>
 #include <unistd.h>
 
-/* PumaExportEntriesEnum values of the options, OutputFormatEnum and CodeEnum values. */
+/* PumaExportEntriesEnum values of the options and OutputFormatEnum values. */
 enum { OPT_LANGUAGE = 9, OPT_ONECOLUMN = 11, OPT_DOTMATRIX = 13, OPT_PICTURES = 22, OPT_TABLES = 23 };
 enum { FMT_TEXT = 0x2, FMT_RTF = 0x8, FMT_TABLETEXT = 0x100, FMT_HTML = 0x2000, FMT_HOCR = 0x4000 };
-enum { CODE_UTF8 = 16 };
 enum { ERR_NONE = 0, ERR_NO_PAGE = 1, ERR_TESSERACT = 2, ERR_OPTION = 3, ERR_FORMAT = 4, ERR_FILE = 5 };
 
 /* Tesseract languages by the engine's language number (LanguageEnum). */
@@ -30,7 +30,7 @@ static const char *languages[] = { "eng", "deu", "fra", "rus", "swe", "spa", "it
 typedef struct { char *text; int box[4]; int paragraph; } line_t;
 typedef struct { char *text; int box[4]; int line; } word_t;
 
-static int language, one_column, dot_matrix, pictures, tables;
+static int language, one_column;
 static unsigned int last_error;
 static char page_file[64], hocr_file[80], image_name[1024];
 static int page_width, page_height, page_open;
@@ -89,9 +89,7 @@ int PUMA_SetImportData(unsigned int type, void *data)
     switch (type) {
     case OPT_LANGUAGE: language = value; break;
     case OPT_ONECOLUMN: one_column = value; break;
-    case OPT_DOTMATRIX: dot_matrix = value; break;
-    case OPT_PICTURES: pictures = value; break;
-    case OPT_TABLES: tables = value; break;
+    case OPT_DOTMATRIX: case OPT_PICTURES: case OPT_TABLES: break;
     default: last_error = ERR_OPTION; return 0;
     }
     return 1;
@@ -248,22 +246,6 @@ static void put_escaped(FILE *f, const char *s)
     }
 }
 
-/* UTF-8 as it is, or, for the single-byte code pages, each character below 256 as one byte. */
-static void put_text(FILE *f, const char *s, int code)
-{
-    const unsigned char *u = (const unsigned char *)s;
-    if (code == CODE_UTF8) { fputs(s, f); return; }
-    while (*u) {
-        unsigned int c = *u++;
-        if (c >= 0xC0) {
-            int more = c >= 0xF0 ? 3 : c >= 0xE0 ? 2 : 1;
-            c &= 0x3F >> more;
-            while (more-- && (*u & 0xC0) == 0x80) c = (c << 6) | (*u++ & 0x3F);
-        }
-        fputc(c < 256 ? (int)c : '?', f);
-    }
-}
-
 static void put_rtf(FILE *f, const char *s)
 {
     const unsigned char *u = (const unsigned char *)s;
@@ -281,7 +263,7 @@ static void put_rtf(FILE *f, const char *s)
 }
 
 /* Writes each line's words, one space between words: text, RTF paragraphs or HTML lines. */
-static void put_lines(FILE *f, int format, int code)
+static void put_lines(FILE *f, int format)
 {
     int l, w = 0;
     for (l = 0; l < line_count; l++) {
@@ -292,7 +274,7 @@ static void put_lines(FILE *f, int format, int code)
             if (!first) fputc(' ', f);
             if (format == FMT_RTF) put_rtf(f, words[w].text);
             else if (format == FMT_HTML) put_escaped(f, words[w].text);
-            else put_text(f, words[w].text, code);
+            else fputs(words[w].text, f);
             first = 0;
         }
         fputs(format == FMT_RTF ? "\\par\n" : format == FMT_HTML ? "<br />\n" : "\n", f);
@@ -345,14 +327,14 @@ int PUMA_XSave(const char *path, int format, int code)
     if (format == FMT_HOCR) put_hocr(f);
     else if (format == FMT_RTF) {
         fputs("{\\rtf1\\ansi\\deff0{\\fonttbl{\\f0 Times New Roman;}}\\f0\\fs24\n", f);
-        put_lines(f, format, code);
+        put_lines(f, format);
         fputs("}\n", f);
     } else if (format == FMT_HTML) {
         fputs("<html>\n<head>\n<meta http-equiv=\"Content-Type\" content=\"text/html;charset=utf-8\" />\n"
               "</head>\n<body>\n<p>", f);
-        put_lines(f, format, code);
+        put_lines(f, format);
         fputs("</p>\n</body>\n</html>\n", f);
-    } else put_lines(f, format, code);
+    } else put_lines(f, format);
     fclose(f);
     return 1;
 }

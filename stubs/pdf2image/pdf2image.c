@@ -1,10 +1,11 @@
 /* Stand-in for the commercial pdf2image library whose oak* calls Welsavex.PdfToImageOD makes
  * (oakBegin, oakSetup, oakGetPageTotal, oakExport, oakEnd); built into libpdf2image.so and mapped
  * by the dllmap entry in Welsavex.PdfToImageOD.dll.config. Pages are rendered by Debian's
- * pdftoppm and counted by pdfinfo (poppler-utils), with the output folder, prefix, image type,
- * bit count, dpi and compression oakSetup received; a null string value is no value. A page is
- * written as <folder>/<prefix><page as 6 digits>.<tiff|jpg|png>. pdftoppm has no CCITT coder, so
- * the CCITT and RLE compressions are written uncompressed. */
+ * pdftoppm and counted by pdfinfo (poppler-utils), with the output folder, prefix, bit count, dpi
+ * and compression oakSetup received; a null string value is no value. A page is written as the
+ * TIFF <folder>/<prefix><page as 6 digits>.tiff, the only image type asked for; no text is written
+ * beside it. pdftoppm has no CCITT coder, so the CCITT and RLE compressions are written
+ * uncompressed. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -25,7 +26,7 @@ typedef struct
 {
     int used;
     char *file, *ownerPw, *userPw, *outDir, *prefix;
-    int imageType, bitCount, xDpi, yDpi, compression, outText;
+    int imageType, bitCount, xDpi, yDpi, compression;
 } Doc;
 
 static Doc docs[MAX_HANDLES];
@@ -135,7 +136,7 @@ int oakSetup(int nHandle, int nIndex, const char *lpValue, int nValue, int nOthe
     case 7: d->xDpi = nValue; break;
     case 8: d->yDpi = nValue; break;
     case 10: d->compression = nValue; break;
-    case 16: d->outText = nValue; break;
+    case 16: break;
     default: return ERR_UNKNOWN;
     }
     if (text && lpValue)
@@ -164,7 +165,6 @@ int oakExport(int nHandle, int nPageNo)
     static const char *compressions[] = { "none", "lzw", "jpeg", "packbits", "none", "none", "none" };
     Doc *d = doc(nHandle);
     char page[16], xDpi[16], yDpi[16], root[4096], from[4200], to[4200], *argv[24] = { "pdftoppm" };
-    const char *ext;
     int i = 1, total;
     if (d == NULL)
         return ERR_INVALID_HANDLE;
@@ -177,18 +177,11 @@ int oakExport(int nHandle, int nPageNo)
     snprintf(xDpi, sizeof xDpi, "%d", d->xDpi);
     snprintf(yDpi, sizeof yDpi, "%d", d->yDpi);
     snprintf(root, sizeof root, "%s/%s%06d", d->outDir, d->prefix, nPageNo);
-    switch (d->imageType)
-    {
-    case 4: argv[i++] = "-jpeg"; ext = "jpg"; break;
-    case 5: argv[i++] = "-png"; ext = "png"; break;
-    case 7:
-        argv[i++] = "-tiff";
-        argv[i++] = "-tiffcompression";
-        argv[i++] = (char *)compressions[d->compression >= 0 && d->compression <= 6 ? d->compression : 0];
-        ext = "tif";
-        break;
-    default: return ERR_CONVERT_FAILURE;
-    }
+    if (d->imageType != 7)
+        return ERR_CONVERT_FAILURE;
+    argv[i++] = "-tiff";
+    argv[i++] = "-tiffcompression";
+    argv[i++] = (char *)compressions[d->compression >= 0 && d->compression <= 6 ? d->compression : 0];
     if (d->bitCount == 1)
         argv[i++] = "-mono";
     else if (d->bitCount <= 8)
@@ -204,21 +197,10 @@ int oakExport(int nHandle, int nPageNo)
     argv[i] = NULL;
     if (run(argv, NULL, 0) != 0)
         return ERR_CONVERT_FAILURE;
-    snprintf(from, sizeof from, "%s.%s", root, ext);
-    snprintf(to, sizeof to, "%s.%s", root, d->imageType == 7 ? "tiff" : ext);
+    snprintf(from, sizeof from, "%s.tif", root);
+    snprintf(to, sizeof to, "%s.tiff", root);
     if (rename(from, to) != 0)
         return ERR_CONVERT_FAILURE;
-    if (d->outText)
-    {
-        char text[4200], *textArgv[16] = { "pdftotext", "-f", page, "-l", page };
-        int j = passwords(d, textArgv, 5);
-        snprintf(text, sizeof text, "%s.txt", root);
-        textArgv[j++] = d->file;
-        textArgv[j++] = text;
-        textArgv[j] = NULL;
-        if (run(textArgv, NULL, 0) != 0)
-            return ERR_CONVERT_FAILURE;
-    }
     return RTN_OK;
 }
 

@@ -54,18 +54,6 @@ static int convert(const char *in, int page, const char *out, int rotation, int 
 
 int isLicensed(void) { return 0; }
 
-int TIFFPages(const char *s)
-{
-    int n = -1;
-    FILE *fp = fopen(s, "rb");
-    if (!fp)
-        return -1;
-    if (tiffGetCount(fp, &n))
-        n = -1;
-    fclose(fp);
-    return n;
-}
-
 int TIFFPageBPP(const char *f, int page)
 {
     PIX *pix = pixReadTiff(f, page);

@@ -1,6 +1,6 @@
-/* Stand-in for the Windows calls of kernel32.dll (SetErrorMode, GetVersionEx, GetShortPathName,
- * GetLastError), Wer.dll (WerAddExcludedApplication) and faultrep.dll (AddERExcludedApplication)
- * that the worker Welsavex.OCR.Processor makes; part of libwinapi.so, mapped by dllmap entries.
+/* Stand-in for the Windows calls of kernel32.dll (SetErrorMode, GetVersionEx, GetShortPathName),
+ * Wer.dll (WerAddExcludedApplication) and faultrep.dll (AddERExcludedApplication) that the worker
+ * Welsavex.OCR.Processor makes; part of libwinapi.so, mapped by dllmap entries.
  * Plain: Linux has no error-mode dialogs, short (8.3) names or error reporting to exclude from. */
 #include <stdio.h>
 #include <string.h>
@@ -8,7 +8,6 @@
 #include <sys/utsname.h>
 
 static unsigned int errorMode;
-static int lastError;
 
 typedef struct
 {
@@ -38,24 +37,16 @@ short GetVersionEx(OSVERSIONINFO *o)
 }
 
 /* Linux has no short names: an existing path is its own short path. Answers the length copied,
- * the buffer size needed when it is too small, or 0 (error 2, file not found). */
+ * the buffer size needed when it is too small, or 0 when the file is not found. */
 int GetShortPathName(const char *path, char *shortPath, int shortPathLength)
 {
     int n = (int)strlen(path);
     if (access(path, F_OK) != 0)
-    {
-        lastError = 2;
         return 0;
-    }
     if (n + 1 > shortPathLength)
         return n + 1;
     memcpy(shortPath, path, n + 1);
     return n;
-}
-
-int GetLastError(void)
-{
-    return lastError;
 }
 
 /* No error reporting to exclude the program from: S_OK. */

@@ -7,7 +7,6 @@ namespace Welsavex.OCR.Definitions
   /// </summary>
   public interface IWords : IEnumerable<WordData>
   {
-    int Count { get; }
     void Add(WordData word);
   }
 

@@ -7,8 +7,6 @@ using Welsavex.OCR.Definitions.Interfaces;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 
-[assembly: InternalsVisibleTo("Welsavex.Tests")]
-
 namespace Welsavex.PdfToImage
 {
 	public partial class Generator : IDisposable, IPdfToImage
