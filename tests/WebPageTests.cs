@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -70,19 +71,22 @@ namespace Welsavex.Tests
       foreach (string field in new[] { "DropDownListDestinationType=1", "DropDownListDespeckle=0", "DropDownListLanguage=0", "ButtonConvert=Convert" })
         body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + field.Split('=')[0] + "\"\r\n\r\n" + field.Split('=')[1] + "\r\n");
       body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"FileUploadSource\"; filename=\"webpage_test.bmp\"\r\nContent-Type: image/bmp\r\n\r\n");
-      var upload = new MemoryStream();
+      string png = Path.Combine(Path.GetTempPath(), "webpage_test.png"), bmp = Path.ChangeExtension(png, ".bmp");
       using (var bitmap = new Bitmap(400, 100))
       using (var graphics = Graphics.FromImage(bitmap))
       {
         graphics.Clear(Color.White);
         graphics.DrawString("Invoice", new Font(FontFamily.GenericSansSerif, 40), Brushes.Black, 10, 10);
-        bitmap.Save(upload, ImageFormat.Bmp);
+        bitmap.Save(png, ImageFormat.Png);
       }
+      // A scanner's black-and-white page: a 1-bit BMP.
+      Process.Start("convert", png + " -monochrome BMP3:" + bmp).WaitForExit();
+      byte[] upload = File.ReadAllBytes(bmp);
       byte[] head = Encoding.ASCII.GetBytes(body.ToString());
       byte[] tail = Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
       var request = new MemoryStream();
       request.Write(head, 0, head.Length);
-      upload.WriteTo(request);
+      request.Write(upload, 0, upload.Length);
       request.Write(tail, 0, tail.Length);
 
       try

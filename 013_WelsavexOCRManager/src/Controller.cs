@@ -137,7 +137,7 @@ namespace Welsavex.OCR.Manager
                     else
                     {
                         _sourceFile = Path.Combine(_tempFolder, "source.tif");
-                        image.Save(_sourceFile, ImageFormat.Tiff);
+                        using (Bitmap page = new Bitmap(image)) page.Save(_sourceFile, ImageFormat.Tiff);
                         NumberPages = 1;
                     }
                 }
