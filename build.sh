@@ -13,7 +13,7 @@ mkdir -p bin
 shopt -s nullglob
 for s in stubs/*/build.sh; do bash "$s" "$PWD/bin"; done
 dotnet build Welsavex.sln -nologo -v q
-export MONO_IOMAP=all
+export MONO_IOMAP=all MONO_MANAGED_WATCHER=disabled
 set +e
 mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net481/xunit.console.exe bin/Welsavex.Tests.dll -noshadow -parallel none | tee bin/test.log
 rc=${PIPESTATUS[0]}

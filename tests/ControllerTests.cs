@@ -138,7 +138,7 @@ namespace Welsavex.Tests
       string dir = Path.Combine(Path.GetTempPath(), "res_" + Guid.NewGuid().ToString("N"));
       Directory.CreateDirectory(dir);
       string properties = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Properties.xml"));
-      File.WriteAllText(Path.Combine(dir, "Properties.xml"), properties.Replace("<OcrProcessSetupTimeout>5000<", "<OcrProcessSetupTimeout>300<"));
+      File.WriteAllText(Path.Combine(dir, "Properties.xml"), properties.Replace("<OcrProcessSetupTimeout>5000<", "<OcrProcessSetupTimeout>1000<"));
       using (var page = new Bitmap(200, 100))
       {
         page.Save(Path.Combine(dir, "page.bmp"), ImageFormat.Bmp);
