@@ -111,6 +111,11 @@ namespace Welsavex.Pdf
         /// </summary>
         private Dictionary<int, bool> ContainsHiddenTextField = new Dictionary<int, bool>();
 
+        /// <summary>
+        /// Flags the pages that contain images.
+        /// </summary>
+        private Dictionary<int, bool> ContainsImagesField = new Dictionary<int, bool>();
+
         private bool removeExistingTextTag = false;
 
         private float[] DefaultCTM = new float[6] { 1, 0, 0, 1, 0, 0 };
@@ -345,8 +350,8 @@ namespace Welsavex.Pdf
                 maxBitsPerComponent = 1;
 
                 CurrentPageNumber = pageNumber;
-                ContainsVisibleTextField.Add(pageNumber, false);
-                ContainsHiddenTextField.Add(pageNumber, false);
+                ContainsVisibleTextField[pageNumber] = false;
+                ContainsHiddenTextField[pageNumber] = false;
 
                 images = new List<ImageData>();
 				ctmModifications = new List<CTMModifications>();
@@ -366,6 +371,7 @@ namespace Welsavex.Pdf
                 pageSize.Height = (int)pageSizeField.Height;
 
 				GetImageObjects(page, images, PdfReader);
+				ContainsImagesField[pageNumber] = images.Count > 0;
 				
                 if (images.Count > 0)
                 {
@@ -940,7 +946,6 @@ namespace Welsavex.Pdf
             ImageData imageData, PointF[] points)
         {
             bool retVal = true;
-            IntPtr hbitmap = IntPtr.Zero;
             bool isStencilMask = true;
             Bitmap paintImage = null;
             ImageData getMaskData;
@@ -979,8 +984,7 @@ namespace Welsavex.Pdf
                             {
                                 paintImage = SoftMaskImage(XformBackImage, XformMaskImage, getMaskData);
                             }
-                            hbitmap = paintImage.GetHbitmap();
-                            using (Image alphaImage = Image.FromHbitmap(hbitmap))
+                            using (Image alphaImage = (Image)paintImage.Clone())
                             {
                                 if (isStencilMask)
                                 {
@@ -1016,7 +1020,6 @@ namespace Welsavex.Pdf
                     {
                         paintImage.Dispose();
                     }
-                    DeleteObject(hbitmap);
                 }
             }
             return retVal;
@@ -1027,7 +1030,7 @@ namespace Welsavex.Pdf
         /// Simple saving of a single page image without Graphics injection
         /// </summary>
         /// <param name="path">The output file.</param>
-        /// <param name="retVal">The value returned if saving fails.</param>
+        /// <param name="retVal">The value returned if saving throws.</param>
         /// <returns>True if saved.</returns>
         private bool SimpleAND(string path, bool retVal)
         {
@@ -1055,8 +1058,7 @@ namespace Welsavex.Pdf
                     }
                     images[0].fibitmap = rotated;
                 }
-                FreeImageAPI.FreeImage.Save(FREE_IMAGE_FORMAT.FIF_TIFF, images[0].fibitmap, path, flags);
-                retVal = true;
+                retVal = FreeImageAPI.FreeImage.Save(FREE_IMAGE_FORMAT.FIF_TIFF, images[0].fibitmap, path, flags);
             }
             catch (Exception e)
             {
@@ -1233,13 +1235,13 @@ namespace Welsavex.Pdf
                 BitmapData destBmp = dest.LockBits(new System.Drawing.Rectangle(0, 0, dest.Width, dest.Height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
                 int bytesPerPixel = 3;
 
-                for (int y = 0; y < dest.Height - 1 && y < mask.Height; y++)
+                for (int y = 0; y < dest.Height && y < mask.Height; y++)
                 {
                     byte* backgroundRow = (byte*)backgroundBmp.Scan0.ToPointer() + y * backgroundBmp.Stride;
                     byte* maskRow = (byte*)maskBmp.Scan0.ToPointer() + y * maskBmp.Stride;
                     byte* destRow = (byte*)destBmp.Scan0.ToPointer() + y * destBmp.Stride;
 
-                    for (int x = 0; x < dest.Width - 1 && x < mask.Width; x++)
+                    for (int x = 0; x < dest.Width && x < mask.Width; x++)
                     {
                         int offset = x * bytesPerPixel;
                         int colour = (maskRow[offset] + maskRow[offset + 1] + maskRow[offset + 2]) / 3;
@@ -2036,7 +2038,7 @@ namespace Welsavex.Pdf
                     {
                         string n = pdfObject.ToString();
                         string p = obj.ToString();
-                        n = n.Replace('/', ' ');
+                        n = n.Replace('/', ' ').Replace('\\', ' ');
 						string path = TempFolder + @"\" + "p_" + PageNumber + "_" + n;
 						
 
@@ -2097,11 +2099,12 @@ namespace Welsavex.Pdf
                                         }
                                         break;
                                     case "/Mask":
-                                        PdfDictionary xobject = (PdfDictionary)PdfReader.GetPdfObject(obj);
+                                        PdfDictionary xobject = new PdfDictionary();
                                         if (xobject != null)
                                         {
                                             PdfObject pdfObject2 = pdfImage.Get(PdfName.MASK);
                                             imgData.mask = pdfObject2.ToString();
+                                            xobject.Put(PdfName.MASK, pdfObject2);
                                             GetAttributes(xobject, pdfReader, imageStack);
                                         }
                                         break;
@@ -2511,11 +2514,11 @@ namespace Welsavex.Pdf
 
             switch (Colorspace)
             {
-                case "DeviceRGB":
+                case "/DeviceRGB":
                     bytesPerPixel = 3;
                     pixelFormat = PixelFormat.Format24bppRgb;
                     break;
-                case "DeviceCMYK":
+                case "/DeviceCMYK":
                     pixelFormat = PixelFormat.Format32bppArgb;
                     bytesPerPixel = 4;
                     break;
@@ -2588,10 +2591,11 @@ namespace Welsavex.Pdf
             }
             else if (bytesPerPixel == 4)
             {
-                *pixel = palette[paletteIndex];
-                *(pixel + 1) = palette[paletteIndex];
-                *(pixel + 2) = palette[paletteIndex];
-                *(pixel + 3) = palette[paletteIndex];
+                byte[] rgb = CalculateRGB(palette[paletteIndex], palette[paletteIndex + 1], palette[paletteIndex + 2], palette[paletteIndex + 3]);
+                *pixel = rgb[2];
+                *(pixel + 1) = rgb[1];
+                *(pixel + 2) = rgb[0];
+                *(pixel + 3) = 0xFF;
             }
         }
 
@@ -2734,12 +2738,12 @@ namespace Welsavex.Pdf
 
             switch (colorSpaceValues)
             {
-                case "DeviceRGB":
+                case "/DeviceRGB":
                     bytesPerPixel = 3;
                     pixelFormat = PixelFormat.Format24bppRgb;
                     isICCBased = false;
                     break;
-                case "DeviceCMYK":
+                case "/DeviceCMYK":
                     pixelFormat = PixelFormat.Format32bppArgb;
                     bytesPerPixel = 4;
                     isICCBased = true;
@@ -2754,7 +2758,7 @@ namespace Welsavex.Pdf
                 using (var bitmap = new Bitmap(width, height, pixelFormat))
                 {
                     long samples = (long)width * height;
-                    long required = (samples - 1) * BitsPerComponent + (isICCBased ? 1 : 3);
+                    long required = samples * bytesPerPixel;
                     if (BitsPerComponent > 0 && required <= streamBuffer.Length &&
                         (BitsPerComponent + width) * height <= streamBuffer.Length)
                     {
@@ -2776,10 +2780,11 @@ namespace Welsavex.Pdf
                                 {
                                     if (isICCBased == true)
                                     {
-                                        *(bmpPtr + 0) = *streamBuffPtr;
-                                        *(bmpPtr + 1) = *streamBuffPtr;
-                                        *(bmpPtr + 2) = *streamBuffPtr;
-                                        *(bmpPtr + 3) = *streamBuffPtr;
+                                        byte[] rgb = CalculateRGB(*streamBuffPtr, *(streamBuffPtr + 1), *(streamBuffPtr + 2), *(streamBuffPtr + 3));
+                                        *(bmpPtr + 0) = rgb[2];
+                                        *(bmpPtr + 1) = rgb[1];
+                                        *(bmpPtr + 2) = rgb[0];
+                                        *(bmpPtr + 3) = 0xFF;
                                     }
                                     else
                                     {
@@ -2787,7 +2792,7 @@ namespace Welsavex.Pdf
                                         *(bmpPtr + 1) = *(streamBuffPtr + 1);
                                         *(bmpPtr) = *(streamBuffPtr + 2);
                                     }
-                                    streamBuffPtr += BitsPerComponent;
+                                    streamBuffPtr += bytesPerPixel;
                                     bmpPtr += bytesPerPixel;
                                 }
                                 bmpPtr += strideIndex;
@@ -3162,6 +3167,7 @@ namespace Welsavex.Pdf
                     process.StartInfo.UseShellExecute = false;
                     process.StartInfo.RedirectStandardError = true;
                     process.Start();
+                    process.BeginErrorReadLine();
                     string line = string.Empty;
                     string output = string.Empty;
                     using (StreamReader reader = process.StandardOutput)
@@ -3312,7 +3318,7 @@ namespace Welsavex.Pdf
         public bool ContainsImages(int pageNumber)
         {
             bool result = false;
-            if (images.Count > 0)
+            if (ContainsImagesField.TryGetValue(pageNumber, out var found) && found)
             {
                 result = true;
             }
@@ -3466,7 +3472,7 @@ namespace Welsavex.Pdf
         {
             Close();
 
-            iTextPdfReader.Close();
+            iTextPdfReader?.Close();
             iTextPdfReader = null;
         }
 
