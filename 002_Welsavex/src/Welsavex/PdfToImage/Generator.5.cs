@@ -196,9 +196,9 @@ namespace Welsavex.PdfToImage
                         // so 0 is the first image painted on the page.
                         xobj.drawOrder = order ++;
                         xobj.imageUsed = true;
-                        // This reads TransformationMatrix without a null check, so the state must
-                        // already hold a matrix whenever it exists at a Do.
-                        if (modifications != null)
+                        // A state opened by q or Tr holds no matrix until a cm sets one; the
+                        // image then keeps no transformation, as with no state at all.
+                        if (modifications != null && modifications.TransformationMatrix != null)
                         {
                             // Record for the page ...
                             xobj.rawTransformations = new System.Drawing.Drawing2D.Matrix(modifications.TransformationMatrix.Elements[0], modifications.TransformationMatrix.Elements[1], modifications.TransformationMatrix.Elements[2], modifications.TransformationMatrix.Elements[3], modifications.TransformationMatrix.Elements[4], modifications.TransformationMatrix.Elements[5] );
