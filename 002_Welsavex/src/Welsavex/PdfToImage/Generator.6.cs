@@ -188,9 +188,12 @@ namespace Welsavex.PdfToImage
 				}
 				else if (PdfName.Form.Equals(pdfSubType) || PdfName.Group.Equals(pdfSubType))
 				{
-					// Forms and groups are searched with the same visiting set, so a cycle through
-					// them also ends.
-					this.CollectImages(pdfDict, pdfReader, images, visiting);
+					// Forms and groups are searched through the XObjects of their own resources,
+					// with the same visiting set, so a cycle through them also ends.
+					PdfDictionary formResources = pdfDict.GetAsDict(PdfName.Resources);
+					PdfDictionary formXObjects = formResources == null ? null : formResources.GetAsDict(PdfName.Xobject);
+					if (formXObjects != null)
+						this.CollectImages(formXObjects, pdfReader, images, visiting);
 				}
 			}
 
@@ -277,7 +280,8 @@ namespace Welsavex.PdfToImage
 			var pixelOffset = *num * samplesPerPixel;
 
 			// Three-sample input is written in reverse order, so the first sample lands at bgr +
-			// 2, matching the blue-green-red layout of the bitmap.
+			// 2, matching the blue-green-red layout of the bitmap. Four-sample input is written
+			// the same way, with its fourth sample at bgr + 3.
 			if (samplesPerPixel == 3)
 			{
 				*(bgr + 2) = imageData[pixelOffset++];
@@ -288,13 +292,13 @@ namespace Welsavex.PdfToImage
 			}
 			else if (samplesPerPixel == 4)
 			{
-				*bgr = imageData[pixelOffset];
+				*bgr = imageData[pixelOffset + 2];
 
-				*(bgr + 1) = imageData[pixelOffset];
+				*(bgr + 1) = imageData[pixelOffset + 1];
 
 				*(bgr + 2) = imageData[pixelOffset];
 
-				*(bgr + 3) = imageData[pixelOffset];
+				*(bgr + 3) = imageData[pixelOffset + 3];
 			}
 		}
 	}
