@@ -41,7 +41,7 @@ namespace Welsavex.PdfToImage
             }
             if (!renderPage)
             {
-                return SaveDocument(FilePath, result);
+                return SaveDocument(FilePath, false);
             }
             Bitmap bitmap = new Bitmap((int)width, (int)height, PixelFormat.Format24bppRgb);
             Graphics graphics = Graphics.FromImage(bitmap);
@@ -79,7 +79,7 @@ namespace Welsavex.PdfToImage
                                             // The mask image is looked up in the same list, so it
                                             // must be part of the current page's images.
                                             ImageData maskData = renderOptions.Images.Find(new Predicate<ImageData>(wrapper.IsMaskMatch));
-                                            Image composedImage = ComposeBitmap(wrapper.Config, maskData, width, height, matrix, points);
+                                            using Image composedImage = ComposeBitmap(wrapper.Config, maskData, width, height, matrix, points);
                                             // The composed image goes through a temporary file and
                                             // is loaded back as this entry's bitmap. The old
                                             // bitmap is unloaded first, so later drawing uses the

@@ -181,11 +181,12 @@ namespace Welsavex.PdfToImage
             {
                 compr = 1;
                 FaxEncodingParam = new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, 4L);
+                Bitmap bitonalbm = null;
                 try
                 {
                     // ConvertToBitonal returns null on failure, which then throws here and is
                     // reported by the catch below.
-                    Bitmap bitonalbm = ConvertToBitonal(source);
+                    bitonalbm = ConvertToBitonal(source);
                     // The bitonal copy takes resolution from the source, so it is reset to the
                     // generator's DPI before saving.
                     bitonalbm.SetResolution(this.DpiY, this.DpiY);
@@ -193,11 +194,17 @@ namespace Welsavex.PdfToImage
                     FaxParms.Param[0] = FaxEncodingParam;
                     FaxParms.Param[1] = BwEncodingParam;
                     bitonalbm.Save(fileName, FaxEncoder, FaxParms);
-                    bitonalbm.Dispose();
                 }
                 catch (Exception ex)
                 {
                     Console.WriteLine("An error occurred while trying to save file. Exception details: " + ex.Message + ex.StackTrace);
+                    // Rethrown so that the caller reports the page as not written.
+                    throw;
+                }
+                finally
+                {
+                    if (bitonalbm != null)
+                        bitonalbm.Dispose();
                 }
                 return;
             }

@@ -178,9 +178,9 @@ namespace Welsavex.PdfToImage
 					// is not leaked.
 					renderOptions.Images[0].fibitmap = dib;
 				}
-				ImageConverter.SaveImage(FREE_IMAGE_FORMAT.FIF_TIFF, renderOptions.Images[0].fibitmap, m, fREE_IMAGE_SAVE_FLAGS, 315, 380);
 				// n is returned unchanged when saving fails.
-				n = true;
+				if (ImageConverter.SaveImage(FREE_IMAGE_FORMAT.FIF_TIFF, renderOptions.Images[0].fibitmap, m, fREE_IMAGE_SAVE_FLAGS, 315, 380))
+					n = true;
 			}
 			catch (Exception ex)
 			{
