@@ -256,13 +256,14 @@ namespace Welsavex.PdfToImage
                             // other branch.
                             if (data.decode[0] == 0) //means it's a black image
                             {
-                                // Dark mask pixels copy the background colour bytes. Their alpha
-                                // byte is not written in this branch.
+                                // Dark mask pixels copy the background colour bytes and are made
+                                // fully opaque.
                                 if (avg <= 15) //should be black, bring on the data
                                 {
                                     *pBaseFinal = *pBaseBackImage;
                                     *(pBaseFinal + 1) = *(pBaseBackImage + 1);
                                     *(pBaseFinal + 2) = *(pBaseBackImage + 2);
+                                    *(pBaseFinal + 3) = 255;
                                 }
                                 else // making current background transparent
                                 {
@@ -277,6 +278,7 @@ namespace Welsavex.PdfToImage
                                     *pBaseFinal = *pBaseBackImage;
                                     *(pBaseFinal + 1) = *(pBaseBackImage + 1);
                                     *(pBaseFinal + 2) = *(pBaseBackImage + 2);
+                                    *(pBaseFinal + 3) = 255;
                                 }
                                 else // making current background transparent
                                 {
