@@ -39,9 +39,9 @@ namespace Welsavex.PdfToImage
                     {
                         bool b2 = false;
                         // Bits are read most significant bit first within each source byte, so
-                        // pixel x maps to bit 7 - x%8 of the current byte. This matches the row
-                        // only while every row starts on a byte boundary.
-                        int p1 = 7 - (x % 8);
+                        // source bit _tcount maps to bit 7 - _tcount%8 of its byte, also when
+                        // tightly packed rows start mid-byte.
+                        int p1 = 7 - (_tcount % 8);
                         int p2 = (_tcount / 8) * 8;
 
                         b2 = bits[p2 + p1];
