@@ -46,6 +46,9 @@ namespace Welsavex.PdfToImage
                     p.StartInfo.RedirectStandardOutput = true;
                     p.StartInfo.CreateNoWindow = true;
                     p.Start();
+                    // Standard error is drained in the background, so a tool that writes a lot
+                    // to it cannot stall on a full pipe.
+                    p.BeginErrorReadLine();
                     string line = string.Empty;
                     string path = string.Empty;
                     // Standard output has to be read to the end before WaitForExit, because a
@@ -58,8 +61,6 @@ namespace Welsavex.PdfToImage
                             path += line;
                         }
                     }
-                    // Standard error is also redirected but never read, so a tool that writes a
-                    // lot to it can stall here once that pipe's buffer is full.
                     p.WaitForExit();
                     // A zero exit code leaves result at its initial 0. Any other code is passed
                     // back unchanged, so a tool that itself exits with -1 looks the same as an
