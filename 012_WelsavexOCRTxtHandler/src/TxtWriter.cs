@@ -47,7 +47,7 @@ namespace Welsavex.OCR.TxtHandler
             {
                 {
                     // An empty path from the constructor makes the StreamWriter throw, which the
-                    // catch below absorbs.
+                    // catch below passes on to the caller.
                     using (IDisposable objIDisposable = new StreamWriter(_strOutputPath) as IDisposable)
                     {
                         try
@@ -65,11 +65,11 @@ namespace Welsavex.OCR.TxtHandler
             }
             catch (Exception ex)
             {
-                // Only bit value 8 of Debug turns on printing; any other bits set leave write
-                // failures silent. The exception is always swallowed, so a failed write never
-                // reaches the caller.
+                // Only bit value 8 of Debug turns on printing. The exception is then passed on, so
+                // a failed write always reaches the caller.
                 if ((Debug & 8) > 0)
                     Console.WriteLine((ex as Exception).StackTrace);
+                throw;
             }
         }
 
