@@ -23,5 +23,16 @@ namespace Welsavex.Tests
       Assert.Equal("", File.ReadAllText(Path.Combine(dir, "out.rtf")));
       Directory.Delete(dir, true);
     }
+
+    [Fact]
+    public void AFailedWriteReachesTheCaller()
+    {
+      string dir = Path.Combine(Path.GetTempPath(), "rtf_" + Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(dir);
+      var writer = new RtfWriter();
+      writer.CreateDocument(Path.Combine(dir, "missing", "out.rtf"));
+      Assert.ThrowsAny<IOException>(() => writer.CloseDocument());
+      Directory.Delete(dir, true);
+    }
   }
 }

@@ -3,6 +3,7 @@ using Welsavex.OCR.Definitions.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Welsavex.OCR.RtfHandler
 {
@@ -129,13 +130,14 @@ namespace Welsavex.OCR.RtfHandler
             }
             catch (Exception ex)
             {
-                // Any failure in building or writing is swallowed, and no file may be produced.
-                // The stack trace is printed only when bit 16 of Debug is set.
+                // Any failure in building or writing is passed on to the caller, and no file may
+                // be produced. The stack trace is printed only when bit 16 of Debug is set.
                 bool flag = (this.Debug & 16) > 0;
                 if (flag)
                 {
                     Console.WriteLine(ex.StackTrace);
                 }
+                throw;
             }
         }
 
@@ -173,8 +175,8 @@ namespace Welsavex.OCR.RtfHandler
             foreach (KeyValuePair<int, string> current in d)
             {
                 // An entry whose number and text both match the shared table keeps its number, and
-                // no rewrite is needed.
-                if (StringHelpers.AreStringsEqual<string, string>(this.state.Entries[current.Key], current.Value, 858, '͠'))
+                // no rewrite is needed. A number the shared table lacks matches nothing.
+                if (this.state.Entries.ContainsKey(current.Key) && StringHelpers.AreStringsEqual<string, string>(this.state.Entries[current.Key], current.Value, 858, '͠'))
                 {
                     continue;
                 }
@@ -204,6 +206,8 @@ namespace Welsavex.OCR.RtfHandler
                     }
                 }
             }
+            // The marks RemapEntry left on the rewritten references are dropped once all are done.
+            this.pageContent = this.pageContent.Replace("\0", string.Empty);
         }
 
         private string BuildEntryTable()
@@ -222,9 +226,11 @@ namespace Welsavex.OCR.RtfHandler
         private void RemapEntry(int d, int e)
         {
             string value = StringDecoder.TextFileOps.ConcatText<object, object>(StringDecoder.DecodeString(8, 965071350, null), (object)d, 1000, 1010);
-            string value2 = StringDecoder.TextFileOps.ConcatText<object, object>(StringDecoder.DecodeString(6, 965071352, null), (object)e, 967, 989);
-            // This is a plain substring replace across the whole page body.
-            this.pageContent = this.pageContent.Replace(value, value2);
+            string value2 = StringDecoder.TextFileOps.ConcatText<object, object>(StringDecoder.DecodeString(6, 965071352, null) + "\0", (object)e, 967, 989);
+            // The replace takes a reference only where its number ends, so 1 does not rewrite 10,
+            // and the new reference carries a mark until MergeEntries ends, so a later remap of
+            // its number does not rewrite it again.
+            this.pageContent = Regex.Replace(this.pageContent, Regex.Escape(value) + "(?![0-9])", m => value2);
         }
 
         private void ParseEntries(string d, Dictionary<int, string> e)
