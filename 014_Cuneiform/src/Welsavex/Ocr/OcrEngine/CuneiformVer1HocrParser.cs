@@ -200,6 +200,8 @@ namespace Welsavex.Ocr.OcrEngine
             if (pos <= -1) return output;
 
             int start = FindAfter(PumaHelper.DecodeString(831017562, 1, 11, 3), pos);
+            // After the last word no further tag follows, so the scan ends there.
+            if (start <= -1) { pos = -1; return output; }
             start = FindAfter(PumaHelper.DecodeString(831017914, 9, 13, 5), start);
             int end = _input.IndexOf(PumaHelper.DecodeString(831017597, 13, 6, 6), start);
             output = _input.Substring(start, end - start);
@@ -212,12 +214,12 @@ namespace Welsavex.Ocr.OcrEngine
         {
             String output = PumaHelper.DecodeString(831018457, 7, 1, 4);
             int start = pos;
-            // IndexOf returns -1 when a marker is missing, so Math.Min returns -1 whenever either
-            // marker is absent after pos. A token is therefore found only when both markers occur
-            // later in the input. The end is the nearer of the two.
-            int end = Math.Min(
-                _input.IndexOf(PumaHelper.DecodeString(831017540, 9, 5, 0), pos),
-                _input.IndexOf(PumaHelper.DecodeString(831017540, 15, 6, 8), pos));
+            // IndexOf returns -1 when a marker is missing; compared as unsigned, -1 lies past every
+            // real index, so the end is the nearer of the markers that occur after pos, and -1
+            // only when neither does.
+            int end = (int)Math.Min(
+                (uint)_input.IndexOf(PumaHelper.DecodeString(831017540, 9, 5, 0), pos),
+                (uint)_input.IndexOf(PumaHelper.DecodeString(831017540, 15, 6, 8), pos));
 
             if (end > -1)
             {
