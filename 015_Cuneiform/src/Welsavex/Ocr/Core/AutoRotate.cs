@@ -59,7 +59,7 @@ namespace Welsavex.Ocr.Core
 		                           };
             Regex[] ReInvalidWord = new Regex[]
 		                             {
-                                          new Regex(@"[^a-zA-Z0-9]*")
+                                          new Regex(@"^[^a-zA-Z0-9]*$")
 		                             };
 
 
