@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text;
+using System.Threading;
+using Welsavex.OCR.Definitions.Enums;
 using Welsavex.Ocr.OcrEngine;
 using Xunit;
 
@@ -33,9 +37,10 @@ namespace Welsavex.Tests
       Worker.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
     }
 
-    // A 2-page TIFF: page 1 blank, page 2 typed text (ImageMagick joins the pages, as Mono's
-    // encoders write one page only); then the worker pre-processes the page asked for.
-    private string PreProcessPage(int page)
+    // A 2-page TIFF: page 1 blank, page 2 typed text (white on black when negative; ImageMagick
+    // joins the pages, as Mono's encoders write one page only); then the worker pre-processes the
+    // page asked for.
+    private string PreProcessPage(int page, bool negative = false)
     {
       string tiff = Path.Combine(_dir, "source.tif");
       for (int i = 1; i <= 2; i++)
@@ -44,9 +49,9 @@ namespace Welsavex.Tests
         using (var canvas = Graphics.FromImage(bitmap))
         using (var font = new Font(FontFamily.GenericSansSerif, 40, GraphicsUnit.Pixel))
         {
-          canvas.Clear(Color.White);
+          canvas.Clear(negative ? Color.Black : Color.White);
           if (i == 2)
-            canvas.DrawString("The quick brown fox jumps over the lazy dog.", font, Brushes.Black, 80, 200);
+            canvas.DrawString("The quick brown fox jumps over the lazy dog.", font, negative ? Brushes.White : Brushes.Black, 80, 200);
           bitmap.Save(Path.Combine(_dir, i + ".png"), ImageFormat.Png);
         }
       }
@@ -90,6 +95,28 @@ namespace Welsavex.Tests
       string blank = PreProcessPage(1);
       Assert.True((int)Call(Worker, "leptonicaCountPixelsOn", blank) < (int)Call(Worker, "get_BlankPageThreshold"));
       Assert.True((int)Call(Worker, "leptonicaCountPixelsOn", PreProcessPage(2)) >= 100);
+    }
+
+    // RTF output asks the pre-processing program for output type 8; under a culture with a decimal
+    // comma its fractional settings still reach it (a negative page is past the black pixel limit
+    // and comes out inverted: black text on white).
+    [Fact]
+    public void RtfOutputAndDecimalCommaReachThePreProcessingProgram()
+    {
+      CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+      Call(Worker, "ParseCommandLine", (object)new[] { "/rtf" });
+      Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+      try
+      {
+        string bmp = PreProcessPage(2, true);
+        Assert.EndsWith(" 8", (string)Call(Worker, "GetPreprocessingCommand", Path.ChangeExtension(bmp, ".jpg"), false, false));
+        Assert.True((int)Call(Worker, "leptonicaCountPixelsOn", bmp) < 1200 * 600 / 10);
+      }
+      finally
+      {
+        Thread.CurrentThread.CurrentCulture = culture;
+        Set("_outputFormats", new List<OutputFormatEnum>());
+      }
     }
 
     [Fact]

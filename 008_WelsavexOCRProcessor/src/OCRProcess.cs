@@ -415,7 +415,7 @@ namespace Welsavex.OCR.Processor
                                 }
                                 string mrcArgs;
                                 mrcArgs = @"25 ""{0}"" ""{1}"" ""{2}"" ""{3}"" {4} {5} {6} {7} {8} {9} {10} {11} {12} {13} {14} {15}";
-                                LaunchProcess(_resourceFolder + "welsavexImage.exe", String.Format(mrcArgs, preProcfName, fName + "_text.tif", fName + "_fg.jpg", fName + "_bg.jpg",
+                                LaunchProcess(_resourceFolder + "welsavexImage.exe", String.Format(CultureInfo.InvariantCulture, mrcArgs, preProcfName, fName + "_text.tif", fName + "_fg.jpg", fName + "_bg.jpg",
                                     _mrcForegroundFactor, _mrcBackgroundFactor, _mrcQuality,
                                     _textLayerFilterWidth, _textLayerFilterHeight, _textLayerFilterWidthInverted, _textLayerFilterHeightInverted,
                                     _textLayerFilterPercentage, _textLayerFilterPercentageInverted, _textLayerFilterRatio, _textLayerFilterRatioInverted,
@@ -646,14 +646,14 @@ namespace Welsavex.OCR.Processor
             foreach (OutputFormatEnum outputFormat in _outputFormats)
             {
                 Console.WriteLine("Output Format is :" + outputFormat.ToString());
-                if (outputFormat.ToString() == "TORTF")
+                if (outputFormat == OutputFormatEnum.ToRTF)
                     typeOutAsInt = 8;
             }
 
             if (!defaultSettings)
             {
                 returnArgs = @"14 ""{0}"" {1} ""{2}"" {3} {4} {5} ""{6}"" {7} {8} {9} ""{10}"" {11} {12} ""{13}"" {14} {15} {16} {17} {18} {19} {20} {21} {22} {23} {24} {25} {26} {27}";
-                returnArgs = String.Format(returnArgs, _sourceTiff, _tiffPage - 1, _imageForOcr, _deskew ? 1 : 0, _despeckle, _boxSize, outputFile, _ocrEngine.ImageFormat,
+                returnArgs = String.Format(CultureInfo.InvariantCulture, returnArgs, _sourceTiff, _tiffPage - 1, _imageForOcr, _deskew ? 1 : 0, _despeckle, _boxSize, outputFile, _ocrEngine.ImageFormat,
                 trialStamp ? 1 : 0, _binarize, _morph, _savePredespeckle ? 1 : 0, _maxDeskew, _removeLines,
                     _textLayerFilterWidth, _textLayerFilterHeight, _textLayerFilterWidthInverted, _textLayerFilterHeightInverted,
                     _textLayerFilterPercentage, _textLayerFilterPercentageInverted, _textLayerFilterRatio, _textLayerFilterRatioInverted,
@@ -664,7 +664,7 @@ namespace Welsavex.OCR.Processor
             else
             {/*passing minimal args to remove thresholding, deskew etc*/
                 returnArgs = @"14 ""{0}"" {1} ""{2}"" {3} {4} {5} ""{6}"" {7} {8} {9} ""{10}"" {11} {12} ""{13}"" {14} {15} {16} {17} {18} {19} {20} {21} {22} {23} {24} {25} {26} {27}";
-                returnArgs = String.Format(returnArgs, _sourceTiff, _tiffPage - 1, _imageForOcr, 0, 0, 0, outputFile, _ocrEngine.ImageFormat,
+                returnArgs = String.Format(CultureInfo.InvariantCulture, returnArgs, _sourceTiff, _tiffPage - 1, _imageForOcr, 0, 0, 0, outputFile, _ocrEngine.ImageFormat,
                 trialStamp ? 1 : 0, 200, "", 1, _maxDeskew, "",
                     _textLayerFilterWidth, _textLayerFilterHeight, _textLayerFilterWidthInverted, _textLayerFilterHeightInverted,
                     _textLayerFilterPercentage, _textLayerFilterPercentageInverted, _textLayerFilterRatio, _textLayerFilterRatioInverted,
