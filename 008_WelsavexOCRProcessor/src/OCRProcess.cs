@@ -28,7 +28,8 @@ namespace Welsavex.OCR.Processor
             string resourceFolder = assemblyName.Substring(assemblyName.IndexOf("file://") + 7);
 
             resourceFolder = Path.GetDirectoryName(resourceFolder);
-            return resourceFolder + Path.DirectorySeparatorChar;
+            _resourceFolder = resourceFolder + Path.DirectorySeparatorChar;
+            return _resourceFolder;
         }
         public static int BlankPageThreshold
         {
@@ -190,7 +191,8 @@ namespace Welsavex.OCR.Processor
                 }
                 uint previousMode = SetErrorMode(errorModeFlag);
                 SetErrorMode(previousMode | errorModeFlag);
-                _ocrTimeoutMilliSeconds = _settingsParser.OcrTimeout;
+                if (!Array.Exists(args, arg => arg.StartsWith("/timeout=")))
+                    _ocrTimeoutMilliSeconds = _settingsParser.OcrTimeout;
                 if (autobahnDX)
                 {
                     _isTrial = !isLicensed();
@@ -415,12 +417,12 @@ namespace Welsavex.OCR.Processor
                                 }
                                 string mrcArgs;
                                 mrcArgs = @"25 ""{0}"" ""{1}"" ""{2}"" ""{3}"" {4} {5} {6} {7} {8} {9} {10} {11} {12} {13} {14} {15}";
-                                LaunchProcess(_resourceFolder + "welsavexImage.exe", String.Format(CultureInfo.InvariantCulture, mrcArgs, preProcfName, fName + "_text.tif", fName + "_fg.jpg", fName + "_bg.jpg",
+                                preProcOk = LaunchProcess(_resourceFolder + "welsavexImage.exe", String.Format(CultureInfo.InvariantCulture, mrcArgs, preProcfName, fName + "_text.tif", fName + "_fg.jpg", fName + "_bg.jpg",
                                     _mrcForegroundFactor, _mrcBackgroundFactor, _mrcQuality,
                                     _textLayerFilterWidth, _textLayerFilterHeight, _textLayerFilterWidthInverted, _textLayerFilterHeightInverted,
                                     _textLayerFilterPercentage, _textLayerFilterPercentageInverted, _textLayerFilterRatio, _textLayerFilterRatioInverted,
                                     _textLayerMaxBoxes
-                                    ));
+                                    )) == 0;
 
                             }
                             else
@@ -431,8 +433,8 @@ namespace Welsavex.OCR.Processor
                                     Console.WriteLine("Call to leptonicaSaveTIFFPageAsBMP Failed");
                                     if (File.Exists(fName + "_jb2.bmp"))
                                         File.Delete(fName + "_jb2.bmp");
-                                    if (File.Exists(Path.GetFileNameWithoutExtension(fName) + ".jb2"))
-                                        File.Delete(Path.GetFileNameWithoutExtension(fName) + ".jb2");
+                                    if (File.Exists(fName + ".jb2"))
+                                        File.Delete(fName + ".jb2");
                                 }
                                 
                             }
@@ -814,7 +816,7 @@ namespace Welsavex.OCR.Processor
                     //Produce bmp from tif, then create jbig2 and store in temp folder, as they are removed by the hocr process
                     if (File.Exists(fName + "_text.tif"))
                     {
-                        if (leptonicaSaveTIFFPageAsBMP(fName + "_text.tif", fName + "_text.bmp", _debug) != -1)
+                        if (leptonicaSaveTIFFPageAsBMP(fName + "_text.tif", fName + "_text.bmp", 0) != -1)
                         {
                             ConvertToJBIG2(fName + "_text.bmp", Path.GetFileNameWithoutExtension(fName) + "_text.jb2");
                         }
