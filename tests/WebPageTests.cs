@@ -88,6 +88,9 @@ namespace Welsavex.Tests
       request.Write(head, 0, head.Length);
       request.Write(upload, 0, upload.Length);
       request.Write(tail, 0, tail.Length);
+      // Another user's file of the same name, at the drive root: this upload must not replace it.
+      string other = Path.Combine(Path.GetPathRoot(root), "webpage_test.bmp");
+      File.WriteAllText(other, "another user's page");
 
       try
       {
@@ -95,10 +98,11 @@ namespace Welsavex.Tests
         // the page answers ERROR.
         string answer = host.Request("Default.aspx", request.ToArray(), "multipart/form-data; boundary=" + boundary);
         Assert.StartsWith("ERROR", answer);
+        Assert.Equal("another user's page", File.ReadAllText(other));
       }
       finally
       {
-        File.Delete(Path.Combine(Path.GetPathRoot(root), "webpage_test.bmp"));
+        File.Delete(other);
       }
     }
   }

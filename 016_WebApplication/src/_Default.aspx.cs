@@ -74,12 +74,10 @@ namespace Web_Application
             {
                 if (FileUploadSource.HasFile)
                 {
-                    string fileName = System.IO.Path.GetFileName(this.FileUploadSource.FileName);
                     string extension = System.IO.Path.GetExtension(this.FileUploadSource.FileName);
-                    // sourceFilePath starts empty, so the upload is saved under the root of the
-                    // current drive with only its own file name. An upload with the same name
-                    // replaces the earlier file.
-                    sourceFilePath += Path.DirectorySeparatorChar + fileName;
+                    // The upload is saved in the temp folder under a new unique name that keeps its
+                    // extension, so uploads of the same name never replace each other.
+                    sourceFilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + extension);
 
                     this.FileUploadSource.SaveAs(sourceFilePath);
 
@@ -103,6 +101,7 @@ namespace Web_Application
 
                     // recognize the converted text returns boolean value in case of error
                     bool result = _ocr.Recognize(_preProcessor);
+                    File.Delete(sourceFilePath);
 
                     if (result == true)
                     {
@@ -116,7 +115,7 @@ namespace Web_Application
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Threading.ThreadAbortException))
             {
                 // prints exception messages and stack trace
                 Response.Write(HttpUtility.HtmlEncode(ex.Message) + "<BR>" + HttpUtility.HtmlEncode(ex.StackTrace));
@@ -132,10 +131,9 @@ namespace Web_Application
         /// </summary>
         private void SaveOcrOutput()
         {
-            // GetTempFileName creates an empty file and returns its path; the suffix gives a new
-            // name, so the file written below is a second file next to it, and its extension
-            // chooses the content type in DownloadFile.
-            string destinationFilePath = Path.GetTempFileName() + "output.";
+            // A new unique name in the temp folder; the extension added below chooses the content
+            // type in DownloadFile.
+            string destinationFilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + "output.");
             
             // The selected item's value picks the format: 0 is PDF, 1 is plain text, 2 is RTF. Any
             // other value matches no case, so nothing is saved and the path handed to DownloadFile
@@ -163,6 +161,7 @@ namespace Web_Application
             // that was not saved here cannot be saved later from the same Ocr object.
             _ocr.DeleteTemporaryFiles();
             this.DownloadFile(destinationFilePath, true);
+            File.Delete(destinationFilePath);
         }
 
         /// <summary>
@@ -246,7 +245,7 @@ namespace Web_Application
             if (type != "")
                 Response.ContentType = type;
 
-            Response.WriteFile(file);
+            Response.WriteFile(file, true);
         }
     }
 }
