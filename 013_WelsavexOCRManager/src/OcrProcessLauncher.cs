@@ -126,6 +126,7 @@ namespace Welsavex.OCR.Manager
 
             try
             {
+                launcherArguments.welsavexOcrObject.OcrProcess?.Dispose();
                 launcherArguments.welsavexOcrObject.OcrProcess = new Process();
                 launcherArguments.welsavexOcrObject.OcrProcess.StartInfo.FileName = processPath;
                 launcherArguments.welsavexOcrObject.OcrProcess.StartInfo.WorkingDirectory = welsavexOcrObject.ResourceFolder;

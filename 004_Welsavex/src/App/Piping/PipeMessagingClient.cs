@@ -103,13 +103,13 @@ namespace Welsavex.Communications
 
 
         private System.Threading.Thread _clientThread;
-        private bool _connected;
+        private volatile bool _connected;
 
         /// <summary>
         /// Cleared from outside to stop the read loop; it is checked only between lines, so a
         /// thread blocked in ReadLine stays blocked until a line or end of stream arrives.
         /// </summary>
-        public bool _keepOpen = true;
+        public volatile bool _keepOpen = true;
 
         internal sealed class PipeHelpers
         {
@@ -242,6 +242,7 @@ namespace Welsavex.Communications
               // raised and the thread exits.
               if (PipeHelpers.IsEmpty<string>(strContent, 'ɘ', 636))
               {
+                _connected = false;
                 if(_PipeConnected != null)
                  _PipeConnected(false);
                 break;
@@ -256,7 +257,13 @@ namespace Welsavex.Communications
               }
              }
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                // A failed connect or a broken pipe ends the session too.
+                _connected = false;
+                if(_PipeConnected != null)
+                  _PipeConnected(false);
+            }
         }
     }
 }
