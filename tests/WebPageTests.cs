@@ -70,7 +70,8 @@ namespace Welsavex.Tests
       }
       foreach (string field in new[] { "DropDownListDestinationType=1", "DropDownListDespeckle=0", "DropDownListLanguage=0", "ButtonConvert=Convert" })
         body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + field.Split('=')[0] + "\"\r\n\r\n" + field.Split('=')[1] + "\r\n");
-      body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"FileUploadSource\"; filename=\"webpage_test.bmp\"\r\nContent-Type: image/bmp\r\n\r\n");
+      string name = "webpage_" + Guid.NewGuid().ToString("N") + ".bmp";
+      body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"FileUploadSource\"; filename=\"" + name + "\"\r\nContent-Type: image/bmp\r\n\r\n");
       string png = Path.Combine(Path.GetTempPath(), "webpage_test.png"), bmp = Path.ChangeExtension(png, ".bmp");
       using (var bitmap = new Bitmap(400, 100))
       using (var graphics = Graphics.FromImage(bitmap))
@@ -89,7 +90,7 @@ namespace Welsavex.Tests
       request.Write(upload, 0, upload.Length);
       request.Write(tail, 0, tail.Length);
       // Another user's file of the same name, at the drive root: this upload must not replace it.
-      string other = Path.Combine(Path.GetPathRoot(root), "webpage_test.bmp");
+      string other = Path.Combine(Path.GetPathRoot(root), name);
       File.WriteAllText(other, "another user's page");
 
       try
