@@ -35,7 +35,7 @@ namespace Welsavex.Tests
     public void APreProcessingSetOverridesItsFieldsAndInheritsTheRestFromTheFile()
     {
       var parser = ParseEdited("<BoxSize>100</BoxSize>",
-        "<BoxSize>55</BoxSize><PreProcessingSet ID=\"1\" /><PreProcessingSet1><BinarizeMethod>20</BinarizeMethod><Morph></Morph></PreProcessingSet1>");
+        "<BoxSize>55</BoxSize><PreProcessingSet ID=\"1\"><BinarizeMethod>20</BinarizeMethod><Morph></Morph></PreProcessingSet>");
       Assert.Equal(2, parser.NumberPreProcessorSets);
       Assert.Equal(55, parser.GetSettings(0).BoxSize);
       PreProcessing set1 = parser.GetSettings(1);

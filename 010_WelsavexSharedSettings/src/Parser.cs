@@ -372,24 +372,23 @@ namespace Welsavex.Shared.Settings
                     // construction.
                     p.ID = int.Parse(node.GetAttribute("ID"), CultureInfo.InvariantCulture);
 
-                    // The lookup path is built from the element name plus its ID, so an element
-                    // ID="2" is read through //Settings/PreProcessingSet2/..., not through the
-                    // attribute; its children must sit under an element named PreProcessingSet2
-                    // inside Settings for overrides to apply. For each field an absent or empty
-                    // child falls back to the global default.
-                    settingInt = GetInt("PreProcessingSet" + p.ID + "/BinarizeMethod");
+                    // The lookup path selects the set by its ID attribute, so an element ID="2"
+                    // is read through //Settings/PreProcessingSet[@ID=2]/...; its children must
+                    // sit under it inside Settings for overrides to apply. For each field an
+                    // absent or empty child falls back to the global default.
+                    settingInt = GetInt("PreProcessingSet[@ID=" + p.ID + "]/BinarizeMethod");
                     if (settingInt != null)
                         p.Binarize = (int)settingInt;
                     else
                         p.Binarize = binarizeMethod;
 
-                    settingFloat = GetFloat("PreProcessingSet" + p.ID + "/BlackPixelLimit");
+                    settingFloat = GetFloat("PreProcessingSet[@ID=" + p.ID + "]/BlackPixelLimit");
                     if (settingFloat != null)
                         p.BlackPixelLimit = (float)settingFloat;
                     else
                         p.BlackPixelLimit = blackPixelLimit;
 
-                    settingInt = GetInt("PreProcessingSet" + p.ID + "/BoxSize");
+                    settingInt = GetInt("PreProcessingSet[@ID=" + p.ID + "]/BoxSize");
                     if (settingInt != null)
                         p.BoxSize = (int)settingInt;
                     else
@@ -397,169 +396,169 @@ namespace Welsavex.Shared.Settings
 
                     // Unlike the numeric getters, an empty Morph element does not fall back;
                     // GetString returns a non-null placeholder, which then replaces the default.
-                    settingString = GetString("PreProcessingSet" + p.ID + "/Morph");
+                    settingString = GetString("PreProcessingSet[@ID=" + p.ID + "]/Morph");
                     if (settingString != null)
                         p.Morph = (string)settingString;
                     else
                         p.Morph = this.morph;
 
-                    settingString = GetString("PreProcessingSet" + p.ID + "/RemoveLines");
+                    settingString = GetString("PreProcessingSet[@ID=" + p.ID + "]/RemoveLines");
                     if (settingString != null)
                         p.RemoveLines = (string)settingString;
                     else
                         p.RemoveLines = this.removeLines;
 
-                    settingBool = GetBool("PreProcessingSet" + p.ID + "/SavePreDeskewImage");
+                    settingBool = GetBool("PreProcessingSet[@ID=" + p.ID + "]/SavePreDeskewImage");
                     if (settingBool != null)
                         p.SavePredespeckle = (bool)settingBool;
                     else
                         p.SavePredespeckle = savePredespeckle;
 
-                    settingFloat = GetFloat("PreProcessingSet" + p.ID + "/MinDeskewConfidence");
+                    settingFloat = GetFloat("PreProcessingSet[@ID=" + p.ID + "]/MinDeskewConfidence");
                     if (settingFloat != null)
                         p.MinDeskewConfidence = (float)settingFloat;
                     else
                         p.MinDeskewConfidence = minDeskewConfidence;
 
-                    settingFloat = GetFloat("PreProcessingSet" + p.ID + "/MaxDeskew");
+                    settingFloat = GetFloat("PreProcessingSet[@ID=" + p.ID + "]/MaxDeskew");
                     if (settingFloat != null)
                         p.MaxDeskew = (float)settingFloat;
                     else
                         p.MaxDeskew = maxDeskew;
 
-                    settingInt = GetInt("PreProcessingSet" + p.ID + "/PdfToImage");
+                    settingInt = GetInt("PreProcessingSet[@ID=" + p.ID + "]/PdfToImage");
                     if (settingInt != null)
                         p.PdfToImage = (int)settingInt;
                     else
                         p.PdfToImage = pdfToImage;
 
-                    settingInt = GetInt("PreProcessingSet" + p.ID + "/PdfToImageMinRes");
+                    settingInt = GetInt("PreProcessingSet[@ID=" + p.ID + "]/PdfToImageMinRes");
                     if (settingInt != null)
                         p.PdfToImageMinRes = (int)settingInt;
                     else
                         p.PdfToImageMinRes = pdfToImageMinRes;
 
-                    settingInt = GetInt("PreProcessingSet" + p.ID + "/PdfToImageMaxRes");
+                    settingInt = GetInt("PreProcessingSet[@ID=" + p.ID + "]/PdfToImageMaxRes");
                     if (settingInt != null)
                         p.PdfToImageMaxRes = (int)settingInt;
                     else
                         p.PdfToImageMaxRes = pdfToImageMaxRes;
 
-                    settingBool = GetBool("PreProcessingSet" + p.ID + "/PdfToImageIncludeText");
+                    settingBool = GetBool("PreProcessingSet[@ID=" + p.ID + "]/PdfToImageIncludeText");
                     if (settingBool != null)
                         p.PdfToImageIncludeText = (bool)settingBool;
                     else
                         p.PdfToImageIncludeText = pdfToImageIncludeText;
 
-                    settingInt = GetInt("PreProcessingSet" + p.ID + "/TextLayerMaxBoxes");
+                    settingInt = GetInt("PreProcessingSet[@ID=" + p.ID + "]/TextLayerMaxBoxes");
                     if (settingInt != null)
                         p.TextLayerMaxBoxes = (int)settingInt;
                     else
                         p.TextLayerMaxBoxes = this.textLayerMaxBoxes;
 
-                    settingInt = GetInt("PreProcessingSet" + p.ID + "/TextLayerFilterWidth");
+                    settingInt = GetInt("PreProcessingSet[@ID=" + p.ID + "]/TextLayerFilterWidth");
                     if (settingInt != null)
                         p.TextLayerFilterWidth = (int)settingInt;
                     else
                         p.TextLayerFilterWidth = textLayerFilterWidth;
 
-                    settingInt = GetInt("PreProcessingSet" + p.ID + "/TextLayerFilterHeight");
+                    settingInt = GetInt("PreProcessingSet[@ID=" + p.ID + "]/TextLayerFilterHeight");
                     if (settingInt != null)
                         p.TextLayerFilterHeight = (int)settingInt;
                     else
                         p.TextLayerFilterHeight = textLayerFilterHeight;
 
-                    settingFloat = GetFloat("PreProcessingSet" + p.ID + "/TextLayerFilterRatio");
+                    settingFloat = GetFloat("PreProcessingSet[@ID=" + p.ID + "]/TextLayerFilterRatio");
                     if (settingFloat != null)
                         p.TextLayerFilterRatio = (float)settingFloat;
                     else
                         p.TextLayerFilterRatio = textLayerFilterRatio;
 
-                    settingFloat = GetFloat("PreProcessingSet" +p.ID + "/TextLayerFilterPercentage");
+                    settingFloat = GetFloat("PreProcessingSet[@ID=" + p.ID + "]/TextLayerFilterPercentage");
                     if (settingFloat != null)
                         p.TextLayerFilterPercentage = (float)settingFloat;
                     else
                         p.TextLayerFilterPercentage = textLayerFilterPercentage;
 
-                    settingInt = GetInt("PreProcessingSet" + p.ID + "/TextLayerFilterWidthInverted");
+                    settingInt = GetInt("PreProcessingSet[@ID=" + p.ID + "]/TextLayerFilterWidthInverted");
                     if (settingInt != null)
                         p.TextLayerFilterWidthInverted = (int)settingInt;
                     else
                         p.TextLayerFilterWidthInverted = textLayerFilterWidthInverted;
 
-                    settingInt = GetInt("PreProcessingSet" + p.ID + "/TextLayerFilterHeightInverted");
+                    settingInt = GetInt("PreProcessingSet[@ID=" + p.ID + "]/TextLayerFilterHeightInverted");
                     if (settingInt != null)
                         p.TextLayerFilterHeightInverted = (int)settingInt;
                     else
                         p.TextLayerFilterHeightInverted = textLayerFilterHeightInverted;
 
-                    settingFloat = GetFloat("PreProcessingSet" + p.ID + "/TextLayerFilterRatioInverted");
+                    settingFloat = GetFloat("PreProcessingSet[@ID=" + p.ID + "]/TextLayerFilterRatioInverted");
                     if (settingFloat != null)
                         p.TextLayerFilterRatioInverted = (float)settingFloat;
                     else
                         p.TextLayerFilterRatioInverted = textLayerFilterRatioInverted;
 
-                    settingFloat = GetFloat("PreProcessingSet" + p.ID + "/TextLayerFilterPercentageInverted");
+                    settingFloat = GetFloat("PreProcessingSet[@ID=" + p.ID + "]/TextLayerFilterPercentageInverted");
                     if (settingFloat != null)
                         p.TextLayerFilterPercentageInverted = (float)settingFloat;
                     else
                         p.TextLayerFilterPercentageInverted = textLayerFilterPercentageInverted;
 
-                    settingInt = GetInt("PreProcessingSet" + p.ID + "/MrcForegroundFactor");
+                    settingInt = GetInt("PreProcessingSet[@ID=" + p.ID + "]/MrcForegroundFactor");
                     if (settingInt != null)
                         p.MrcForegroundFactor = (int)settingInt;
                     else
                         p.MrcForegroundFactor = mrcForegroundFactor;
 
-                    settingInt = GetInt("PreProcessingSet" + p.ID + "/MrcBackgroundFactor");
+                    settingInt = GetInt("PreProcessingSet[@ID=" + p.ID + "]/MrcBackgroundFactor");
                     if (settingInt != null)
                         p.MrcBackgroundFactor = (int)settingInt;
                     else
                         p.MrcBackgroundFactor = mrcBackgroundFactor;
 
-                    settingInt = GetInt("PreProcessingSet" + p.ID + "/GrayscaleQuality");
+                    settingInt = GetInt("PreProcessingSet[@ID=" + p.ID + "]/GrayscaleQuality");
                     if (settingInt != null)
                         p.GrayscaleQuality = (int)settingInt;
                     else
                         p.GrayscaleQuality = grayscaleQuality;
 
-                    settingInt = GetInt("PreProcessingSet" + p.ID + "/MrcQuality");
+                    settingInt = GetInt("PreProcessingSet[@ID=" + p.ID + "]/MrcQuality");
                     if (settingInt != null)
                         p.MrcQuality = (int)settingInt;
                     else
                         p.MrcQuality = mrcQuality;
 
-                    settingInt = GetInt("PreProcessingSet" + p.ID + "/Language");
+                    settingInt = GetInt("PreProcessingSet[@ID=" + p.ID + "]/Language");
                     if (settingInt != null)
                         p.Language = (int)settingInt;
                     else
                         p.Language = language;
 
-                    settingString = GetString("PreProcessingSet" + p.ID + "/Jbig2EncFlags");
+                    settingString = GetString("PreProcessingSet[@ID=" + p.ID + "]/Jbig2EncFlags");
                     if (settingString != null)
                         p.Jbig2EncFlags = (string)settingString;
                     else
                         p.Jbig2EncFlags = jbig2EncFlags;
 
-                    settingBool = GetBool("PreProcessingSet" + p.ID + "/Tables");
+                    settingBool = GetBool("PreProcessingSet[@ID=" + p.ID + "]/Tables");
                     if (settingBool != null)
                         p.Tables = (bool)settingBool;
                     else
                         p.Tables = tables;
 
-                    settingBool = GetBool("PreProcessingSet" + p.ID + "/NoPictures");
+                    settingBool = GetBool("PreProcessingSet[@ID=" + p.ID + "]/NoPictures");
                     if (settingBool != null)
                         p.NoPictures = (bool)settingBool;
                     else
                         p.NoPictures = noPictures;
 
-                    settingBool = GetBool("PreProcessingSet" + p.ID + "/OneColumn");
+                    settingBool = GetBool("PreProcessingSet[@ID=" + p.ID + "]/OneColumn");
                     if (settingBool != null)
                         p.OneColumn = (bool)settingBool;
                     else
                         p.OneColumn = oneColumn;
 
-                    settingBool = GetBool("PreProcessingSet" + p.ID + "/DotMatrix");
+                    settingBool = GetBool("PreProcessingSet[@ID=" + p.ID + "]/DotMatrix");
                     if (settingBool != null)
                         p.DotMatrix = (bool)settingBool;
                     else
