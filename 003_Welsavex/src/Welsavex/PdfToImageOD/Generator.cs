@@ -45,6 +45,9 @@ namespace Welsavex.PdfToImageOD
             // One temp file per page number, named from the page number inside the temp folder,
             // which must be set before this call.
             string tempImageFile = m_tempFolder + System.IO.Path.DirectorySeparatorChar + pageNumber + ".tmp";
+            // A page that is not written to the temp file is rendered from the source itself.
+            string pageSource = pdfParser.SourceFilePath;
+            int sourcePage = pageNumber;
 
             try
             {
@@ -57,6 +60,11 @@ namespace Welsavex.PdfToImageOD
                     // its text to the temp file, and a failure here sends rendering to the
                     // fixed-setting path below.
                     pageParsedSuccessfully = pdfParser.StripPdfText(tempImageFile, pageNumber, StartPage);
+                    if (pageParsedSuccessfully && !pdfParser.RemoveExistingText)
+                    {
+                        pageSource = tempImageFile;
+                        sourcePage = 1;
+                    }
                 }
 
                 if (pageParsedSuccessfully)
@@ -66,20 +74,20 @@ namespace Welsavex.PdfToImageOD
                     resolution = ParserUtilities.Min(MaxResolution, resolution);
 
                     // Generate image of the same resolution of input
-                    pageParsedSuccessfully = (ImageWriter.GeneratePageImage(1, tempImageFile, m_tempFolder, resolution, pdfParser.BitsPerComponent, true, tempFileName) == (1));
+                    pageParsedSuccessfully = (ImageWriter.GeneratePageImage(sourcePage, pageSource, m_tempFolder, resolution, pdfParser.BitsPerComponent, true, tempFileName) == (1));
                 }
                 else
                 {
                     // If the page details or text stripping failed, the page is still rendered, at
                     // a fixed 300 dpi and 24 bits per component, rather than from values read off
                     // the page.
-                    pageParsedSuccessfully = (ImageWriter.GeneratePageImage(1, tempImageFile, m_tempFolder, 300, 24, true, tempFileName) == (1));
+                    pageParsedSuccessfully = (ImageWriter.GeneratePageImage(sourcePage, pageSource, m_tempFolder, 300, 24, true, tempFileName) == (1));
                 }
 
                 if (pageParsedSuccessfully)
                 {
                     // Copy latest version of Tiff to destination
-                    File.Copy(m_tempFolder + System.IO.Path.DirectorySeparatorChar + "000001.tiff", output, true);
+                    File.Copy(m_tempFolder + System.IO.Path.DirectorySeparatorChar + sourcePage.ToString("000000") + ".tiff", output, true);
 
                     // The copy is checked afterwards, and a missing output counts as failure.
                     if (!File.Exists(output))

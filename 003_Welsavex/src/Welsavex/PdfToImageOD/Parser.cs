@@ -142,7 +142,7 @@ namespace Welsavex.PdfToImageOD
             catch (Exception) { }
             //retrieving page dictionary;
             PdfObject pageResource = PdfReader.GetPageN(pageNumber);
-            Rectangle rect = new Rectangle(PdfReader.GetBoxSize(pageNumber, "crop"));
+            Rectangle rect = new Rectangle(PdfReader.GetCropBox(pageNumber));
 
             _pageHeight = rect.Height; _pageWidth = rect.Width;
 
@@ -204,7 +204,12 @@ namespace Welsavex.PdfToImageOD
                             visitedForms.Add(formReference.Number);
                             // The nested count is thrown away, but the nested images still raise
                             // the dpi and bits per component.
-                            GetImageDPI((PdfDictionary)image, visitedForms);
+                            PdfDictionary formResources = (PdfDictionary)PdfReader.GetPdfObject(((PdfDictionary)image).Get(PdfName.Resources));
+                            PdfDictionary formXobject = formResources == null ? null : (PdfDictionary)PdfReader.GetPdfObject(formResources.Get(PdfName.Xobject));
+                            if (formXobject != null)
+                            {
+                                GetImageDPI(formXobject, visitedForms);
+                            }
                         }
                     }
                     continue;
@@ -311,6 +316,13 @@ namespace Welsavex.PdfToImageOD
                 }
             }
             catch (Exception) { }
+            finally
+            {
+                if (fos != null)
+                {
+                    fos.Close();
+                }
+            }
             return ss;
         }
 
@@ -362,8 +374,8 @@ namespace Welsavex.PdfToImageOD
                         else
                         {
                             // A Tr 3 outside a text block sets invisible mode for the rest of the
-                            // stream. It is never cleared, so every later segment is also copied
-                            // into canvas1.
+                            // stream. It is never cleared, so every later text block is also left
+                            // out of canvas1.
                             invisibleMode = true;
                         }
                     }
@@ -384,18 +396,24 @@ namespace Welsavex.PdfToImageOD
                     file.Read(canvas2, length2, textStart - segmentStart);
                     length2 += textStart - segmentStart;
 
-                    // canvas1 receives the bytes between blocks only when hidden text is active.
-                    // Otherwise it does not grow, and the visible flag is set instead.
+                    // canvas1 receives the bytes between blocks, and the text block as well when
+                    // it is visible, in which case the visible flag is also set.
                     if (invisibleText || invisibleMode)
                     {
                         file.Seek(segmentStart);
                         file.Read(canvas1, length1, textStart - segmentStart);
                         length1 += textStart - segmentStart;
                     }
-                    else if (!visibleTextFound)
+                    else
                     {
-                        SetPageStatus(v._visibleTextStatus, pg);
-                        visibleTextFound = true;
+                        file.Seek(segmentStart);
+                        file.Read(canvas1, length1, textEnd - segmentStart);
+                        length1 += textEnd - segmentStart;
+                        if (!visibleTextFound)
+                        {
+                            SetPageStatus(v._visibleTextStatus, pg);
+                            visibleTextFound = true;
+                        }
                     }
 
                     file.Seek(textEnd);
@@ -416,7 +434,7 @@ namespace Welsavex.PdfToImageOD
             content2 = new byte[length2];
             Array.Copy(canvas2, content2, length2);
 
-            if (invisibleText || invisibleMode)
+            if (hiddenTextFound)
             {
                 rest.Seek(segmentStart);
                 rest.Read(canvas1, length1, rest.Length - segmentStart);
