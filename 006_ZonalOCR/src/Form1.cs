@@ -84,6 +84,7 @@ namespace ZonalOCR {
             if (File.Exists(textBoxSource.Text)) {
                 if (pictureBoxPage.Image != null) {
                     pictureBoxPage.Image.Dispose();
+                    pictureBoxPage.Image = null;
                 }
                 EnableUI(false);
                 RunOcrOnBackgroundWorker();
@@ -142,6 +143,10 @@ namespace ZonalOCR {
         private void OnOcrCompleted(object sender,
                                    RunWorkerCompletedEventArgs runWorkerCompletedEventArgs) {
             EnableUI(true);
+            if (runWorkerCompletedEventArgs.Error != null) {
+                MessageBox.Show(runWorkerCompletedEventArgs.Error.Message);
+                return;
+            }
             if (_imageAvailable) {
                 DisplayImage();
                 // Requires the image set by DisplayImage. The panel's AutoScroll handles pages

@@ -148,8 +148,16 @@ namespace Zonal_OCR
         private void OnOcrCompleted(object sender, RunWorkerCompletedEventArgs runWorkerCompletedEventArgs)
         {
             EnableUI(true);
+            if (runWorkerCompletedEventArgs.Error != null)
+            {
+                MessageBox.Show(runWorkerCompletedEventArgs.Error.Message);
+                return;
+            }
             DisplayImage();
-            SizeControlToFitImage();
+            if (pictureBoxPage.Image != null)
+            {
+                SizeControlToFitImage();
+            }
         }
 
         private void DisplayImage()
