@@ -13,6 +13,7 @@ namespace ZonalOCR {
         private BackgroundWorker _ocrProcessingBackgroundWorker;
         private int _pageCompleted;
         private Rectangle _region;
+        private Point _regionOrigin;
         bool _textAvailable = false;
         bool _imageAvailable = false;
         
@@ -188,19 +189,21 @@ namespace ZonalOCR {
         private void GetRegion(MouseEventArgs e) {
             // Keeps Width and Height non-negative by moving the origin to the smaller coordinate.
             // For example, a press at X=100 and a pointer at X=40 give X=40 and Width=60.
-            if (e.X < _region.X) {
-                _region.Width = _region.X - e.X;
+            if (e.X < _regionOrigin.X) {
+                _region.Width = _regionOrigin.X - e.X;
                 _region.X = e.X;
             }
             else {
-                _region.Width = e.X - _region.X;
+                _region.Width = e.X - _regionOrigin.X;
+                _region.X = _regionOrigin.X;
             }
-            if (e.Y < _region.Y) {
-                _region.Height = _region.Y - e.Y;
+            if (e.Y < _regionOrigin.Y) {
+                _region.Height = _regionOrigin.Y - e.Y;
                 _region.Y = e.Y;
             }
             else {
-                _region.Height = e.Y - _region.Y;
+                _region.Height = e.Y - _regionOrigin.Y;
+                _region.Y = _regionOrigin.Y;
             }
 
             pictureBoxPage.Invalidate();
@@ -242,6 +245,7 @@ namespace ZonalOCR {
                 // The repaint is queued and runs after the reset below, so the previous box is
                 // erased.
                 pictureBoxPage.Invalidate();
+                _regionOrigin = e.Location;
                 _region.X = e.X;
                 _region.Y = e.Y;
                 _region.Width = 0;

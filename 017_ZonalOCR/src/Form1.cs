@@ -39,6 +39,7 @@ namespace Zonal_OCR
         PreProcessor _preProcessor = new PreProcessor();
         string _pageNumber;
         Rectangle _region = new Rectangle();
+        Point _regionOrigin;
         int _pageCompleted;
         BackgroundWorker _ocrProcessingBackgroundWorker;
 
@@ -221,6 +222,7 @@ namespace Zonal_OCR
                 // Repaints to erase the previous rectangle; zero size means a click without a drag
                 // selects an empty region.
                 pictureBoxPage.Invalidate();
+                _regionOrigin = e.Location;
                 _region.X = e.X;
                 _region.Y = e.Y;
                 _region.Width = 0;
@@ -242,24 +244,26 @@ namespace Zonal_OCR
         /// </summary>
         private void GetRegion(MouseEventArgs e)
         {
-            if (e.X < _region.X)
+            if (e.X < _regionOrigin.X)
             {
-                _region.Width = _region.X - e.X;
+                _region.Width = _regionOrigin.X - e.X;
                 _region.X = e.X;
             }
             else
             {
-                _region.Width = e.X - _region.X;
+                _region.Width = e.X - _regionOrigin.X;
+                _region.X = _regionOrigin.X;
             }
 
-            if (e.Y < _region.Y)
+            if (e.Y < _regionOrigin.Y)
             {
-                _region.Height = _region.Y - e.Y;
+                _region.Height = _regionOrigin.Y - e.Y;
                 _region.Y = e.Y;
             }
             else
             {
-                _region.Height = e.Y - _region.Y;
+                _region.Height = e.Y - _regionOrigin.Y;
+                _region.Y = _regionOrigin.Y;
             }
 
             pictureBoxPage.Invalidate();
