@@ -180,10 +180,10 @@ namespace Zonal_OCR
 
         private void buttonOcr_Click(object sender, EventArgs e)
         {
-            // Start and end page are the same, so only the selected page is recognized. Items are
-            // boxed ints, hence the casts.
-            _ocr.StartPage = (int)comboBoxPage.SelectedItem;
-            _ocr.EndPage = (int)comboBoxPage.SelectedItem;
+            // Start and end page are the same, so only the selected page is recognized. With no
+            // page selected, Convert.ToInt32(null) yields 0.
+            _ocr.StartPage = Convert.ToInt32(comboBoxPage.SelectedItem);
+            _ocr.EndPage = Convert.ToInt32(comboBoxPage.SelectedItem);
             _ocr.EnablePdfOutput = true;
             _ocr.EnableTextOutput = false;
 
@@ -311,7 +311,7 @@ namespace Zonal_OCR
         private string GetRegionalText()
         {
             string text = string.Empty;
-            Words words = _ocr.ReadPageWords((int)comboBoxPage.SelectedItem);
+            Words words = _ocr.ReadPageWords(Convert.ToInt32(comboBoxPage.SelectedItem));
 
             // Starting at the region's top-left means the first word inside the region is never
             // prefixed with a newline, because its Left is at least _region.Left.
@@ -345,7 +345,7 @@ namespace Zonal_OCR
         private string GetAllText()
         {
             string text = string.Empty;
-            Words words = _ocr.ReadPageWords((int)comboBoxPage.SelectedItem);
+            Words words = _ocr.ReadPageWords(Convert.ToInt32(comboBoxPage.SelectedItem));
 
             // With both at zero, the first word gets a newline only if its Left is below zero.
             int xLeft = 0;
