@@ -215,6 +215,7 @@ namespace ZonalOCR {
             showText.panel1.Width = showText.labelOcrText.Width;
             showText.panel1.Height = showText.labelOcrText.Height;
             showText.ShowDialog();
+            showText.Dispose();
         }
 
         private void buttonShowAllText_Click(object sender, EventArgs e) {
@@ -223,6 +224,7 @@ namespace ZonalOCR {
             showText.panel1.Width = showText.labelOcrText.Width;
             showText.panel1.Height = showText.labelOcrText.Height;
             showText.ShowDialog();
+            showText.Dispose();
 
         }
 
@@ -237,7 +239,8 @@ namespace ZonalOCR {
         }
 
         private void pictureBoxPage_Paint(object sender, PaintEventArgs e) {
-            e.Graphics.DrawRectangle(new Pen(Color.Red, 5), _region);
+            using (var pen = new Pen(Color.Red, 5))
+                e.Graphics.DrawRectangle(pen, _region);
         }
 
         private void pictureBoxPage_MouseDown(object sender, MouseEventArgs e) {

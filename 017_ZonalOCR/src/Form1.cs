@@ -174,6 +174,7 @@ namespace Zonal_OCR
 
         private void DoWork(object sender, DoWorkEventArgs doWorkEventArgs)
         {
+            _ocr.PageCompleted -= OcrPageCompleted;
             _ocr.PageCompleted += OcrPageCompleted;
             _ocr.Recognize(_preProcessor);
         }
@@ -276,7 +277,10 @@ namespace Zonal_OCR
 
         private void pictureBoxPage_Paint(object sender, PaintEventArgs e)
         {
-            e.Graphics.DrawRectangle(new Pen(Color.Red, 5), _region);
+            using (Pen pen = new Pen(Color.Red, 5))
+            {
+                e.Graphics.DrawRectangle(pen, _region);
+            }
         }
 
         private void pictureBoxPage_MouseMove(object sender, MouseEventArgs e)
@@ -297,6 +301,7 @@ namespace Zonal_OCR
             form2.panel1.Width = form2.labelOcrText.Width;
             form2.panel1.Height = form2.labelOcrText.Height;
             form2.ShowDialog();
+            form2.Dispose();
         }
 
         private void buttonShowAllText_Click(object sender, EventArgs e)
@@ -306,6 +311,7 @@ namespace Zonal_OCR
             form2.labelOcrText.Text = GetAllText();
 
             form2.ShowDialog();
+            form2.Dispose();
         }
 
         private string GetRegionalText()
