@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Text;
 using iTextSharp.text.pdf;
@@ -22,16 +21,7 @@ namespace Welsavex.Tests
     {
       Directory.CreateDirectory(_dir);
       string pdf = Path.Combine(_dir, name);
-      byte[] jpeg;
-      using (var bitmap = new Bitmap(600, 600))
-      using (var canvas = Graphics.FromImage(bitmap))
-      using (var stream = new MemoryStream())
-      {
-        canvas.Clear(Color.White);
-        canvas.FillRectangle(Brushes.Black, 100, 100, 200, 50);
-        bitmap.Save(stream, ImageFormat.Jpeg);
-        jpeg = stream.ToArray();
-      }
+      byte[] jpeg = PdfToImageTests.Jpeg();
       var document = new iTextSharp.text.Document(new iTextSharp.text.Rectangle(144, 144));
       using (var file = new FileStream(pdf, FileMode.Create))
       {

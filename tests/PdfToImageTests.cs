@@ -16,14 +16,9 @@ namespace Welsavex.Tests
       Directory.Delete(_dir, true);
     }
 
-    // Three 2-inch pages, each holding a 600 x 600 JPEG (300 dpi): the first nothing else, the
-    // second visible text, the third invisible text (render mode 3), as a searchable PDF has it.
-    // With imageInForm the JPEG is drawn through a form, over a small 8-bit gray image.
-    private string MakePdf(bool cropBox = true, bool imageInForm = false)
+    // A 600 x 600 JPEG: a black bar on white.
+    internal static byte[] Jpeg()
     {
-      Directory.CreateDirectory(_dir);
-      string pdf = Path.Combine(_dir, "in.pdf");
-      byte[] jpeg;
       using (var bitmap = new Bitmap(600, 600))
       using (var canvas = Graphics.FromImage(bitmap))
       using (var stream = new MemoryStream())
@@ -31,8 +26,18 @@ namespace Welsavex.Tests
         canvas.Clear(Color.White);
         canvas.FillRectangle(Brushes.Black, 100, 100, 200, 50);
         bitmap.Save(stream, ImageFormat.Jpeg);
-        jpeg = stream.ToArray();
+        return stream.ToArray();
       }
+    }
+
+    // Three 2-inch pages, each holding a 600 x 600 JPEG (300 dpi): the first nothing else, the
+    // second visible text, the third invisible text (render mode 3), as a searchable PDF has it.
+    // With imageInForm the JPEG is drawn through a form, over a small 8-bit gray image.
+    private string MakePdf(bool cropBox = true, bool imageInForm = false)
+    {
+      Directory.CreateDirectory(_dir);
+      string pdf = Path.Combine(_dir, "in.pdf");
+      byte[] jpeg = Jpeg();
       var document = new iTextSharp.text.Document(new iTextSharp.text.Rectangle(144, 144));
       using (var file = new FileStream(pdf, FileMode.Create))
       {
