@@ -1,5 +1,5 @@
 /* Stand-in for the Cuneiform OCR engine (puma.dll): the PUMA_* entry points that EngineWrapper
- * (014_Cuneiform) calls. Recognition is handed to Debian's tesseract (tesseract-ocr), run as a
+ * (Welsavex.Ocr.OcrEngine) calls. Recognition is handed to Debian's tesseract (tesseract-ocr), run as a
  * process on the page; its hOCR result is turned into the outputs the engine writes: text, RTF,
  * HTML and hOCR in the Cuneiform form (one ocr_line span a line holding the line's text, then an
  * ocr_cinfo span whose x_bboxes give one box per character, spaces excepted; a character's box is
