@@ -12,7 +12,7 @@ using Xunit;
 namespace Welsavex.Tests
 {
   /// <summary>
-  /// Runs the web page's requests inside an ASP.NET application domain rooted at 016_WebApplication.
+  /// Runs the web page's requests inside an ASP.NET application domain rooted at Web_Application.
   /// </summary>
   public class WebPageHost : MarshalByRefObject
   {
@@ -52,7 +52,7 @@ namespace Welsavex.Tests
     [Fact]
     public void ConvertOfAnUploadedBmpAnswersAsRecognitionEnds()
     {
-      string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "016_WebApplication"));
+      string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Web_Application"));
       File.Copy(typeof(WebPageHost).Assembly.Location, Path.Combine(root, "bin", "Welsavex.Tests.dll"), true);
       var host = (WebPageHost)ApplicationHost.CreateApplicationHost(typeof(WebPageHost), "/", root);
 
