@@ -68,7 +68,7 @@ namespace Welsavex.OCR.Definitions
       this.FilePath = filePath;
       this.Status = OcrStatusEnum.OcrFirstAttempt;
       // Needs FilePath set first, since the page number is parsed from it.
-      this.InitPageNumber();                  // parse page number fron input file name.
+      this.InitPageNumber();                  // parse page number from input file name.
     }
 
     public string FilePath { get => _filePath; set => _filePath = value; }
@@ -84,9 +84,7 @@ namespace Welsavex.OCR.Definitions
       string str = fileName.Substring(fileName.LastIndexOf('_') + 1);
       // Any name whose tail is not an integer falls back to page 1, so several pages can share a
       // number.
-      if (Int32.TryParse(str, out _pageNumber))
-        _pageNumber = Int32.Parse(str);
-      else
+      if (!Int32.TryParse(str, out _pageNumber))
         _pageNumber = 1;
     }
   }
