@@ -972,7 +972,7 @@ namespace Welsavex.OCR.Processor
                 if (languageCode == -1)
                 {
                     LogMessage(String.Format("OcrProcess: Unknown language {0}.", command));
-                    LogMessage("OcrProcess: " + GetSupportedLanguages(_ocrEngine.SupportedLangages));
+                    LogMessage("OcrProcess: " + GetSupportedLanguages(_ocrEngine.SupportedLanguages));
                     probemWithArgs = true;
                 }
             }

@@ -9,7 +9,7 @@ namespace Welsavex.OCR.Definitions.Interfaces
     /// <summary>
     /// Lists the languages and formats the engine offers for LanguageCode and Outputformat.
     /// </summary>
-    List<LanguageStruct> SupportedLangages { get; }
+    List<LanguageStruct> SupportedLanguages { get; }
     List<FormatStruct> OutputFormats { get; }
 
     // Language selected by user.

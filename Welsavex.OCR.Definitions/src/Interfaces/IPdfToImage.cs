@@ -37,6 +37,6 @@ namespace Welsavex.OCR.Definitions.Interfaces
     
     void Dispose();
 
-    bool containsJBIG2 { get; set; }
+    bool ContainsJBIG2 { get; set; }
   }
 }

@@ -158,7 +158,7 @@ namespace Welsavex.PdfToImage
         /// <summary>
         /// Is the PDF file a JBIG2 embedded file?
         /// </summary>
-        public Boolean containsJBIG2
+        public Boolean ContainsJBIG2
         {
             get
             {

@@ -240,7 +240,7 @@ namespace Welsavex.PdfToImageOD
         /// <summary>
         /// Always reports false; values assigned are ignored.
         /// </summary>
-        public bool containsJBIG2
+        public bool ContainsJBIG2
         {
             get
             {

@@ -73,7 +73,7 @@ namespace Welsavex.Ocr.OcrEngine
             _flipDetect = 1;
         }
 
-        public List<LanguageStruct> SupportedLangages { get { return _supportedLanguages; } }
+        public List<LanguageStruct> SupportedLanguages { get { return _supportedLanguages; } }
 
         public List<FormatStruct> OutputFormats { get { return _outputFormats; } }
 
