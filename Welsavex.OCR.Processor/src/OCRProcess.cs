@@ -57,15 +57,15 @@ namespace Welsavex.OCR.Processor
             public string szCSDVersion;
         }
         [DllImport("welsaveximage.dll")]
-        private static extern int TIFFPages(string s);
+        private static extern int TIFFPages(string tiff);
         [DllImport("welsaveximage.dll")]
-        private static extern int welsavexPreProcess(string t, int p, string b, bool desk, int despeckle, int boxsize, string o, string typeout, bool isTrial, int binarize, string morph, bool savepredespeckle, double maxDeskew, bool debug);
+        private static extern int welsavexPreProcess(string tiff, int page, string bmp, bool deskew, int despeckle, int boxsize, string output, string typeout, bool isTrial, int binarize, string morph, bool savepredespeckle, double maxDeskew, bool debug);
         [DllImport("welsaveximage.dll")]
-        private static extern int TIFFPageBPP(string f, int page);
+        private static extern int TIFFPageBPP(string tiff, int page);
         [DllImport("welsaveximage.dll")]
         private static extern bool isLicensed();
         [DllImport("welsaveximage.dll")]
-        private static extern int leptonicaCountPixelsOn(string f1);
+        private static extern int leptonicaCountPixelsOn(string image);
         [DllImport("welsaveximage.dll")]
         private static extern int leptonicaSaveTIFFPageAsBMP(string source, string destination, int page);
 
@@ -76,7 +76,7 @@ namespace Welsavex.OCR.Processor
         [DllImport("Kernel32.dll")]
         static extern uint SetErrorMode(uint uMode);
         [DllImport("kernel32.Dll")]
-        public static extern short GetVersionEx(ref OSVERSIONINFO o);
+        public static extern short GetVersionEx(ref OSVERSIONINFO versionInfo);
         [DllImport("kernel32.dll", CharSet = CharSet.Auto)]
         public static extern int GetShortPathName
         ([MarshalAs(UnmanagedType.LPTStr)]
