@@ -895,20 +895,20 @@ namespace Welsavex.OCR.Processor
         }
         private static void ParseCommandLine(string[] args)
         {
-            bool probemWithArgs = false;
+            bool problemWithArgs = false;
             for (int i = 0; i < args.Length; i++)
             {
-                DecodeCommand(args[i], ref probemWithArgs);
+                DecodeCommand(args[i], ref problemWithArgs);
             }
         }
         private static void DecodeCommand(string message)
         {
-            bool pipeMessage = false;
+            bool problemWithMessage = false;
             if ((_debug & (int)ProcessorDebug.PipeMessages) > 0)
             {
                 LogMessage("OcrProcess: " + message + " received");
             }
-            DecodeCommand(message, ref pipeMessage);
+            DecodeCommand(message, ref problemWithMessage);
             SendMessage(message);
         }
         private static void SendMessage(string message)
@@ -946,7 +946,7 @@ namespace Welsavex.OCR.Processor
                 Console.WriteLine(text);
             }
         }
-        private static void DecodeCommand(string command, ref bool probemWithArgs)
+        private static void DecodeCommand(string command, ref bool problemWithArgs)
         {
             int languageCode = -1;
             string[] argValuePair = command.Split('=');
@@ -955,7 +955,7 @@ namespace Welsavex.OCR.Processor
                 if (argValuePair[1] == "")
                 {
                     LogMessage("OcrProcess: Missing pipe name.");
-                    probemWithArgs = true;
+                    problemWithArgs = true;
                 }
                 else
                 {
@@ -973,7 +973,7 @@ namespace Welsavex.OCR.Processor
                 {
                     LogMessage(String.Format("OcrProcess: Unknown language {0}.", command));
                     LogMessage("OcrProcess: " + GetSupportedLanguages(_ocrEngine.SupportedLanguages));
-                    probemWithArgs = true;
+                    problemWithArgs = true;
                 }
             }
             else if (argValuePair[0] == "/ocr")
@@ -981,7 +981,7 @@ namespace Welsavex.OCR.Processor
                 if (argValuePair[1] == "")
                 {
                     LogMessage("OcrProcess: Missing source filename.");
-                    probemWithArgs = true;
+                    problemWithArgs = true;
                 }
                 else
                 {
@@ -1099,7 +1099,7 @@ namespace Welsavex.OCR.Processor
                 if (argValuePair[1] == "")
                 {
                     LogMessage("OcrProcess: Missing value for despeckle.");
-                    probemWithArgs = true;
+                    problemWithArgs = true;
                 }
                 else
                 {
@@ -1115,7 +1115,7 @@ namespace Welsavex.OCR.Processor
                 if (argValuePair[1] == "")
                 {
                     LogMessage("OcrProcess: Missing value for box removal.");
-                    probemWithArgs = true;
+                    problemWithArgs = true;
                 }
                 else
                 {
@@ -1127,7 +1127,7 @@ namespace Welsavex.OCR.Processor
                 if (argValuePair[1] == "")
                 {
                     LogMessage("OcrProcess: Missing value for binarize.");
-                    probemWithArgs = true;
+                    problemWithArgs = true;
                 }
                 else
                 {
@@ -1139,7 +1139,7 @@ namespace Welsavex.OCR.Processor
                 if (argValuePair[1] == "")
                 {
                     LogMessage("OcrProcess: Missing value for blanks.");
-                    probemWithArgs = true;
+                    problemWithArgs = true;
                 }
                 else
                 {
@@ -1180,7 +1180,7 @@ namespace Welsavex.OCR.Processor
                 if (argValuePair[1] == "")
                 {
                     LogMessage("OcrProcess: Missing debug value.");
-                    probemWithArgs = true;
+                    problemWithArgs = true;
                 }
                 else
                 {
@@ -1193,7 +1193,7 @@ namespace Welsavex.OCR.Processor
                 if (argValuePair[1] == "")
                 {
                     LogMessage("OcrProcess: Missing temporary folder value.");
-                    probemWithArgs = true;
+                    problemWithArgs = true;
                 }
                 else
                 {
@@ -1209,7 +1209,7 @@ namespace Welsavex.OCR.Processor
                 if (argValuePair[1] == "")
                 {
                     LogMessage("OcrProcess: Missing timeout period.");
-                    probemWithArgs = true;
+                    problemWithArgs = true;
                 }
                 else
                 {
@@ -1239,7 +1239,7 @@ namespace Welsavex.OCR.Processor
                 if (argValuePair[1] == "")
                 {
                     LogMessage("OcrProcess: Missing resource folder value.");
-                    probemWithArgs = true;
+                    problemWithArgs = true;
                 }
                 else
                 {
@@ -1288,7 +1288,7 @@ namespace Welsavex.OCR.Processor
                 if (argValuePair[1] == "")
                 {
                     LogMessage("OcrProcess: Missing mrc source filename.");
-                    probemWithArgs = true;
+                    problemWithArgs = true;
                 }
                 else
                 {
