@@ -305,7 +305,7 @@ namespace Welsavex.OCR.Processor
 
         private static void SetupOptionsFromPropertiesFile(int setID)
         {
-            _jbig2EncFlags = _settingsParser.GetSettings(setID).Jbig2EncFlags; ;
+            _jbig2EncFlags = _settingsParser.GetSettings(setID).Jbig2EncFlags;
             _maxDeskew = _settingsParser.GetSettings(setID).MaxDeskew;
             ((Ocr.OcrEngine.EngineWrapper)_ocrEngine).SetWordMatchThreshold(_settingsParser.WordMatchThreshold);
             _boxSize = _settingsParser.GetSettings(setID).BoxSize;
@@ -723,7 +723,7 @@ namespace Welsavex.OCR.Processor
                 directoryInfo.Delete(true);
             }
 
-            string autorotateDirPath = Path.GetDirectoryName(filePath) + @"" + Path.DirectorySeparatorChar + "autorotate";
+            string autorotateDirPath = Path.GetDirectoryName(filePath) + Path.DirectorySeparatorChar + "autorotate";
             directoryInfo = new DirectoryInfo(autorotateDirPath);
             if (directoryInfo.Exists)
             {
@@ -768,9 +768,8 @@ namespace Welsavex.OCR.Processor
             {
                 SetupForOutputFiles(_imageForOcr, outputFormat);
             }
-            int timeout = _ocrTimeoutMilliSeconds;
             _timeoutStarted = false;
-            using (System.Threading.Timer timer = new System.Threading.Timer(OcrTimeout, null, 0, timeout))
+            using (System.Threading.Timer timer = new System.Threading.Timer(OcrTimeout, null, 0, _ocrTimeoutMilliSeconds))
             {
                 try
                 {
