@@ -24,8 +24,8 @@ namespace Welsavex.OCR.Processor
             if (!String.IsNullOrEmpty(_resourceFolder))
                 return _resourceFolder;
             
-            string assemblyName = Assembly.GetAssembly(typeof(OcrProcess)).CodeBase;
-            string resourceFolder = assemblyName.Substring(assemblyName.IndexOf("file://") + 7);
+            string codeBase = Assembly.GetAssembly(typeof(OcrProcess)).CodeBase;
+            string resourceFolder = codeBase.Substring(codeBase.IndexOf("file://") + 7);
 
             resourceFolder = Path.GetDirectoryName(resourceFolder);
             _resourceFolder = resourceFolder + Path.DirectorySeparatorChar;
