@@ -293,10 +293,10 @@ namespace Welsavex.Shared.Settings
             // A missing element gives null here instead of throwing, unlike the numeric and
             // boolean settings.
             settingString = GetString("ImageToPdfSupportedTypes");
-            imageToPdfSupportedTypes = (string)settingString;
+            imageToPdfSupportedTypes = settingString;
 
             settingString = GetString("Jbig2EncFlags");
-            jbig2EncFlags = (string)settingString;
+            jbig2EncFlags = settingString;
 
             settingBool = GetBool("Tables");
             tables = (bool)settingBool;
@@ -398,13 +398,13 @@ namespace Welsavex.Shared.Settings
                     // GetString returns a non-null placeholder, which then replaces the default.
                     settingString = GetString("PreProcessingSet[@ID=" + p.ID + "]/Morph");
                     if (settingString != null)
-                        p.Morph = (string)settingString;
+                        p.Morph = settingString;
                     else
                         p.Morph = this.morph;
 
                     settingString = GetString("PreProcessingSet[@ID=" + p.ID + "]/RemoveLines");
                     if (settingString != null)
-                        p.RemoveLines = (string)settingString;
+                        p.RemoveLines = settingString;
                     else
                         p.RemoveLines = this.removeLines;
 
@@ -536,7 +536,7 @@ namespace Welsavex.Shared.Settings
 
                     settingString = GetString("PreProcessingSet[@ID=" + p.ID + "]/Jbig2EncFlags");
                     if (settingString != null)
-                        p.Jbig2EncFlags = (string)settingString;
+                        p.Jbig2EncFlags = settingString;
                     else
                         p.Jbig2EncFlags = jbig2EncFlags;
 
@@ -659,19 +659,18 @@ namespace Welsavex.Shared.Settings
         {
             float? result = null;
 
-            // Typed as object, so the is check covers both a null result and the cast below.
-            object element = doc.SelectSingleNode("//Settings/" + propertyId);
+            XmlNode element = doc.SelectSingleNode("//Settings/" + propertyId);
 
-            if (!(element is XmlNode))
+            if (element == null)
                 return result;
 
-            if (((XmlNode)element).InnerText.Length == 0)
+            if (element.InnerText.Length == 0)
                 return null;
 
             // Parsed as double with invariant culture, so the decimal separator is always a dot,
             // e.g. "0.65"; the narrowing to float rounds, and a value beyond float range becomes
             // infinity.
-            result = (float)Convert.ToDouble(((XmlNode)element).InnerText, CultureInfo.InvariantCulture);
+            result = (float)Convert.ToDouble(element.InnerText, CultureInfo.InvariantCulture);
 
             return result;
         }
