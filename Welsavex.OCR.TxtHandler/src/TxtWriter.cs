@@ -20,7 +20,7 @@ namespace Welsavex.OCR.TxtHandler
 
         public void CreateDocument(string outputFilePath)
         {
-            _strOutputPath = outputFilePath as string;
+            _strOutputPath = outputFilePath;
         }
 
         /// <summary>
@@ -28,17 +28,17 @@ namespace Welsavex.OCR.TxtHandler
         /// </summary>
         public void AddPage(string pageFilePath)
         {
-            Object objO;
+            string pageText;
 
             using (StreamReader objReader = new StreamReader(pageFilePath))
             {
-                objO = objReader.ReadToEnd();
+                pageText = objReader.ReadToEnd();
                 objReader.Close();
             }
 
             // Pages are appended with no separator, so the last line of one page runs into the
             // first line of the next unless the page file ends with a newline.
-            _strbPages.Append(objO as string);
+            _strbPages.Append(pageText);
         }
 
         public void CloseDocument()
@@ -48,17 +48,17 @@ namespace Welsavex.OCR.TxtHandler
                 {
                     // An empty path from the constructor makes the StreamWriter throw, which the
                     // catch below passes on to the caller.
-                    using (IDisposable objIDisposable = new StreamWriter(_strOutputPath) as IDisposable)
+                    using (StreamWriter writer = new StreamWriter(_strOutputPath))
                     {
                         try
                         {
-                            (objIDisposable as StreamWriter).Write(_strbPages.ToString());
-                            (objIDisposable as StreamWriter).Flush();
-                            (objIDisposable as StreamWriter).Close();
+                            writer.Write(_strbPages.ToString());
+                            writer.Flush();
+                            writer.Close();
                         }
                         finally
                         {
-                            if ((objIDisposable as StreamWriter) != null) (objIDisposable as StreamWriter).Dispose();
+                            if (writer != null) writer.Dispose();
                         }
                     }
                 }
@@ -68,14 +68,14 @@ namespace Welsavex.OCR.TxtHandler
                 // Only bit value 8 of Debug turns on printing. The exception is then passed on, so
                 // a failed write always reaches the caller.
                 if ((Debug & 8) > 0)
-                    Console.WriteLine((ex as Exception).StackTrace);
+                    Console.WriteLine(ex.StackTrace);
                 throw;
             }
         }
 
         public TxtWriter()
         {
-            _strOutputPath = "" as string;
+            _strOutputPath = "";
             _strbPages = new StringBuilder();
             _dbgDebugInfo = 0;
         }
