@@ -18,7 +18,7 @@ internal sealed partial class TransformState
       public TransformState(Matrix matrix)
     {
       Transform = matrix;
-      ej();
+      DecomposeTransform();
     }
 
     public TransformState()
