@@ -2193,7 +2193,7 @@ namespace Welsavex.Pdf
                                 image = FreeImageAPI.FreeImage.LoadFromStream(mem);
                                 if (image.IsNull)
                                 {
-                                    if (RConvertTo32bppPBGRA(pdfReader, st, streamBuff) == true)
+                                    if (SaveRawImageAsBitmap(pdfReader, st, streamBuff) == true)
                                     {
                                         image = FreeImageAPI.FreeImage.LoadEx(TempFolder + NameTableReader.ax(634679337));
                                     }
@@ -2210,7 +2210,7 @@ namespace Welsavex.Pdf
                             image = FreeImageAPI.FreeImage.LoadFromStream(mem);
                             if (image.IsNull)
                             {
-                                if (RConvertTo32bppPBGRA(pdfReader, st, streamBuff) == true)
+                                if (SaveRawImageAsBitmap(pdfReader, st, streamBuff) == true)
                                 {
                                     image = FreeImageAPI.FreeImage.LoadEx(TempFolder + NameTableReader.ax(634679337));
                                 }
@@ -2219,9 +2219,9 @@ namespace Welsavex.Pdf
                         else if (filterValue.Contains(NameTableReader.ax(634679357)))
                         {
                             int globalsLength = 0, dataLength = 0;
-                            if (LoadPDFCC(pdfReader, streamBuff, pdfImage, path, out globalsLength, out dataLength) == true)
+                            if (WriteJbig2File(pdfReader, streamBuff, pdfImage, path, out globalsLength, out dataLength) == true)
                             {
-                                if (LoadWICImagePixelFormatBGR(path, globalsLength, dataLength) == true)
+                                if (RunJbig2Decoder(path, globalsLength, dataLength) == true)
                                 {
                                     image = FreeImageAPI.FreeImage.LoadEx(path + @"\convert.bmp", FREE_IMAGE_LOAD_FLAGS.DEFAULT);
                                 }
@@ -2242,7 +2242,7 @@ namespace Welsavex.Pdf
                             image = FreeImageAPI.FreeImage.LoadFromStream(mem);
                             if (image.IsNull)
                             {
-                                if (RConvertTo32bppPBGRA(pdfReader, st, streamBuff) == true)
+                                if (SaveRawImageAsBitmap(pdfReader, st, streamBuff) == true)
                                 {
                                     image = FreeImageAPI.FreeImage.LoadEx(TempFolder + NameTableReader.ax(634679337));
                                 }
@@ -2285,7 +2285,7 @@ namespace Welsavex.Pdf
         /// <param name="image">The image stream.</param>
         /// <param name="imgByte">The image samples.</param>
         /// <returns>True if the bitmap was written.</returns>
-        private bool RConvertTo32bppPBGRA(PdfReader reader, PdfStream image, byte[] imgByte)
+        private bool SaveRawImageAsBitmap(PdfReader reader, PdfStream image, byte[] imgByte)
         {
             int width = image.GetAsNumber(PdfName.WIDTH).IntValue;
             int height = image.GetAsNumber(PdfName.HEIGHT).IntValue;
@@ -2305,7 +2305,7 @@ namespace Welsavex.Pdf
 
                 if (icsName.ToString().Contains("ICCBased"))
                 {
-                    GetIccNoIndirect(pdfarray, reader, out alternate, out iccBytes);
+                    GetIccProfile(pdfarray, reader, out alternate, out iccBytes);
 
                     if (BitsPerComponent == 1)
                     {
@@ -2354,7 +2354,7 @@ namespace Welsavex.Pdf
                                     palette = PdfReader.FlateDecode(fileFlateBytes);
                                 }
                             }
-                            GetIccNoIndirect(postScriptStream, reader, out alternate, out iccBytes);
+                            GetIccProfile(postScriptStream, reader, out alternate, out iccBytes);
                         }
                         else if (pdfarrayValue[0].ToString().Contains("CalRGB"))
                         {
@@ -2395,11 +2395,11 @@ namespace Welsavex.Pdf
                     {
                         if (!string.IsNullOrEmpty(alternate))
                         {
-                            isExtracted = RIndexAndMask(imgByte, palette, width, height, BitsPerComponent, alternate);
+                            isExtracted = GenerateIndexedBmpImage(imgByte, palette, width, height, BitsPerComponent, alternate);
                         }
                         else if (!string.IsNullOrEmpty(colorSpaceValues))
                         {
-                            isExtracted = RIndexAndMask(imgByte, palette, width, height, BitsPerComponent, colorSpaceValues);
+                            isExtracted = GenerateIndexedBmpImage(imgByte, palette, width, height, BitsPerComponent, colorSpaceValues);
                         }
                     }
                 }
@@ -2434,7 +2434,7 @@ namespace Welsavex.Pdf
         /// <summary>
         /// Gets the alternate color space and the decoded ICC profile of an ICC stream.
         /// </summary>
-        private void GetIccNoIndirect(PdfStream stream, PdfReader reader, out string Alt, out byte[] icc)
+        private void GetIccProfile(PdfStream stream, PdfReader reader, out string Alt, out byte[] icc)
         {
             int i;
             string alternate = string.Empty;
@@ -2466,7 +2466,7 @@ namespace Welsavex.Pdf
         /// <summary>
         /// Gets the alternate color space and the decoded ICC profile of an ICCBased color space array.
         /// </summary>
-        private void GetIccNoIndirect(PdfArray array, PdfReader reader, out string Alt, out byte[] icc)
+        private void GetIccProfile(PdfArray array, PdfReader reader, out string Alt, out byte[] icc)
         {
             int i;
             string alternate = string.Empty;
@@ -2506,7 +2506,7 @@ namespace Welsavex.Pdf
         /// <summary>
         /// Builds a bitmap from indexed samples and their palette and saves it to the temporary folder.
         /// </summary>
-        private unsafe bool RIndexAndMask(byte[] streamBuffer, byte[] Clook, int width, int height, int BitsPerComponent, string Colorspace)
+        private unsafe bool GenerateIndexedBmpImage(byte[] streamBuffer, byte[] palette, int width, int height, int BitsPerComponent, string Colorspace)
         {
             int bytesPerPixel = 4;
             bool retVal = false;
@@ -2554,7 +2554,7 @@ namespace Welsavex.Pdf
                         {
                             for (int x = 0; x < width; x++)
                             {
-                                SetIndexedPixel(pointerx, streamBuffPtr, Clook, bytesPerPixel);
+                                SetIndexedPixel(pointerx, streamBuffPtr, palette, bytesPerPixel);
                                 streamBuffPtr++;
                                 pointerx += bytesPerPixel;
                             }
@@ -3028,7 +3028,7 @@ namespace Welsavex.Pdf
         /// <param name="globalsLength">The length of the global segments.</param>
         /// <param name="dataLength">The length of the image data.</param>
         /// <returns>True if the file was written.</returns>
-        private bool LoadPDFCC(PdfReader reader, byte[] imgByte, PdfDictionary stream, string path, out int globalsLength, out int dataLength)
+        private bool WriteJbig2File(PdfReader reader, byte[] imgByte, PdfDictionary stream, string path, out int globalsLength, out int dataLength)
         {
             dataLength = 0;
             globalsLength = 0;
@@ -3129,7 +3129,7 @@ namespace Welsavex.Pdf
         /// <param name="globalsLength">The length of the global segments.</param>
         /// <param name="dataLength">The length of the image data.</param>
         /// <returns>True if the decoder succeeded.</returns>
-        private bool LoadWICImagePixelFormatBGR(string filePath, int globalsLength, int dataLength)
+        private bool RunJbig2Decoder(string filePath, int globalsLength, int dataLength)
         {
             bool bIFlag = false;
             string decoder = ResourceFolder + NameTableReader.ax(634679839);
