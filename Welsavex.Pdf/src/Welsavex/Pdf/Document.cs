@@ -195,7 +195,7 @@ namespace Welsavex.Pdf
         #endregion
 
         #region Static helpers
-        private static int IC_Dibsection_PAL = 0x00CC0020; //SRCCOPY
+        private static int SRCCOPY = 0x00CC0020;           //copies the source rectangle unchanged
         private static int GM_ADVANCED = 2;           //Advanced graphics modes (compatible with WIN98/ME and NT)
         //
         private static int MM_TEXT = 1;
@@ -610,7 +610,7 @@ namespace Welsavex.Pdf
             SetWindowExtEx(hdcDest, width, height, IntPtr.Zero);
             SetViewportExtEx(hdcDest, width, height, IntPtr.Zero);
             SetWorldTransform(hdcDest, ref xform);
-            BitBlt(hdcDest, background.Width - source.Width, 0, source.Width, source.Height, hdcSource, 0, 0, IC_Dibsection_PAL);
+            BitBlt(hdcDest, background.Width - source.Width, 0, source.Width, source.Height, hdcSource, 0, 0, SRCCOPY);
             Bitmap result = Image.FromHbitmap(hbmDest);
             DeleteDC(hdcSource);
             DeleteDC(hdcDest);
@@ -647,7 +647,7 @@ namespace Welsavex.Pdf
             SelectObject(hdcSource, hbmSource);
             IntPtr hdcDest = CreateCompatibleDC(hdcScreen);
             SelectObject(hdcDest, hbmDest);
-            BitBlt(hdcDest, 0, 0, width, height, hdcSource, 0, 0, IC_Dibsection_PAL);
+            BitBlt(hdcDest, 0, 0, width, height, hdcSource, 0, 0, SRCCOPY);
             Bitmap result = Image.FromHbitmap(hbmDest);
             DeleteDC(hdcSource);
             DeleteDC(hdcDest);
@@ -733,7 +733,7 @@ namespace Welsavex.Pdf
             if (images.Count == 1 &&
                 (images[0].rawTransformations == null || IsXFormMatrix(images[0].rawTransformations, imageRect)))
             {
-                retVal = SimpleAND(filePath, retVal);
+                retVal = SaveSingleImage(filePath, retVal);
             }
             else if (images.Count > 0)
             {
@@ -765,9 +765,9 @@ namespace Welsavex.Pdf
                                             if (!string.IsNullOrEmpty(imageData.sMask))
                                             {
                                                 var sMaskJob = images.Find(m => m.imageID == imageData.sMask);
-                                                Bitmap transformjob = CreateTransformationMatrixForInjectionSMask(imageData, sMaskJob,
+                                                Bitmap maskedImage = CreateSoftMaskedImage(imageData, sMaskJob,
                                                     width, height, transform, pointF);
-                                                transformjob.Save(TempFolder + "alpha.bmp");
+                                                maskedImage.Save(TempFolder + "alpha.bmp");
                                                 FreeImageAPI.FreeImage.Unload(imageData.fibitmap);
                                                 imageData.fibitmap = FreeImageAPI.FreeImage.LoadEx(TempFolder + "alpha.bmp");
                                             }
@@ -893,7 +893,7 @@ namespace Welsavex.Pdf
         /// <param name="transform">The page transformation.</param>
         /// <param name="points">The destination points.</param>
         /// <returns>The masked image.</returns>
-        Bitmap CreateTransformationMatrixForInjectionSMask(ImageData imageData, ImageData sMaskJob,
+        Bitmap CreateSoftMaskedImage(ImageData imageData, ImageData sMaskJob,
             float width, float height, Matrix transform, PointF[] points)
         {
             Bitmap retVal = null;
@@ -1032,7 +1032,7 @@ namespace Welsavex.Pdf
         /// <param name="path">The output file.</param>
         /// <param name="retVal">The value returned if saving throws.</param>
         /// <returns>True if saved.</returns>
-        private bool SimpleAND(string path, bool retVal)
+        private bool SaveSingleImage(string path, bool retVal)
         {
             try
             {
@@ -1503,7 +1503,7 @@ namespace Welsavex.Pdf
                     {
                         if (!endTr3)
                         {
-                            hasTr3Field();
+                            MarkHiddenText();
                         }
                         endTr3 = true;
                         ctm_new.Tr3Region = true; 
@@ -1519,7 +1519,7 @@ namespace Welsavex.Pdf
                 {
                     if (!(beginTr3 || (ctm_new != null && ctm_new.Tr3Region)))
                     {
-                        this.hasTextField();
+                        this.MarkVisibleText();
                         beginTr3 = true;
                     }
                     if (removeTextTag == true)
@@ -1658,7 +1658,7 @@ namespace Welsavex.Pdf
             }
         }
 
-        void hasTextField()
+        void MarkVisibleText()
         {
 
             foreach (KeyValuePair<int, bool> t in this.ContainsVisibleTextField)
@@ -1671,7 +1671,7 @@ namespace Welsavex.Pdf
             }
 
         }
-        void hasTr3Field()
+        void MarkHiddenText()
         {
             foreach (KeyValuePair<int, bool> t in this.ContainsHiddenTextField)
             {
@@ -1722,7 +1722,7 @@ namespace Welsavex.Pdf
 				{
 					beginTr3 = false;
 					offset_g_Start = offset_G_Stop - 2;
-					this.hasTextField();
+					this.MarkVisibleText();
 				}
 
 				if (NameTableReader.ax(634679701).Equals(strToken))
@@ -2607,7 +2607,7 @@ namespace Welsavex.Pdf
             bool retVal = false;
             bool bit;
             int bitIndex = 0;
-            int padding = GetColumnCountAndByteAlignComplete(bitArray.Length, width, height);
+            int padding = GetRowPadding(bitArray.Length, width, height);
 
             if (padding == -1)
             {
@@ -2657,7 +2657,7 @@ namespace Welsavex.Pdf
         }
 
 
-        int GetColumnCountAndByteAlignComplete(
+        int GetRowPadding(
             int length, int width, int height)
         {
             int retVal = 8 - ((width) % 8);
