@@ -2147,9 +2147,9 @@ namespace Welsavex.Pdf
             FIBITMAP image = new FIBITMAP();
             try
             {
-                int oR = Convert.ToInt32(((PRIndirectReference)obj).Number.ToString(CultureInfo.InvariantCulture));
+                int objectNumber = ((PRIndirectReference)obj).Number;
 
-                PdfObject pdfObject = pdfReader.GetPdfObject(oR);
+                PdfObject pdfObject = pdfReader.GetPdfObject(objectNumber);
 
                 var st = (PdfStream)pdfObject;
                 var streamBuff = PdfReader.GetStreamBytesRaw((PRStream)st);
@@ -2337,14 +2337,14 @@ namespace Welsavex.Pdf
                     }
                     else
                     {
-                        int aaaIndexValue = Convert.ToInt32(((PRIndirectReference)pdfarray[1]).Number.ToString(CultureInfo.InvariantCulture));
-                        PdfArray pdfarrayValue = (PdfArray)reader.GetPdfObject(aaaIndexValue);
+                        int baseNumber = ((PRIndirectReference)pdfarray[1]).Number;
+                        PdfArray pdfarrayValue = (PdfArray)reader.GetPdfObject(baseNumber);
 
 
                         if (pdfarrayValue[0].ToString().Contains("ICCBased"))
                         {
-                            int v1 = Convert.ToInt32(((PRIndirectReference)pdfarrayValue[1]).Number.ToString(CultureInfo.InvariantCulture));
-                            var postScriptStream = (PdfStream)reader.GetPdfObject(v1);
+                            int iccNumber = ((PRIndirectReference)pdfarrayValue[1]).Number;
+                            var postScriptStream = (PdfStream)reader.GetPdfObject(iccNumber);
                             if (postScriptStream.Contains(PdfName.FILTER))
                             {
                                 string filterValue = postScriptStream.Get(PdfName.FILTER).ToString();
@@ -2367,8 +2367,8 @@ namespace Welsavex.Pdf
                     }
                     else
                     {
-                        int v = Convert.ToInt32(((PRIndirectReference)pdfarray[3]).Number.ToString(CultureInfo.InvariantCulture));
-                        var pdfStream = (PdfStream)reader.GetPdfObject(v);
+                        int lookupNumber = ((PRIndirectReference)pdfarray[3]).Number;
+                        var pdfStream = (PdfStream)reader.GetPdfObject(lookupNumber);
 
                         if (pdfStream.Contains(PdfName.FILTER))
                         {
@@ -2477,8 +2477,8 @@ namespace Welsavex.Pdf
                 PdfObject pdfObject = array[c];
                 if (pdfObject.IsIndirect())
                 {
-                    int v = Convert.ToInt32(((PRIndirectReference)pdfObject).Number.ToString(CultureInfo.InvariantCulture));
-                    var postScriptStream = (PdfStream)reader.GetPdfObject(v);
+                    int iccNumber = ((PRIndirectReference)pdfObject).Number;
+                    var postScriptStream = (PdfStream)reader.GetPdfObject(iccNumber);
                     if (postScriptStream.Contains(PdfName.N))
                     {
                         i = postScriptStream.GetAsNumber(PdfName.N).IntValue;
@@ -3046,8 +3046,8 @@ namespace Welsavex.Pdf
                             PdfObject globalsObject = decodeParams.Get(key);
                             if (globalsObject.IsIndirect())
                             {
-                                int v = Convert.ToInt32(((PRIndirectReference)globalsObject).Number.ToString(CultureInfo.InvariantCulture));
-                                var globalsStream = (PdfStream)reader.GetPdfObject(v);
+                                int globalsNumber = ((PRIndirectReference)globalsObject).Number;
+                                var globalsStream = (PdfStream)reader.GetPdfObject(globalsNumber);
                                 if (globalsStream.Contains(PdfName.FILTER))
                                 {
                                     if (globalsStream.Get(PdfName.FILTER).ToString().Contains(NameTableReader.ax(634679396)))
