@@ -453,9 +453,9 @@ namespace Welsavex.Pdf
                 finally
                 {
                     //dispose fibitmap
-                    foreach (ImageData imageDisose in images)
+                    foreach (ImageData imageData in images)
                     {
-                        imageDisose.Dispose();
+                        imageData.Dispose();
                     }
                 }
             }
@@ -704,9 +704,9 @@ namespace Welsavex.Pdf
         private bool IsXFormMatrix(Matrix matrix, System.Drawing.Rectangle imageRect)
         {
             bool retVal = false;
-            bool isIdentityDplus = matrix.OffsetX == 0 &&
+            bool isScaleOnly = matrix.OffsetX == 0 &&
                 matrix.OffsetY == 0 && matrix.Elements[1] == 0 && matrix.Elements[2] == 0;
-            if (isIdentityDplus)
+            if (isScaleOnly)
             {
                 if ((System.Math.Abs(matrix.Elements[0]) - System.Math.Abs(imageRect.Width)) < 1 &&
                 (System.Math.Abs(matrix.Elements[3]) - System.Math.Abs(imageRect.Height)) < 1)
@@ -2036,10 +2036,10 @@ namespace Welsavex.Pdf
 
                     if (PdfName.IMAGE.Equals(subtype))
                     {
-                        string n = pdfObject.ToString();
-                        string p = obj.ToString();
-                        n = n.Replace('/', ' ').Replace('\\', ' ');
-						string path = TempFolder + @"\" + "p_" + PageNumber + "_" + n;
+                        string imageName = pdfObject.ToString();
+                        string imageID = obj.ToString();
+                        imageName = imageName.Replace('/', ' ').Replace('\\', ' ');
+						string path = TempFolder + @"\" + "p_" + PageNumber + "_" + imageName;
 						
 
                         FIBITMAP currentImage =  ExtractImage(obj, pdfImage, pdfReader, path);
@@ -2048,7 +2048,7 @@ namespace Welsavex.Pdf
                         {
                             ImageData imgData = new ImageData();
 
-                            imgData.imageID = p;
+                            imgData.imageID = imageID;
                             imgData.name = pdfObject.ToString();
                             imgData.fibitmap =currentImage;
                            
@@ -2309,17 +2309,17 @@ namespace Welsavex.Pdf
 
                     if (BitsPerComponent == 1)
                     {
-                        bool drt = false;
+                        bool reverseValue = false;
                         if (image.Contains(PdfName.DECODE) == true)
                         {
                             PdfArray pdfDecode = image.GetAsArray(PdfName.DECODE);
                             var an = (PdfNumber)pdfDecode[0];
 
                             if (an.DoubleValue > 0)
-                                drt = true;
+                                reverseValue = true;
                         }
                         isExtracted = GenerateBmpImage(new System.Collections.BitArray(imgByte),
-                            width, height, drt);
+                            width, height, reverseValue);
                     }
                     else
                     {
@@ -2410,17 +2410,17 @@ namespace Welsavex.Pdf
                 colorSpaceValues = colorSpaceValue.ToString();
                 if (BitsPerComponent == 1)
                 {
-                    bool drt = false;
+                    bool reverseValue = false;
                     if (image.Contains(PdfName.DECODE) == true)
                     {
                         PdfArray pdfDecode = image.GetAsArray(PdfName.DECODE);
                         var an = (PdfNumber)pdfDecode[0];
 
                         if (an.DoubleValue > 0)
-                            drt = true;
+                            reverseValue = true;
                     }
                     isExtracted = GenerateBmpImage(new System.Collections.BitArray(imgByte),
-                        width, height, drt);
+                        width, height, reverseValue);
                 }
                 else
                 {
@@ -2455,8 +2455,8 @@ namespace Welsavex.Pdf
                 string filterValue = stream.Get(PdfName.FILTER).ToString();
                 if (filterValue.Contains("FlateDecode"))
                 {
-                    var dwm3 = PdfReader.GetStreamBytesRaw((PRStream)stream);
-                    iccData = PdfReader.FlateDecode(dwm3);
+                    var compressed = PdfReader.GetStreamBytesRaw((PRStream)stream);
+                    iccData = PdfReader.FlateDecode(compressed);
                 }
             }
             Alt = alternate;
@@ -2661,12 +2661,12 @@ namespace Welsavex.Pdf
             int length, int width, int height)
         {
             int retVal = 8 - ((width) % 8);
-            bool test_1 = ((retVal + width) * height) <= length;
-            if (!test_1)
+            bool fits = ((retVal + width) * height) <= length;
+            if (!fits)
             {
 
-                test_1 = (width * height <= length);
-                if (!test_1)
+                fits = (width * height <= length);
+                if (!fits)
                 {
                     retVal = -1;
                 }
@@ -2869,7 +2869,7 @@ namespace Welsavex.Pdf
             int height = 0, width = 0, BitsPerComponent = 0, k = 0, length = 0;
             int ncomp = 1;
             int columns = 0, rows = 0;
-            bool blackIs1 = false, bOut = false;
+            bool blackIs1 = false, invertDecode = false;
             bool EndOfBlock = true, EndOfLine = false, EncodedByteAlign = false;
             byte[] decoded = null;
             string filterType = String.Empty;
@@ -2894,7 +2894,7 @@ namespace Welsavex.Pdf
                                     var an2 = (PdfNumber)pdfDecode[1];
                                     if (an.DoubleValue > an2.DoubleValue && !outputDirectory.EndsWith(".tiff"))
                                     {
-                                        bOut = true;
+                                        invertDecode = true;
                                     }
                                 }
                             }
@@ -2990,7 +2990,7 @@ namespace Welsavex.Pdf
             int destWidth = (int)(width * ResolutionX_) / pageSize.Width;
             int destHeight = (int)(height * ResolutionY_) / pageSize.Height;
 
-            if (bOut)
+            if (invertDecode)
             {
                 blackIs1 = !blackIs1;
             }
@@ -3131,19 +3131,19 @@ namespace Welsavex.Pdf
         /// <returns>True if the decoder succeeded.</returns>
         private bool RunJbig2Decoder(string filePath, int globalsLength, int dataLength)
         {
-            bool bIFlag = false;
+            bool decoded = false;
             string decoder = ResourceFolder + NameTableReader.ax(634679839);
             string arguments = NameTableReader.ax(634679858) + filePath + NameTableReader.ax(634679869) + filePath +
                 NameTableReader.ax(634680782) + globalsLength + NameTableReader.ax(634680798) + dataLength;
             if (ExecuteProcess(decoder, arguments) == 0)
             {
-                bIFlag = true;
+                decoded = true;
             }
             else if ((DebugMessagesLevel & 0x4000) > 0)
             {
                 Environment.Exit(-2);
             }
-            return bIFlag;
+            return decoded;
         }
 
         /// <summary>
