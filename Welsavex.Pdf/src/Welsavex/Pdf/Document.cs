@@ -138,7 +138,7 @@ namespace Welsavex.Pdf
         /// <summary>
         /// The value of the maximum resolution in the extracted images.
         /// </summary>
-        private float maxResolution = (float)150;
+        private float maxResolution = 150f;
 
         private float pageResX;
         private float pageResY;
@@ -1048,7 +1048,7 @@ namespace Welsavex.Pdf
                 }
                 if (CurrentPageRotation != 0)
                 {
-                    FIBITMAP rotated = FreeImageAPI.FreeImage.Rotate(images[0].fibitmap, (double)((360 - CurrentPageRotation) % 360));
+                    FIBITMAP rotated = FreeImageAPI.FreeImage.Rotate(images[0].fibitmap, (360 - CurrentPageRotation) % 360);
                     FreeImageAPI.FreeImage.SetResolutionX(rotated, (uint)maxResolution);
                     FreeImageAPI.FreeImage.SetResolutionY(rotated, (uint)maxResolution);
                     if (!images[0].fibitmap.IsNull)
@@ -1093,7 +1093,7 @@ namespace Welsavex.Pdf
             {
                 scaleX = -b;
                 scaleY = c - a * d / b;
-                angle = (float)(Math.Asin((double)(b / scaleX)) * 180d / Math.PI);
+                angle = (float)(Math.Asin(b / scaleX) * 180d / Math.PI);
             }
             else
             {
@@ -1280,7 +1280,7 @@ namespace Welsavex.Pdf
         {
             int width = (background.Width < mask.Width) ? background.Width : mask.Width;
             int height = (background.Height < mask.Height) ? background.Height : mask.Height;
-            Bitmap dest = new Bitmap((int)width, (int)height, PixelFormat.Format24bppRgb);
+            Bitmap dest = new Bitmap(width, height, PixelFormat.Format24bppRgb);
 
             // Lock the bitmap's bits.  
             try
@@ -1378,7 +1378,7 @@ namespace Welsavex.Pdf
         {
             int width = (background.Width < mask.Width) ? background.Width : mask.Width;
             int height = (background.Height < mask.Height) ? background.Height : mask.Height;
-            Bitmap dest = new Bitmap((int)width, (int)height, PixelFormat.Format32bppArgb);
+            Bitmap dest = new Bitmap(width, height, PixelFormat.Format32bppArgb);
             // Lock the bitmap's bits.  
             try
             {
