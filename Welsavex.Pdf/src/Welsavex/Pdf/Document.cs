@@ -2086,13 +2086,13 @@ namespace Welsavex.Pdf
                                         imgData.imageMask = pdfImage.GetAsBoolean(PdfName.IMAGEMASK).BooleanValue;
                                         break;
                                     case "/Decode":
-                                        PdfArray an = pdfImage.GetAsArray(PdfName.DECODE);
-                                        if (an != null && an.Length > 0 && an[0].IsNumber())
+                                        PdfArray decode = pdfImage.GetAsArray(PdfName.DECODE);
+                                        if (decode != null && decode.Length > 0 && decode[0].IsNumber())
                                         {
-                                            if (an[1].IsNumber())
+                                            if (decode[1].IsNumber())
                                             {
-                                                PdfNumber number1 = (PdfNumber)an[0];
-                                                var number2 = (PdfNumber)an[1];
+                                                PdfNumber number1 = (PdfNumber)decode[0];
+                                                var number2 = (PdfNumber)decode[1];
                                                 imgData.decode[0] = number1.DoubleValue;
                                                 imgData.decode[1] = number2.DoubleValue;
                                             }
@@ -2102,9 +2102,9 @@ namespace Welsavex.Pdf
                                         PdfDictionary xobject = new PdfDictionary();
                                         if (xobject != null)
                                         {
-                                            PdfObject pdfObject2 = pdfImage.Get(PdfName.MASK);
-                                            imgData.mask = pdfObject2.ToString();
-                                            xobject.Put(PdfName.MASK, pdfObject2);
+                                            PdfObject maskObject = pdfImage.Get(PdfName.MASK);
+                                            imgData.mask = maskObject.ToString();
+                                            xobject.Put(PdfName.MASK, maskObject);
                                             GetAttributes(xobject, pdfReader, imageStack);
                                         }
                                         break;
@@ -2112,8 +2112,8 @@ namespace Welsavex.Pdf
                                         PdfDictionary xobject1 = (PdfDictionary)PdfReader.GetPdfObject(obj);
                                         if (xobject1 != null)
                                         {
-                                            PdfObject pdfObject3 = pdfImage.Get(PdfName.SMASK);
-                                            imgData.sMask = pdfObject3.ToString();
+                                            PdfObject sMaskObject = pdfImage.Get(PdfName.SMASK);
+                                            imgData.sMask = sMaskObject.ToString();
                                             GetAttributes(xobject1, pdfReader, imageStack);
                                         }
                                         break;
@@ -2313,9 +2313,9 @@ namespace Welsavex.Pdf
                         if (image.Contains(PdfName.DECODE) == true)
                         {
                             PdfArray pdfDecode = image.GetAsArray(PdfName.DECODE);
-                            var an = (PdfNumber)pdfDecode[0];
+                            var decodeMin = (PdfNumber)pdfDecode[0];
 
-                            if (an.DoubleValue > 0)
+                            if (decodeMin.DoubleValue > 0)
                                 reverseValue = true;
                         }
                         isExtracted = GenerateBmpImage(new System.Collections.BitArray(imgByte),
@@ -2414,9 +2414,9 @@ namespace Welsavex.Pdf
                     if (image.Contains(PdfName.DECODE) == true)
                     {
                         PdfArray pdfDecode = image.GetAsArray(PdfName.DECODE);
-                        var an = (PdfNumber)pdfDecode[0];
+                        var decodeMin = (PdfNumber)pdfDecode[0];
 
-                        if (an.DoubleValue > 0)
+                        if (decodeMin.DoubleValue > 0)
                             reverseValue = true;
                     }
                     isExtracted = GenerateBmpImage(new System.Collections.BitArray(imgByte),
@@ -2492,8 +2492,8 @@ namespace Welsavex.Pdf
                         string filterValue = postScriptStream.Get(PdfName.FILTER).ToString();
                         if (filterValue.Contains("FlateDecode"))
                         {
-                            var b = PdfReader.GetStreamBytesRaw((PRStream)postScriptStream);
-                            iccData = PdfReader.FlateDecode(b);
+                            var compressed = PdfReader.GetStreamBytesRaw((PRStream)postScriptStream);
+                            iccData = PdfReader.FlateDecode(compressed);
                             break;
                         }
                     }
@@ -2890,9 +2890,9 @@ namespace Welsavex.Pdf
                             {
                                 if (pdfDecode[1].IsNumber())
                                 {
-                                    PdfNumber an = (PdfNumber)pdfDecode[0];
-                                    var an2 = (PdfNumber)pdfDecode[1];
-                                    if (an.DoubleValue > an2.DoubleValue && !outputDirectory.EndsWith(".tiff"))
+                                    PdfNumber decodeMin = (PdfNumber)pdfDecode[0];
+                                    var decodeMax = (PdfNumber)pdfDecode[1];
+                                    if (decodeMin.DoubleValue > decodeMax.DoubleValue && !outputDirectory.EndsWith(".tiff"))
                                     {
                                         invertDecode = true;
                                     }
@@ -2912,17 +2912,17 @@ namespace Welsavex.Pdf
                             }
                             else
                             {
-                                PdfObject pdfObject1 = pdfDictionary.Get(PdfName.DECODEPARMS);
-                                if (pdfObject1.IsIndirect())
+                                PdfObject decodeParmsObject = pdfDictionary.Get(PdfName.DECODEPARMS);
+                                if (decodeParmsObject.IsIndirect())
                                 {
-                                    decodeParamsValue = (PdfDictionary)PdfReader.GetPdfObject(pdfObject1);
+                                    decodeParamsValue = (PdfDictionary)PdfReader.GetPdfObject(decodeParmsObject);
                                 }
                             }
                             if (decodeParamsValue != null)
                             {
-                                foreach (PdfName k1 in decodeParamsValue.Keys)
+                                foreach (PdfName parameter in decodeParamsValue.Keys)
                                 {
-                                    switch (k1.ToString())
+                                    switch (parameter.ToString())
                                     {
                                         case "/EncodedByteAlign":
                                             EncodedByteAlign = decodeParamsValue.GetAsBoolean(PdfName.ENCODEDBYTEALIGN).BooleanValue;
@@ -3077,8 +3077,8 @@ namespace Welsavex.Pdf
                                     }
                                     else if (globalsStream.Get(PdfName.FILTER).ToString().Contains("FlateDecode"))
                                     {
-                                        var b = PdfReader.GetStreamBytesRaw((PRStream)globalsStream);
-                                        globals = PdfReader.FlateDecode(b);
+                                        var compressed = PdfReader.GetStreamBytesRaw((PRStream)globalsStream);
+                                        globals = PdfReader.FlateDecode(compressed);
                                     }
                                 }
                                 else
