@@ -93,7 +93,7 @@ namespace Welsavex.Pdf
         }
         private bool _tr3Region = false;
         /// <summary>
-        /// Gets or sets the flag which saves whether the modification is for a Textract3 Region
+        /// Gets or sets the flag which saves whether the modification lies in invisible text (text render mode 3)
         /// </summary>
         public bool Tr3Region
         {
