@@ -138,7 +138,7 @@ namespace Welsavex.Pdf
         /// <summary>
         /// The value of the maximum resolution in the extracted images.
         /// </summary>
-        private float maxResolution = (float)150;
+        private float maxResolution = 150f;
 
         private float pageResX;
         private float pageResY;
@@ -195,7 +195,7 @@ namespace Welsavex.Pdf
         #endregion
 
         #region Static helpers
-        private static int IC_Dibsection_PAL = 0x00CC0020; //SRCCOPY
+        private static int SRCCOPY = 0x00CC0020;           //copies the source rectangle unchanged
         private static int GM_ADVANCED = 2;           //Advanced graphics modes (compatible with WIN98/ME and NT)
         //
         private static int MM_TEXT = 1;
@@ -453,9 +453,9 @@ namespace Welsavex.Pdf
                 finally
                 {
                     //dispose fibitmap
-                    foreach (ImageData imageDisose in images)
+                    foreach (ImageData imageData in images)
                     {
-                        imageDisose.Dispose();
+                        imageData.Dispose();
                     }
                 }
             }
@@ -610,7 +610,7 @@ namespace Welsavex.Pdf
             SetWindowExtEx(hdcDest, width, height, IntPtr.Zero);
             SetViewportExtEx(hdcDest, width, height, IntPtr.Zero);
             SetWorldTransform(hdcDest, ref xform);
-            BitBlt(hdcDest, background.Width - source.Width, 0, source.Width, source.Height, hdcSource, 0, 0, IC_Dibsection_PAL);
+            BitBlt(hdcDest, background.Width - source.Width, 0, source.Width, source.Height, hdcSource, 0, 0, SRCCOPY);
             Bitmap result = Image.FromHbitmap(hbmDest);
             DeleteDC(hdcSource);
             DeleteDC(hdcDest);
@@ -647,7 +647,7 @@ namespace Welsavex.Pdf
             SelectObject(hdcSource, hbmSource);
             IntPtr hdcDest = CreateCompatibleDC(hdcScreen);
             SelectObject(hdcDest, hbmDest);
-            BitBlt(hdcDest, 0, 0, width, height, hdcSource, 0, 0, IC_Dibsection_PAL);
+            BitBlt(hdcDest, 0, 0, width, height, hdcSource, 0, 0, SRCCOPY);
             Bitmap result = Image.FromHbitmap(hbmDest);
             DeleteDC(hdcSource);
             DeleteDC(hdcDest);
@@ -704,9 +704,9 @@ namespace Welsavex.Pdf
         private bool IsXFormMatrix(Matrix matrix, System.Drawing.Rectangle imageRect)
         {
             bool retVal = false;
-            bool isIdentityDplus = matrix.OffsetX == 0 &&
+            bool isScaleOnly = matrix.OffsetX == 0 &&
                 matrix.OffsetY == 0 && matrix.Elements[1] == 0 && matrix.Elements[2] == 0;
-            if (isIdentityDplus)
+            if (isScaleOnly)
             {
                 if ((System.Math.Abs(matrix.Elements[0]) - System.Math.Abs(imageRect.Width)) < 1 &&
                 (System.Math.Abs(matrix.Elements[3]) - System.Math.Abs(imageRect.Height)) < 1)
@@ -733,7 +733,7 @@ namespace Welsavex.Pdf
             if (images.Count == 1 &&
                 (images[0].rawTransformations == null || IsXFormMatrix(images[0].rawTransformations, imageRect)))
             {
-                retVal = SimpleAND(filePath, retVal);
+                retVal = SaveSingleImage(filePath, retVal);
             }
             else if (images.Count > 0)
             {
@@ -765,9 +765,9 @@ namespace Welsavex.Pdf
                                             if (!string.IsNullOrEmpty(imageData.sMask))
                                             {
                                                 var sMaskJob = images.Find(m => m.imageID == imageData.sMask);
-                                                Bitmap transformjob = CreateTransformationMatrixForInjectionSMask(imageData, sMaskJob,
+                                                Bitmap maskedImage = CreateSoftMaskedImage(imageData, sMaskJob,
                                                     width, height, transform, pointF);
-                                                transformjob.Save(TempFolder + "alpha.bmp");
+                                                maskedImage.Save(TempFolder + "alpha.bmp");
                                                 FreeImageAPI.FreeImage.Unload(imageData.fibitmap);
                                                 imageData.fibitmap = FreeImageAPI.FreeImage.LoadEx(TempFolder + "alpha.bmp");
                                             }
@@ -893,7 +893,7 @@ namespace Welsavex.Pdf
         /// <param name="transform">The page transformation.</param>
         /// <param name="points">The destination points.</param>
         /// <returns>The masked image.</returns>
-        Bitmap CreateTransformationMatrixForInjectionSMask(ImageData imageData, ImageData sMaskJob,
+        Bitmap CreateSoftMaskedImage(ImageData imageData, ImageData sMaskJob,
             float width, float height, Matrix transform, PointF[] points)
         {
             Bitmap retVal = null;
@@ -1032,7 +1032,7 @@ namespace Welsavex.Pdf
         /// <param name="path">The output file.</param>
         /// <param name="retVal">The value returned if saving throws.</param>
         /// <returns>True if saved.</returns>
-        private bool SimpleAND(string path, bool retVal)
+        private bool SaveSingleImage(string path, bool retVal)
         {
             try
             {
@@ -1048,7 +1048,7 @@ namespace Welsavex.Pdf
                 }
                 if (CurrentPageRotation != 0)
                 {
-                    FIBITMAP rotated = FreeImageAPI.FreeImage.Rotate(images[0].fibitmap, (double)((360 - CurrentPageRotation) % 360));
+                    FIBITMAP rotated = FreeImageAPI.FreeImage.Rotate(images[0].fibitmap, (360 - CurrentPageRotation) % 360);
                     FreeImageAPI.FreeImage.SetResolutionX(rotated, (uint)maxResolution);
                     FreeImageAPI.FreeImage.SetResolutionY(rotated, (uint)maxResolution);
                     if (!images[0].fibitmap.IsNull)
@@ -1093,7 +1093,7 @@ namespace Welsavex.Pdf
             {
                 scaleX = -b;
                 scaleY = c - a * d / b;
-                angle = (float)(Math.Asin((double)(b / scaleX)) * 180d / Math.PI);
+                angle = (float)(Math.Asin(b / scaleX) * 180d / Math.PI);
             }
             else
             {
@@ -1280,7 +1280,7 @@ namespace Welsavex.Pdf
         {
             int width = (background.Width < mask.Width) ? background.Width : mask.Width;
             int height = (background.Height < mask.Height) ? background.Height : mask.Height;
-            Bitmap dest = new Bitmap((int)width, (int)height, PixelFormat.Format24bppRgb);
+            Bitmap dest = new Bitmap(width, height, PixelFormat.Format24bppRgb);
 
             // Lock the bitmap's bits.  
             try
@@ -1378,7 +1378,7 @@ namespace Welsavex.Pdf
         {
             int width = (background.Width < mask.Width) ? background.Width : mask.Width;
             int height = (background.Height < mask.Height) ? background.Height : mask.Height;
-            Bitmap dest = new Bitmap((int)width, (int)height, PixelFormat.Format32bppArgb);
+            Bitmap dest = new Bitmap(width, height, PixelFormat.Format32bppArgb);
             // Lock the bitmap's bits.  
             try
             {
@@ -1503,7 +1503,7 @@ namespace Welsavex.Pdf
                     {
                         if (!endTr3)
                         {
-                            hasTr3Field();
+                            MarkHiddenText();
                         }
                         endTr3 = true;
                         ctm_new.Tr3Region = true; 
@@ -1519,7 +1519,7 @@ namespace Welsavex.Pdf
                 {
                     if (!(beginTr3 || (ctm_new != null && ctm_new.Tr3Region)))
                     {
-                        this.hasTextField();
+                        this.MarkVisibleText();
                         beginTr3 = true;
                     }
                     if (removeTextTag == true)
@@ -1658,7 +1658,7 @@ namespace Welsavex.Pdf
             }
         }
 
-        void hasTextField()
+        void MarkVisibleText()
         {
 
             foreach (KeyValuePair<int, bool> t in this.ContainsVisibleTextField)
@@ -1671,7 +1671,7 @@ namespace Welsavex.Pdf
             }
 
         }
-        void hasTr3Field()
+        void MarkHiddenText()
         {
             foreach (KeyValuePair<int, bool> t in this.ContainsHiddenTextField)
             {
@@ -1722,7 +1722,7 @@ namespace Welsavex.Pdf
 				{
 					beginTr3 = false;
 					offset_g_Start = offset_G_Stop - 2;
-					this.hasTextField();
+					this.MarkVisibleText();
 				}
 
 				if (NameTableReader.ax(634679701).Equals(strToken))
@@ -2036,10 +2036,10 @@ namespace Welsavex.Pdf
 
                     if (PdfName.IMAGE.Equals(subtype))
                     {
-                        string n = pdfObject.ToString();
-                        string p = obj.ToString();
-                        n = n.Replace('/', ' ').Replace('\\', ' ');
-						string path = TempFolder + @"\" + "p_" + PageNumber + "_" + n;
+                        string imageName = pdfObject.ToString();
+                        string imageID = obj.ToString();
+                        imageName = imageName.Replace('/', ' ').Replace('\\', ' ');
+						string path = TempFolder + @"\" + "p_" + PageNumber + "_" + imageName;
 						
 
                         FIBITMAP currentImage =  ExtractImage(obj, pdfImage, pdfReader, path);
@@ -2048,7 +2048,7 @@ namespace Welsavex.Pdf
                         {
                             ImageData imgData = new ImageData();
 
-                            imgData.imageID = p;
+                            imgData.imageID = imageID;
                             imgData.name = pdfObject.ToString();
                             imgData.fibitmap =currentImage;
                            
@@ -2086,13 +2086,13 @@ namespace Welsavex.Pdf
                                         imgData.imageMask = pdfImage.GetAsBoolean(PdfName.IMAGEMASK).BooleanValue;
                                         break;
                                     case "/Decode":
-                                        PdfArray an = pdfImage.GetAsArray(PdfName.DECODE);
-                                        if (an != null && an.Length > 0 && an[0].IsNumber())
+                                        PdfArray decode = pdfImage.GetAsArray(PdfName.DECODE);
+                                        if (decode != null && decode.Length > 0 && decode[0].IsNumber())
                                         {
-                                            if (an[1].IsNumber())
+                                            if (decode[1].IsNumber())
                                             {
-                                                PdfNumber number1 = (PdfNumber)an[0];
-                                                var number2 = (PdfNumber)an[1];
+                                                PdfNumber number1 = (PdfNumber)decode[0];
+                                                var number2 = (PdfNumber)decode[1];
                                                 imgData.decode[0] = number1.DoubleValue;
                                                 imgData.decode[1] = number2.DoubleValue;
                                             }
@@ -2102,9 +2102,9 @@ namespace Welsavex.Pdf
                                         PdfDictionary xobject = new PdfDictionary();
                                         if (xobject != null)
                                         {
-                                            PdfObject pdfObject2 = pdfImage.Get(PdfName.MASK);
-                                            imgData.mask = pdfObject2.ToString();
-                                            xobject.Put(PdfName.MASK, pdfObject2);
+                                            PdfObject maskObject = pdfImage.Get(PdfName.MASK);
+                                            imgData.mask = maskObject.ToString();
+                                            xobject.Put(PdfName.MASK, maskObject);
                                             GetAttributes(xobject, pdfReader, imageStack);
                                         }
                                         break;
@@ -2112,8 +2112,8 @@ namespace Welsavex.Pdf
                                         PdfDictionary xobject1 = (PdfDictionary)PdfReader.GetPdfObject(obj);
                                         if (xobject1 != null)
                                         {
-                                            PdfObject pdfObject3 = pdfImage.Get(PdfName.SMASK);
-                                            imgData.sMask = pdfObject3.ToString();
+                                            PdfObject sMaskObject = pdfImage.Get(PdfName.SMASK);
+                                            imgData.sMask = sMaskObject.ToString();
                                             GetAttributes(xobject1, pdfReader, imageStack);
                                         }
                                         break;
@@ -2147,9 +2147,9 @@ namespace Welsavex.Pdf
             FIBITMAP image = new FIBITMAP();
             try
             {
-                int oR = Convert.ToInt32(((PRIndirectReference)obj).Number.ToString(CultureInfo.InvariantCulture));
+                int objectNumber = ((PRIndirectReference)obj).Number;
 
-                PdfObject pdfObject = pdfReader.GetPdfObject(oR);
+                PdfObject pdfObject = pdfReader.GetPdfObject(objectNumber);
 
                 var st = (PdfStream)pdfObject;
                 var streamBuff = PdfReader.GetStreamBytesRaw((PRStream)st);
@@ -2193,7 +2193,7 @@ namespace Welsavex.Pdf
                                 image = FreeImageAPI.FreeImage.LoadFromStream(mem);
                                 if (image.IsNull)
                                 {
-                                    if (RConvertTo32bppPBGRA(pdfReader, st, streamBuff) == true)
+                                    if (SaveRawImageAsBitmap(pdfReader, st, streamBuff) == true)
                                     {
                                         image = FreeImageAPI.FreeImage.LoadEx(TempFolder + NameTableReader.ax(634679337));
                                     }
@@ -2210,7 +2210,7 @@ namespace Welsavex.Pdf
                             image = FreeImageAPI.FreeImage.LoadFromStream(mem);
                             if (image.IsNull)
                             {
-                                if (RConvertTo32bppPBGRA(pdfReader, st, streamBuff) == true)
+                                if (SaveRawImageAsBitmap(pdfReader, st, streamBuff) == true)
                                 {
                                     image = FreeImageAPI.FreeImage.LoadEx(TempFolder + NameTableReader.ax(634679337));
                                 }
@@ -2219,9 +2219,9 @@ namespace Welsavex.Pdf
                         else if (filterValue.Contains(NameTableReader.ax(634679357)))
                         {
                             int globalsLength = 0, dataLength = 0;
-                            if (LoadPDFCC(pdfReader, streamBuff, pdfImage, path, out globalsLength, out dataLength) == true)
+                            if (WriteJbig2File(pdfReader, streamBuff, pdfImage, path, out globalsLength, out dataLength) == true)
                             {
-                                if (LoadWICImagePixelFormatBGR(path, globalsLength, dataLength) == true)
+                                if (RunJbig2Decoder(path, globalsLength, dataLength) == true)
                                 {
                                     image = FreeImageAPI.FreeImage.LoadEx(path + @"\convert.bmp", FREE_IMAGE_LOAD_FLAGS.DEFAULT);
                                 }
@@ -2242,7 +2242,7 @@ namespace Welsavex.Pdf
                             image = FreeImageAPI.FreeImage.LoadFromStream(mem);
                             if (image.IsNull)
                             {
-                                if (RConvertTo32bppPBGRA(pdfReader, st, streamBuff) == true)
+                                if (SaveRawImageAsBitmap(pdfReader, st, streamBuff) == true)
                                 {
                                     image = FreeImageAPI.FreeImage.LoadEx(TempFolder + NameTableReader.ax(634679337));
                                 }
@@ -2285,7 +2285,7 @@ namespace Welsavex.Pdf
         /// <param name="image">The image stream.</param>
         /// <param name="imgByte">The image samples.</param>
         /// <returns>True if the bitmap was written.</returns>
-        private bool RConvertTo32bppPBGRA(PdfReader reader, PdfStream image, byte[] imgByte)
+        private bool SaveRawImageAsBitmap(PdfReader reader, PdfStream image, byte[] imgByte)
         {
             int width = image.GetAsNumber(PdfName.WIDTH).IntValue;
             int height = image.GetAsNumber(PdfName.HEIGHT).IntValue;
@@ -2305,21 +2305,21 @@ namespace Welsavex.Pdf
 
                 if (icsName.ToString().Contains("ICCBased"))
                 {
-                    GetIccNoIndirect(pdfarray, reader, out alternate, out iccBytes);
+                    GetIccProfile(pdfarray, reader, out alternate, out iccBytes);
 
                     if (BitsPerComponent == 1)
                     {
-                        bool drt = false;
+                        bool reverseValue = false;
                         if (image.Contains(PdfName.DECODE) == true)
                         {
                             PdfArray pdfDecode = image.GetAsArray(PdfName.DECODE);
-                            var an = (PdfNumber)pdfDecode[0];
+                            var decodeMin = (PdfNumber)pdfDecode[0];
 
-                            if (an.DoubleValue > 0)
-                                drt = true;
+                            if (decodeMin.DoubleValue > 0)
+                                reverseValue = true;
                         }
                         isExtracted = GenerateBmpImage(new System.Collections.BitArray(imgByte),
-                            width, height, drt);
+                            width, height, reverseValue);
                     }
                     else
                     {
@@ -2337,14 +2337,14 @@ namespace Welsavex.Pdf
                     }
                     else
                     {
-                        int aaaIndexValue = Convert.ToInt32(((PRIndirectReference)pdfarray[1]).Number.ToString(CultureInfo.InvariantCulture));
-                        PdfArray pdfarrayValue = (PdfArray)reader.GetPdfObject(aaaIndexValue);
+                        int baseNumber = ((PRIndirectReference)pdfarray[1]).Number;
+                        PdfArray pdfarrayValue = (PdfArray)reader.GetPdfObject(baseNumber);
 
 
                         if (pdfarrayValue[0].ToString().Contains("ICCBased"))
                         {
-                            int v1 = Convert.ToInt32(((PRIndirectReference)pdfarrayValue[1]).Number.ToString(CultureInfo.InvariantCulture));
-                            var postScriptStream = (PdfStream)reader.GetPdfObject(v1);
+                            int iccNumber = ((PRIndirectReference)pdfarrayValue[1]).Number;
+                            var postScriptStream = (PdfStream)reader.GetPdfObject(iccNumber);
                             if (postScriptStream.Contains(PdfName.FILTER))
                             {
                                 string filterValue = postScriptStream.Get(PdfName.FILTER).ToString();
@@ -2354,7 +2354,7 @@ namespace Welsavex.Pdf
                                     palette = PdfReader.FlateDecode(fileFlateBytes);
                                 }
                             }
-                            GetIccNoIndirect(postScriptStream, reader, out alternate, out iccBytes);
+                            GetIccProfile(postScriptStream, reader, out alternate, out iccBytes);
                         }
                         else if (pdfarrayValue[0].ToString().Contains("CalRGB"))
                         {
@@ -2367,8 +2367,8 @@ namespace Welsavex.Pdf
                     }
                     else
                     {
-                        int v = Convert.ToInt32(((PRIndirectReference)pdfarray[3]).Number.ToString(CultureInfo.InvariantCulture));
-                        var pdfStream = (PdfStream)reader.GetPdfObject(v);
+                        int lookupNumber = ((PRIndirectReference)pdfarray[3]).Number;
+                        var pdfStream = (PdfStream)reader.GetPdfObject(lookupNumber);
 
                         if (pdfStream.Contains(PdfName.FILTER))
                         {
@@ -2395,11 +2395,11 @@ namespace Welsavex.Pdf
                     {
                         if (!string.IsNullOrEmpty(alternate))
                         {
-                            isExtracted = RIndexAndMask(imgByte, palette, width, height, BitsPerComponent, alternate);
+                            isExtracted = GenerateIndexedBmpImage(imgByte, palette, width, height, BitsPerComponent, alternate);
                         }
                         else if (!string.IsNullOrEmpty(colorSpaceValues))
                         {
-                            isExtracted = RIndexAndMask(imgByte, palette, width, height, BitsPerComponent, colorSpaceValues);
+                            isExtracted = GenerateIndexedBmpImage(imgByte, palette, width, height, BitsPerComponent, colorSpaceValues);
                         }
                     }
                 }
@@ -2410,17 +2410,17 @@ namespace Welsavex.Pdf
                 colorSpaceValues = colorSpaceValue.ToString();
                 if (BitsPerComponent == 1)
                 {
-                    bool drt = false;
+                    bool reverseValue = false;
                     if (image.Contains(PdfName.DECODE) == true)
                     {
                         PdfArray pdfDecode = image.GetAsArray(PdfName.DECODE);
-                        var an = (PdfNumber)pdfDecode[0];
+                        var decodeMin = (PdfNumber)pdfDecode[0];
 
-                        if (an.DoubleValue > 0)
-                            drt = true;
+                        if (decodeMin.DoubleValue > 0)
+                            reverseValue = true;
                     }
                     isExtracted = GenerateBmpImage(new System.Collections.BitArray(imgByte),
-                        width, height, drt);
+                        width, height, reverseValue);
                 }
                 else
                 {
@@ -2434,7 +2434,7 @@ namespace Welsavex.Pdf
         /// <summary>
         /// Gets the alternate color space and the decoded ICC profile of an ICC stream.
         /// </summary>
-        private void GetIccNoIndirect(PdfStream stream, PdfReader reader, out string Alt, out byte[] icc)
+        private void GetIccProfile(PdfStream stream, PdfReader reader, out string Alt, out byte[] icc)
         {
             int i;
             string alternate = string.Empty;
@@ -2455,8 +2455,8 @@ namespace Welsavex.Pdf
                 string filterValue = stream.Get(PdfName.FILTER).ToString();
                 if (filterValue.Contains("FlateDecode"))
                 {
-                    var dwm3 = PdfReader.GetStreamBytesRaw((PRStream)stream);
-                    iccData = PdfReader.FlateDecode(dwm3);
+                    var compressed = PdfReader.GetStreamBytesRaw((PRStream)stream);
+                    iccData = PdfReader.FlateDecode(compressed);
                 }
             }
             Alt = alternate;
@@ -2466,7 +2466,7 @@ namespace Welsavex.Pdf
         /// <summary>
         /// Gets the alternate color space and the decoded ICC profile of an ICCBased color space array.
         /// </summary>
-        private void GetIccNoIndirect(PdfArray array, PdfReader reader, out string Alt, out byte[] icc)
+        private void GetIccProfile(PdfArray array, PdfReader reader, out string Alt, out byte[] icc)
         {
             int i;
             string alternate = string.Empty;
@@ -2477,8 +2477,8 @@ namespace Welsavex.Pdf
                 PdfObject pdfObject = array[c];
                 if (pdfObject.IsIndirect())
                 {
-                    int v = Convert.ToInt32(((PRIndirectReference)pdfObject).Number.ToString(CultureInfo.InvariantCulture));
-                    var postScriptStream = (PdfStream)reader.GetPdfObject(v);
+                    int iccNumber = ((PRIndirectReference)pdfObject).Number;
+                    var postScriptStream = (PdfStream)reader.GetPdfObject(iccNumber);
                     if (postScriptStream.Contains(PdfName.N))
                     {
                         i = postScriptStream.GetAsNumber(PdfName.N).IntValue;
@@ -2492,8 +2492,8 @@ namespace Welsavex.Pdf
                         string filterValue = postScriptStream.Get(PdfName.FILTER).ToString();
                         if (filterValue.Contains("FlateDecode"))
                         {
-                            var b = PdfReader.GetStreamBytesRaw((PRStream)postScriptStream);
-                            iccData = PdfReader.FlateDecode(b);
+                            var compressed = PdfReader.GetStreamBytesRaw((PRStream)postScriptStream);
+                            iccData = PdfReader.FlateDecode(compressed);
                             break;
                         }
                     }
@@ -2506,7 +2506,7 @@ namespace Welsavex.Pdf
         /// <summary>
         /// Builds a bitmap from indexed samples and their palette and saves it to the temporary folder.
         /// </summary>
-        private unsafe bool RIndexAndMask(byte[] streamBuffer, byte[] Clook, int width, int height, int BitsPerComponent, string Colorspace)
+        private unsafe bool GenerateIndexedBmpImage(byte[] streamBuffer, byte[] palette, int width, int height, int BitsPerComponent, string Colorspace)
         {
             int bytesPerPixel = 4;
             bool retVal = false;
@@ -2554,7 +2554,7 @@ namespace Welsavex.Pdf
                         {
                             for (int x = 0; x < width; x++)
                             {
-                                SetIndexedPixel(pointerx, streamBuffPtr, Clook, bytesPerPixel);
+                                SetIndexedPixel(pointerx, streamBuffPtr, palette, bytesPerPixel);
                                 streamBuffPtr++;
                                 pointerx += bytesPerPixel;
                             }
@@ -2607,7 +2607,7 @@ namespace Welsavex.Pdf
             bool retVal = false;
             bool bit;
             int bitIndex = 0;
-            int padding = GetColumnCountAndByteAlignComplete(bitArray.Length, width, height);
+            int padding = GetRowPadding(bitArray.Length, width, height);
 
             if (padding == -1)
             {
@@ -2657,16 +2657,16 @@ namespace Welsavex.Pdf
         }
 
 
-        int GetColumnCountAndByteAlignComplete(
+        int GetRowPadding(
             int length, int width, int height)
         {
             int retVal = 8 - ((width) % 8);
-            bool test_1 = ((retVal + width) * height) <= length;
-            if (!test_1)
+            bool fits = ((retVal + width) * height) <= length;
+            if (!fits)
             {
 
-                test_1 = (width * height <= length);
-                if (!test_1)
+                fits = (width * height <= length);
+                if (!fits)
                 {
                     retVal = -1;
                 }
@@ -2869,7 +2869,7 @@ namespace Welsavex.Pdf
             int height = 0, width = 0, BitsPerComponent = 0, k = 0, length = 0;
             int ncomp = 1;
             int columns = 0, rows = 0;
-            bool blackIs1 = false, bOut = false;
+            bool blackIs1 = false, invertDecode = false;
             bool EndOfBlock = true, EndOfLine = false, EncodedByteAlign = false;
             byte[] decoded = null;
             string filterType = String.Empty;
@@ -2890,11 +2890,11 @@ namespace Welsavex.Pdf
                             {
                                 if (pdfDecode[1].IsNumber())
                                 {
-                                    PdfNumber an = (PdfNumber)pdfDecode[0];
-                                    var an2 = (PdfNumber)pdfDecode[1];
-                                    if (an.DoubleValue > an2.DoubleValue && !outputDirectory.EndsWith(".tiff"))
+                                    PdfNumber decodeMin = (PdfNumber)pdfDecode[0];
+                                    var decodeMax = (PdfNumber)pdfDecode[1];
+                                    if (decodeMin.DoubleValue > decodeMax.DoubleValue && !outputDirectory.EndsWith(".tiff"))
                                     {
-                                        bOut = true;
+                                        invertDecode = true;
                                     }
                                 }
                             }
@@ -2912,17 +2912,17 @@ namespace Welsavex.Pdf
                             }
                             else
                             {
-                                PdfObject pdfObject1 = pdfDictionary.Get(PdfName.DECODEPARMS);
-                                if (pdfObject1.IsIndirect())
+                                PdfObject decodeParmsObject = pdfDictionary.Get(PdfName.DECODEPARMS);
+                                if (decodeParmsObject.IsIndirect())
                                 {
-                                    decodeParamsValue = (PdfDictionary)PdfReader.GetPdfObject(pdfObject1);
+                                    decodeParamsValue = (PdfDictionary)PdfReader.GetPdfObject(decodeParmsObject);
                                 }
                             }
                             if (decodeParamsValue != null)
                             {
-                                foreach (PdfName k1 in decodeParamsValue.Keys)
+                                foreach (PdfName parameter in decodeParamsValue.Keys)
                                 {
-                                    switch (k1.ToString())
+                                    switch (parameter.ToString())
                                     {
                                         case "/EncodedByteAlign":
                                             EncodedByteAlign = decodeParamsValue.GetAsBoolean(PdfName.ENCODEDBYTEALIGN).BooleanValue;
@@ -2990,7 +2990,7 @@ namespace Welsavex.Pdf
             int destWidth = (int)(width * ResolutionX_) / pageSize.Width;
             int destHeight = (int)(height * ResolutionY_) / pageSize.Height;
 
-            if (bOut)
+            if (invertDecode)
             {
                 blackIs1 = !blackIs1;
             }
@@ -3028,7 +3028,7 @@ namespace Welsavex.Pdf
         /// <param name="globalsLength">The length of the global segments.</param>
         /// <param name="dataLength">The length of the image data.</param>
         /// <returns>True if the file was written.</returns>
-        private bool LoadPDFCC(PdfReader reader, byte[] imgByte, PdfDictionary stream, string path, out int globalsLength, out int dataLength)
+        private bool WriteJbig2File(PdfReader reader, byte[] imgByte, PdfDictionary stream, string path, out int globalsLength, out int dataLength)
         {
             dataLength = 0;
             globalsLength = 0;
@@ -3046,8 +3046,8 @@ namespace Welsavex.Pdf
                             PdfObject globalsObject = decodeParams.Get(key);
                             if (globalsObject.IsIndirect())
                             {
-                                int v = Convert.ToInt32(((PRIndirectReference)globalsObject).Number.ToString(CultureInfo.InvariantCulture));
-                                var globalsStream = (PdfStream)reader.GetPdfObject(v);
+                                int globalsNumber = ((PRIndirectReference)globalsObject).Number;
+                                var globalsStream = (PdfStream)reader.GetPdfObject(globalsNumber);
                                 if (globalsStream.Contains(PdfName.FILTER))
                                 {
                                     if (globalsStream.Get(PdfName.FILTER).ToString().Contains(NameTableReader.ax(634679396)))
@@ -3077,8 +3077,8 @@ namespace Welsavex.Pdf
                                     }
                                     else if (globalsStream.Get(PdfName.FILTER).ToString().Contains("FlateDecode"))
                                     {
-                                        var b = PdfReader.GetStreamBytesRaw((PRStream)globalsStream);
-                                        globals = PdfReader.FlateDecode(b);
+                                        var compressed = PdfReader.GetStreamBytesRaw((PRStream)globalsStream);
+                                        globals = PdfReader.FlateDecode(compressed);
                                     }
                                 }
                                 else
@@ -3129,21 +3129,21 @@ namespace Welsavex.Pdf
         /// <param name="globalsLength">The length of the global segments.</param>
         /// <param name="dataLength">The length of the image data.</param>
         /// <returns>True if the decoder succeeded.</returns>
-        private bool LoadWICImagePixelFormatBGR(string filePath, int globalsLength, int dataLength)
+        private bool RunJbig2Decoder(string filePath, int globalsLength, int dataLength)
         {
-            bool bIFlag = false;
+            bool decoded = false;
             string decoder = ResourceFolder + NameTableReader.ax(634679839);
             string arguments = NameTableReader.ax(634679858) + filePath + NameTableReader.ax(634679869) + filePath +
                 NameTableReader.ax(634680782) + globalsLength + NameTableReader.ax(634680798) + dataLength;
             if (ExecuteProcess(decoder, arguments) == 0)
             {
-                bIFlag = true;
+                decoded = true;
             }
             else if ((DebugMessagesLevel & 0x4000) > 0)
             {
                 Environment.Exit(-2);
             }
-            return bIFlag;
+            return decoded;
         }
 
         /// <summary>
