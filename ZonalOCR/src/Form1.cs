@@ -55,11 +55,11 @@ namespace ZonalOCR {
             comboBoxDespeckle.SelectedIndex = 0;
             _ocr.License = ""; //Insert your Welsavex OCR For .NET license here
             // The ResourceFolder setting of ZonalOCR.exe.config is relative to the executable's folder.
-            string  licensePath = System.IO.Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, System.Configuration.ConfigurationManager.AppSettings["ResourceFolder"]));
-            _ocr.ResourceFolder = licensePath;            
+            string  resourceFolder = System.IO.Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, System.Configuration.ConfigurationManager.AppSettings["ResourceFolder"]));
+            _ocr.ResourceFolder = resourceFolder;            
             // Appending the folder to PATH lets this process find native libraries placed there.
             // The change affects only this process and its children.
-            Environment.SetEnvironmentVariable("PATH", Environment.GetEnvironmentVariable("PATH") + ";" + licensePath);
+            Environment.SetEnvironmentVariable("PATH", Environment.GetEnvironmentVariable("PATH") + ";" + resourceFolder);
             buttonShowAllText.Enabled = _textAvailable;
             buttonShowOcr.Enabled = _textAvailable;            
         }
