@@ -52,11 +52,10 @@ namespace Web_Application
                 // the numeric value of the i-th name. SetupOcr casts that value back to
                 // SupportedLanguages.
                 int i = 0;
-                System.Collections.IEnumerator e1 = System.Enum.GetValues(typeof(SupportedLanguages)).GetEnumerator();
-                while (e1.MoveNext())
+                System.Collections.IEnumerator languageValues = System.Enum.GetValues(typeof(SupportedLanguages)).GetEnumerator();
+                while (languageValues.MoveNext())
                 {
-                    int iLang = (int)e1.Current;
-                    DropDownListLanguage.Items[i].Value = iLang.ToString();
+                    DropDownListLanguage.Items[i].Value = ((int)languageValues.Current).ToString();
                     i++;
                 }
             }
@@ -181,7 +180,7 @@ namespace Web_Application
             // integer throws a FormatException, which the handler in ButtonConvert_Click reports.
             if (!string.IsNullOrEmpty(this.TextBoxBinarize.Text))
             {
-                _preProcessor.Binarize = (int?)Convert.ToInt32(TextBoxBinarize.Text);
+                _preProcessor.Binarize = Convert.ToInt32(TextBoxBinarize.Text);
             }
             if (!string.IsNullOrEmpty(this.TextBoxBoxSize.Text))
             {
@@ -203,9 +202,8 @@ namespace Web_Application
         /// <param name="forceDownload">Whether the file is sent as an attachment</param>
         private void DownloadFile(string fileName, bool forceDownload)
         {
-            string file = fileName;
-            string name = System.IO.Path.GetFileName(file);
-            string ext = System.IO.Path.GetExtension(file);
+            string name = System.IO.Path.GetFileName(fileName);
+            string ext = System.IO.Path.GetExtension(fileName);
             string type;
 
             type = "";
@@ -245,7 +243,7 @@ namespace Web_Application
             if (type != "")
                 Response.ContentType = type;
 
-            Response.WriteFile(file, true);
+            Response.WriteFile(fileName, true);
         }
     }
 }
