@@ -23,7 +23,7 @@ namespace App.Piping
         public void Dispose()
         {
             if ((object)Pipe != (object)null)
-                Welsavex.Communications.PipeServerConnection.PipeServerHelpers.P<Stream>((Stream)Pipe, 'ű', 377);
+                Welsavex.Communications.PipeServerConnection.PipeServerHelpers.DisposeStream<Stream>(Pipe, 'ű', 377);
 
             if ((object)Reader != (object)null)
                 Welsavex.Communications.PipeMessagingClient.PipeHelpers.CloseReader<TextReader>(Reader, 83, 45);
@@ -160,7 +160,7 @@ namespace Welsavex.Communications
             return line;
         }
 
-        internal static void M<T0>(T0 thread, bool value, int key, char salt) where T0 : class
+        internal static void SetIsBackground<T0>(T0 thread, bool value, int key, char salt) where T0 : class
         {
             switch ((key ^ salt) - 57)
             {
@@ -180,28 +180,28 @@ namespace Welsavex.Communications
             _connected = false;
 
             _clientThread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(ClientThreadHandler));
-            M<System.Threading.Thread>(_clientThread, true, 455, 'Ǿ');
+            SetIsBackground<System.Threading.Thread>(_clientThread, true, 455, 'Ǿ');
 
             _streams.Pipe = new NamedPipeClientStream(PipeServerConnection.PipeServerHelpers.I(111291924, 2, null), pipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
-            PipeServerConnection.F<object, System.Threading.Thread>(_clientThread, _streams, 333, 317);
+            PipeServerConnection.StartThread<object, System.Threading.Thread>(_clientThread, _streams, 333, 317);
         }
 
         public bool Connected { get { return _connected; } }
 
 
         /// <summary>
-        /// The writer is created on the first send only if the pipe passes the L check; until then
+        /// The writer is created on the first send only if the pipe passes the IsConnected check; until then
         /// every call returns without sending anything.
         /// </summary>
         public void SendMessage(String message)
         {
-            if (_streams.Writer == null && PipeServerConnection.L<PipeStream>(_streams.Pipe, 531, 516))
+            if (_streams.Writer == null && PipeServerConnection.IsConnected<PipeStream>(_streams.Pipe, 531, 516))
                 _streams.Writer = new StreamWriter((Stream)(_streams.Pipe));
 
             if (_streams.Writer == null)
                 return;
 
-            if (!PipeServerConnection.PipeServerHelpers.N<Stream>(_streams.Pipe, 'Ơ', 'Ǒ') || !PipeServerConnection.L<PipeStream>(_streams.Pipe, 109, 122))
+            if (!PipeServerConnection.PipeServerHelpers.CanWrite<Stream>(_streams.Pipe, 'Ơ', 'Ǒ') || !PipeServerConnection.IsConnected<PipeStream>(_streams.Pipe, 109, 122))
                 return;
 
             // Flush is required because StreamWriter buffers, so without it the server would not
@@ -216,7 +216,7 @@ namespace Welsavex.Communications
             App.Piping.PipeSession _streams_ = (App.Piping.PipeSession)data;
             try
             {
-                PipeServerConnection.S<NamedPipeClientStream>(_streams_.Pipe, 'Ϛ', 898);
+                PipeServerConnection.Connect<NamedPipeClientStream>(_streams_.Pipe, 'Ϛ', 898);
                 // Set before handlers run so a PipeConnected handler that reads Connected sees
                 // true.
                 _connected = true;

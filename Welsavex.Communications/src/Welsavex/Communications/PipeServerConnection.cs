@@ -15,7 +15,7 @@ namespace Welsavex.Communications
 
         internal sealed class PipeServerHelpers
         {
-            internal static void P<T0>(T0 stream, char salt, int key) where T0 : Stream
+            internal static void DisposeStream<T0>(T0 stream, char salt, int key) where T0 : Stream
             {
                 switch ((key ^ salt) - 8)
                 {
@@ -24,7 +24,7 @@ namespace Welsavex.Communications
                         break;
                 }
             }
-            internal static bool N<T0>(T0 stream, char salt, char key) where T0 : Stream
+            internal static bool CanWrite<T0>(T0 stream, char salt, char key) where T0 : Stream
             {
                 switch ((key ^ salt) - 113)
                 {
@@ -41,7 +41,7 @@ namespace Welsavex.Communications
             }
         }
 
-        internal static bool L<T0>(T0 pipe, int key, int salt) where T0 : PipeStream
+        internal static bool IsConnected<T0>(T0 pipe, int key, int salt) where T0 : PipeStream
         {
             switch ((key ^ salt) - 23)
             {
@@ -52,7 +52,7 @@ namespace Welsavex.Communications
             }
         }
 
-        internal static void S<T0>(T0 pipe, char salt, int key) where T0 : class
+        internal static void Connect<T0>(T0 pipe, char salt, int key) where T0 : class
         {
             switch ((key ^ salt) - 88)
             {
@@ -62,7 +62,7 @@ namespace Welsavex.Communications
             }
         }
 
-        internal static void F<T0, T1>(T1 thread, T0 data, int key, int salt) where T1 : class
+        internal static void StartThread<T0, T1>(T1 thread, T0 data, int key, int salt) where T1 : class
         {
             switch ((key ^ salt) - 112)
             {
