@@ -4,7 +4,7 @@ using System.IO.Pipes;
 using System.IO;
 using System.Diagnostics.Tracing;
 
-namespace App.Piping
+namespace Welsavex.Communications
 {
     /// <summary>
     /// Owns the pipe and the reader and writer wrapped around it; one instance is handed to the
@@ -23,10 +23,10 @@ namespace App.Piping
         public void Dispose()
         {
             if ((object)Pipe != (object)null)
-                Welsavex.Communications.PipeServerConnection.PipeServerHelpers.DisposeStream<Stream>(Pipe, 'ű', 377);
+                PipeServerConnection.PipeServerHelpers.DisposeStream<Stream>(Pipe, 'ű', 377);
 
             if ((object)Reader != (object)null)
-                Welsavex.Communications.PipeMessagingClient.PipeHelpers.CloseReader<TextReader>(Reader, 83, 45);
+                PipeMessagingClient.PipeHelpers.CloseReader<TextReader>(Reader, 83, 45);
 
             if ((object)Writer != (object)null)
                 Writer.Dispose();
@@ -170,13 +170,13 @@ namespace Welsavex.Communications
             }
         }
 
-        App.Piping.PipeSession _streams;
+        PipeSession _streams;
         public PipeMessagingClient(string pipeName)
         {
             if (_streams != null)
                 ((IDisposable)_streams).Dispose();
 
-            _streams = new App.Piping.PipeSession();
+            _streams = new PipeSession();
             _connected = false;
 
             _clientThread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(ClientThreadHandler));
@@ -213,7 +213,7 @@ namespace Welsavex.Communications
 
         private void ClientThreadHandler(object data)
         {
-            App.Piping.PipeSession _streams_ = (App.Piping.PipeSession)data;
+            PipeSession _streams_ = (PipeSession)data;
             try
             {
                 PipeServerConnection.Connect<NamedPipeClientStream>(_streams_.Pipe, 'Ϛ', 898);
