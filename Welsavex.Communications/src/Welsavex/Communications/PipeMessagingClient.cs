@@ -22,13 +22,13 @@ namespace Welsavex.Communications
         /// </summary>
         public void Dispose()
         {
-            if ((object)Pipe != (object)null)
+            if (Pipe != null)
                 PipeServerConnection.PipeServerHelpers.DisposeStream<Stream>(Pipe, 'ű', 377);
 
-            if ((object)Reader != (object)null)
+            if (Reader != null)
                 PipeMessagingClient.PipeHelpers.CloseReader<TextReader>(Reader, 83, 45);
 
-            if ((object)Writer != (object)null)
+            if (Writer != null)
                 Writer.Dispose();
 
         }
@@ -86,7 +86,7 @@ namespace Welsavex.Communications
                     _PipeConnected_ = this._PipeConnected;
                     _PipeConnected__ = (PipeConnectionEventHandler)Delegate.Combine(_PipeConnected_, value);
                 }
-                while (_PipeConnected_ != (PipeConnectionEventHandler)System.Threading.Interlocked.CompareExchange(ref this._PipeConnected, _PipeConnected__, _PipeConnected_));
+                while (_PipeConnected_ != System.Threading.Interlocked.CompareExchange(ref this._PipeConnected, _PipeConnected__, _PipeConnected_));
             }
             remove
             {
@@ -97,7 +97,7 @@ namespace Welsavex.Communications
                     _PipeConnected_ = _PipeConnected;
                     _PipeConnected__ = (PipeConnectionEventHandler)Delegate.Remove(_PipeConnected_, value);
                 }
-                while (_PipeConnected_ != (PipeConnectionEventHandler)System.Threading.Interlocked.CompareExchange(ref this._PipeConnected, _PipeConnected__, _PipeConnected_));
+                while (_PipeConnected_ != System.Threading.Interlocked.CompareExchange(ref this._PipeConnected, _PipeConnected__, _PipeConnected_));
             }
         }
 
@@ -174,7 +174,7 @@ namespace Welsavex.Communications
         public PipeMessagingClient(string pipeName)
         {
             if (_streams != null)
-                ((IDisposable)_streams).Dispose();
+                _streams.Dispose();
 
             _streams = new PipeSession();
             _connected = false;
@@ -196,7 +196,7 @@ namespace Welsavex.Communications
         public void SendMessage(String message)
         {
             if (_streams.Writer == null && PipeServerConnection.IsConnected<PipeStream>(_streams.Pipe, 531, 516))
-                _streams.Writer = new StreamWriter((Stream)(_streams.Pipe));
+                _streams.Writer = new StreamWriter(_streams.Pipe);
 
             if (_streams.Writer == null)
                 return;
@@ -226,7 +226,7 @@ namespace Welsavex.Communications
                 // The reader is made on this thread after the connect step, so it never wraps a
                 // stream that has not been through that step.
                 if (_streams.Reader == null)
-                    _streams.Reader = new StreamReader((Stream)(_streams.Pipe));
+                    _streams.Reader = new StreamReader(_streams.Pipe);
 
              while (_keepOpen)
              {
@@ -253,7 +253,7 @@ namespace Welsavex.Communications
               if (PipeHelpers.GetLength<string>(strContent, '`', 13) > 0)
               {
                if(_MessageReceived != null)
-                _MessageReceived((string)strContent);
+                _MessageReceived(strContent);
               }
              }
             }
