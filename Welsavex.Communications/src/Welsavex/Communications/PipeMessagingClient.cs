@@ -213,10 +213,10 @@ namespace Welsavex.Communications
 
         private void ClientThreadHandler(object data)
         {
-            PipeSession _streams_ = (PipeSession)data;
+            PipeSession session = (PipeSession)data;
             try
             {
-                PipeServerConnection.Connect<NamedPipeClientStream>(_streams_.Pipe, 'Ϛ', 898);
+                PipeServerConnection.Connect<NamedPipeClientStream>(session.Pipe, 'Ϛ', 898);
                 // Set before handlers run so a PipeConnected handler that reads Connected sees
                 // true.
                 _connected = true;
@@ -236,7 +236,7 @@ namespace Welsavex.Communications
                 continue;
 
               string strContent;
-              strContent = ReadMessage<TextReader>(_streams_.Reader, '{', 103);
+              strContent = ReadMessage<TextReader>(session.Reader, '{', 103);
 
               // Both an empty line and end of stream end the session: PipeConnected(false) is
               // raised and the thread exits.
