@@ -56,8 +56,7 @@ namespace Welsavex.OCR.Manager
             {
                 // The getter returns the stored array itself, not a copy, so element changes made
                 // through it are visible to every holder of this object.
-                int[] scoresResult = scores;
-                return scoresResult;
+                return scores;
             }
             set
             {
