@@ -5,6 +5,7 @@ using System.Threading;
 
 using Welsavex.Communications;
 using Welsavex.OCR.Definitions;
+using Welsavex.Shared.Settings.Enum;
 
 namespace Welsavex.OCR.Manager
 {
@@ -50,7 +51,7 @@ namespace Welsavex.OCR.Manager
         {
             if (!_welsavexOcr._fatalError)
             {
-                if ((DebugOutput & 128) > 0)
+                if ((DebugOutput & (int)ProcessorDebug.Program) > 0)
                 {
                     if (_welsavexOcr.EnableConsoleOutput)
                     {
@@ -75,7 +76,7 @@ namespace Welsavex.OCR.Manager
                 {
                     if (PipeMessagingServer.SendMessage(message))
                     {
-                        if ((DebugOutput & 128) > 0)
+                        if ((DebugOutput & (int)ProcessorDebug.Program) > 0)
                         {
                             if (_welsavexOcr.EnableConsoleOutput)
                             {
@@ -88,7 +89,7 @@ namespace Welsavex.OCR.Manager
                 }
                 catch (System.Exception ex)
                 {
-                    if ((_debugOutput & 16) > 0)
+                    if ((_debugOutput & (int)ProcessorDebug.AppLogging) > 0)
                     {
                         _welsavexOcr.LogMessage("Controller: Failed to send " + message);
                         _welsavexOcr.LogMessage((ex.Message));
@@ -108,7 +109,7 @@ namespace Welsavex.OCR.Manager
                 {
                     if (PipeMessagingServer.SendMessage(message))
                     {
-                        if ((DebugOutput & 128) > 0)
+                        if ((DebugOutput & (int)ProcessorDebug.Program) > 0)
                         {
                             if (_welsavexOcr.EnableConsoleOutput)
                             {
@@ -119,7 +120,7 @@ namespace Welsavex.OCR.Manager
                 }
                 catch (System.Exception ex)
                 {
-                    if ((_debugOutput & 16) > 0)
+                    if ((_debugOutput & (int)ProcessorDebug.AppLogging) > 0)
                     {
                         _welsavexOcr.LogMessage("Controller: Failed to send " + message);
                         _welsavexOcr.LogMessage((ex.Message));
@@ -156,7 +157,7 @@ namespace Welsavex.OCR.Manager
             int[] results = null;
             int ocrResult = (int)OcrResultEnum.Failed;
 
-            if ((DebugOutput & 128) > 0)
+            if ((DebugOutput & (int)ProcessorDebug.Program) > 0)
             {
                 if (_welsavexOcr.EnableConsoleOutput)
                 {
@@ -195,7 +196,7 @@ namespace Welsavex.OCR.Manager
 
                 if (message.IndexOf("/done=") == 0)
                 {
-                    if ((DebugOutput & 128) > 0)
+                    if ((DebugOutput & (int)ProcessorDebug.Program) > 0)
                     {
                         if (_welsavexOcr.EnableConsoleOutput)
                         {
@@ -232,7 +233,7 @@ namespace Welsavex.OCR.Manager
                 else if (message.IndexOf("/PreProcessTiffPageFailed=") == 0)
                 {
                     // File preprocessing failed
-                    if ((DebugOutput & 128) > 0)
+                    if ((DebugOutput & (int)ProcessorDebug.Program) > 0)
                     {
                         if (_welsavexOcr.EnableConsoleOutput)
                         {
@@ -243,7 +244,7 @@ namespace Welsavex.OCR.Manager
                 else if (message.IndexOf("/preprocessingtimeout=") == 0)
                 {
                     // Preprocessing timeout
-                    if ((DebugOutput & 128) > 0)
+                    if ((DebugOutput & (int)ProcessorDebug.Program) > 0)
                     {
                         if (_welsavexOcr.EnableConsoleOutput)
                         {
@@ -253,7 +254,7 @@ namespace Welsavex.OCR.Manager
                 }
                 else if (message.IndexOf("/failed=") == 0)
                 {
-                    if ((DebugOutput & 128) > 0)
+                    if ((DebugOutput & (int)ProcessorDebug.Program) > 0)
                     {
                         if (_welsavexOcr.EnableConsoleOutput)
                         {
@@ -263,7 +264,7 @@ namespace Welsavex.OCR.Manager
                 }
                 else if (message.IndexOf("/timeout=") == 0)
                 {
-                    if ((DebugOutput & 128) > 0)
+                    if ((DebugOutput & (int)ProcessorDebug.Program) > 0)
                     {
                         if (_welsavexOcr.EnableConsoleOutput)
                         {
@@ -275,7 +276,7 @@ namespace Welsavex.OCR.Manager
                 {
                     // File is blank
                     ocrResult = (int)OcrResultEnum.OutputBlank;
-                    if ((DebugOutput & 128) > 0)
+                    if ((DebugOutput & (int)ProcessorDebug.Program) > 0)
                     {
                         if (_welsavexOcr.EnableConsoleOutput)
                         {
