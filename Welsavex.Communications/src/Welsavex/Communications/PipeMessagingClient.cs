@@ -4,7 +4,7 @@ using System.IO.Pipes;
 using System.IO;
 using System.Diagnostics.Tracing;
 
-namespace App.Piping
+namespace Welsavex.Communications
 {
     /// <summary>
     /// Owns the pipe and the reader and writer wrapped around it; one instance is handed to the
@@ -22,13 +22,13 @@ namespace App.Piping
         /// </summary>
         public void Dispose()
         {
-            if ((object)Pipe != (object)null)
-                Welsavex.Communications.PipeServerConnection.PipeServerHelpers.P<Stream>((Stream)Pipe, 'ű', 377);
+            if (Pipe != null)
+                PipeServerConnection.PipeServerHelpers.DisposeStream<Stream>(Pipe, 'ű', 377);
 
-            if ((object)Reader != (object)null)
-                Welsavex.Communications.PipeMessagingClient.PipeHelpers.CloseReader<TextReader>(Reader, 83, 45);
+            if (Reader != null)
+                PipeMessagingClient.PipeHelpers.CloseReader<TextReader>(Reader, 83, 45);
 
-            if ((object)Writer != (object)null)
+            if (Writer != null)
                 Writer.Dispose();
 
         }
@@ -86,7 +86,7 @@ namespace Welsavex.Communications
                     _PipeConnected_ = this._PipeConnected;
                     _PipeConnected__ = (PipeConnectionEventHandler)Delegate.Combine(_PipeConnected_, value);
                 }
-                while (_PipeConnected_ != (PipeConnectionEventHandler)System.Threading.Interlocked.CompareExchange(ref this._PipeConnected, _PipeConnected__, _PipeConnected_));
+                while (_PipeConnected_ != System.Threading.Interlocked.CompareExchange(ref this._PipeConnected, _PipeConnected__, _PipeConnected_));
             }
             remove
             {
@@ -97,7 +97,7 @@ namespace Welsavex.Communications
                     _PipeConnected_ = _PipeConnected;
                     _PipeConnected__ = (PipeConnectionEventHandler)Delegate.Remove(_PipeConnected_, value);
                 }
-                while (_PipeConnected_ != (PipeConnectionEventHandler)System.Threading.Interlocked.CompareExchange(ref this._PipeConnected, _PipeConnected__, _PipeConnected_));
+                while (_PipeConnected_ != System.Threading.Interlocked.CompareExchange(ref this._PipeConnected, _PipeConnected__, _PipeConnected_));
             }
         }
 
@@ -160,7 +160,7 @@ namespace Welsavex.Communications
             return line;
         }
 
-        internal static void M<T0>(T0 thread, bool value, int key, char salt) where T0 : class
+        internal static void SetIsBackground<T0>(T0 thread, bool value, int key, char salt) where T0 : class
         {
             switch ((key ^ salt) - 57)
             {
@@ -170,38 +170,38 @@ namespace Welsavex.Communications
             }
         }
 
-        App.Piping.PipeSession _streams;
+        PipeSession _streams;
         public PipeMessagingClient(string pipeName)
         {
             if (_streams != null)
-                ((IDisposable)_streams).Dispose();
+                _streams.Dispose();
 
-            _streams = new App.Piping.PipeSession();
+            _streams = new PipeSession();
             _connected = false;
 
             _clientThread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(ClientThreadHandler));
-            M<System.Threading.Thread>(_clientThread, true, 455, 'Ǿ');
+            SetIsBackground<System.Threading.Thread>(_clientThread, true, 455, 'Ǿ');
 
             _streams.Pipe = new NamedPipeClientStream(PipeServerConnection.PipeServerHelpers.I(111291924, 2, null), pipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
-            PipeServerConnection.F<object, System.Threading.Thread>(_clientThread, _streams, 333, 317);
+            PipeServerConnection.StartThread<object, System.Threading.Thread>(_clientThread, _streams, 333, 317);
         }
 
         public bool Connected { get { return _connected; } }
 
 
         /// <summary>
-        /// The writer is created on the first send only if the pipe passes the L check; until then
+        /// The writer is created on the first send only if the pipe passes the IsConnected check; until then
         /// every call returns without sending anything.
         /// </summary>
         public void SendMessage(String message)
         {
-            if (_streams.Writer == null && PipeServerConnection.L<PipeStream>(_streams.Pipe, 531, 516))
-                _streams.Writer = new StreamWriter((Stream)(_streams.Pipe));
+            if (_streams.Writer == null && PipeServerConnection.IsConnected<PipeStream>(_streams.Pipe, 531, 516))
+                _streams.Writer = new StreamWriter(_streams.Pipe);
 
             if (_streams.Writer == null)
                 return;
 
-            if (!PipeServerConnection.PipeServerHelpers.N<Stream>(_streams.Pipe, 'Ơ', 'Ǒ') || !PipeServerConnection.L<PipeStream>(_streams.Pipe, 109, 122))
+            if (!PipeServerConnection.PipeServerHelpers.CanWrite<Stream>(_streams.Pipe, 'Ơ', 'Ǒ') || !PipeServerConnection.IsConnected<PipeStream>(_streams.Pipe, 109, 122))
                 return;
 
             // Flush is required because StreamWriter buffers, so without it the server would not
@@ -213,10 +213,10 @@ namespace Welsavex.Communications
 
         private void ClientThreadHandler(object data)
         {
-            App.Piping.PipeSession _streams_ = (App.Piping.PipeSession)data;
+            PipeSession session = (PipeSession)data;
             try
             {
-                PipeServerConnection.S<NamedPipeClientStream>(_streams_.Pipe, 'Ϛ', 898);
+                PipeServerConnection.Connect<NamedPipeClientStream>(session.Pipe, 'Ϛ', 898);
                 // Set before handlers run so a PipeConnected handler that reads Connected sees
                 // true.
                 _connected = true;
@@ -226,7 +226,7 @@ namespace Welsavex.Communications
                 // The reader is made on this thread after the connect step, so it never wraps a
                 // stream that has not been through that step.
                 if (_streams.Reader == null)
-                    _streams.Reader = new StreamReader((Stream)(_streams.Pipe));
+                    _streams.Reader = new StreamReader(_streams.Pipe);
 
              while (_keepOpen)
              {
@@ -236,7 +236,7 @@ namespace Welsavex.Communications
                 continue;
 
               string strContent;
-              strContent = ReadMessage<TextReader>(_streams_.Reader, '{', 103);
+              strContent = ReadMessage<TextReader>(session.Reader, '{', 103);
 
               // Both an empty line and end of stream end the session: PipeConnected(false) is
               // raised and the thread exits.
@@ -253,7 +253,7 @@ namespace Welsavex.Communications
               if (PipeHelpers.GetLength<string>(strContent, '`', 13) > 0)
               {
                if(_MessageReceived != null)
-                _MessageReceived((string)strContent);
+                _MessageReceived(strContent);
               }
              }
             }
