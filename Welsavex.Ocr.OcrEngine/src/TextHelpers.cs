@@ -5,7 +5,7 @@ using System;
 /// </summary>
 internal static class TextHelpers
 {
-    internal static int ReadNumber<T>(T word, int keyA, int keyB) where T : class
+    internal static int GetLength<T>(T word, int keyA, int keyB) where T : class
     {
         // A key XOR of 36 reads the word's length, the number compared with the rotation mode.
         switch ((keyA ^ keyB) - 36)

@@ -161,24 +161,24 @@ namespace Ocr.Rotation
 			var flag = (verbosity & 1) > 0;
 			if (flag)
 			{
-				PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.StringUtilities.ConcatValues<object, object>(PumaHelper.DecodeString(831018393, verbosity, verbosity, 8), GetRotationMode(), 866, '͂'), 638, 'ɤ');
-				PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.DecodeString(831018471, verbosity, 10, 6), 579, 'ə');
+				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.StringUtilities.ConcatValues<object, object>(PumaHelper.DecodeString(831018393, verbosity, verbosity, 8), GetRotationMode(), 866, '͂'), 638, 'ɤ');
+				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.DecodeString(831018471, verbosity, 10, 6), 579, 'ə');
 				var array = GetCleanupPatterns();
 				for (var i = 0; i < array.Length; i++)
 				{
-					PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018488, verbosity, verbosity, 6), PumaHelper.StringUtilities.SystemUtilities.ObjectToText<object>(array[i], '˺', 755), 397, 'Ǌ'), 942, 'δ');
+					PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018488, verbosity, verbosity, 6), PumaHelper.StringUtilities.SystemUtilities.ObjectToText<object>(array[i], '˺', 755), 397, 'Ǌ'), 942, 'δ');
 				}
-				PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.DecodeString(831018489, verbosity, 9, 3), 494, 'Ǵ');
+				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.DecodeString(831018489, verbosity, 9, 3), 494, 'Ǵ');
 				var array2 = GetFlipPatterns();
 				for (var i = 0; i < array2.Length; i++)
 				{
-					PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018491, verbosity, 6, 5), PumaHelper.StringUtilities.SystemUtilities.ObjectToText<object>(array2[i], 'Ǆ', 461), 446, 'ǹ'), 285, 'ć');
+					PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018491, verbosity, 6, 5), PumaHelper.StringUtilities.SystemUtilities.ObjectToText<object>(array2[i], 'Ǆ', 461), 446, 'ǹ'), 285, 'ć');
 				}
-				PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.DecodeString(831018443, verbosity, verbosity, 6), 978, 'ψ');
+				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.DecodeString(831018443, verbosity, verbosity, 6), 978, 'ψ');
 				var array3 = GetRotatePatterns();
 				for (var i = 0; i < array3.Length; i++)
 				{
-					PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018489, verbosity, 8, 7), PumaHelper.StringUtilities.SystemUtilities.ObjectToText<object>(array3[i], 'Ç', 206), 434, 'ǵ'), 43, '1');
+					PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018489, verbosity, 8, 7), PumaHelper.StringUtilities.SystemUtilities.ObjectToText<object>(array3[i], 'Ç', 206), 434, 'ǵ'), 43, '1');
 				}
 			}
 			string[] text = PumaHelper.StringUtilities.SplitText<string>(sOut, new char[0], 701, 677);
@@ -200,7 +200,7 @@ namespace Ocr.Rotation
 					var exists = PumaHelper.PUMA_WordExists(cleaned);
 					// A word counts as a failure if the dictionary lookup fails or its number is
 					// below GetRotationMode (default 4). Either condition alone is enough.
-					if (!exists || global::TextHelpers.ReadNumber<string>(text[i], 436, 400) < GetRotationMode())
+					if (!exists || global::TextHelpers.GetLength<string>(text[i], 436, 400) < GetRotationMode())
 					{
 						failureCount++;
 					}
@@ -214,7 +214,7 @@ namespace Ocr.Rotation
 					}
 					// Words below the mode threshold never reach the pattern checks. They add to
 					// failureCount but to no detect counter and not to unmatchedWords.
-					if (global::TextHelpers.ReadNumber<string>(text[i], 221, 249) < GetRotationMode())
+					if (global::TextHelpers.GetLength<string>(text[i], 221, 249) < GetRotationMode())
 					{
 						continue;
 					}
@@ -230,7 +230,7 @@ namespace Ocr.Rotation
 							detectConfidence0++;
 							if ((verbosity & 2) > 0)
 							{
-								PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018253, verbosity, 10, 2), text[i], 615, 'Ƞ'), 972, 'ϖ');
+								PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018253, verbosity, 10, 2), text[i], 615, 'Ƞ'), 972, 'ϖ');
 							}
 							matched = true;
 							break;
@@ -245,7 +245,7 @@ namespace Ocr.Rotation
 								detectConfidence90++;
 								if ((verbosity & 2) > 0)
 								{
-									PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018262, 11, 13, 8), text[i], 550, 'ɡ'), 108, 'v');
+									PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018262, 11, 13, 8), text[i], 550, 'ɡ'), 108, 'v');
 								}
 								matched = true;
 								break;
@@ -261,7 +261,7 @@ namespace Ocr.Rotation
 								detectConfidence180++;
 								if ((verbosity & 2) > 0)
 								{
-									PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018337, 4, verbosity, 2), text[i], 411, 'ǜ'), 1004, '϶');
+									PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018337, 4, verbosity, 2), text[i], 411, 'ǜ'), 1004, '϶');
 								}
 								matched = true;
 								break;
@@ -273,7 +273,7 @@ namespace Ocr.Rotation
 						unmatchedWords++;
 						if ((verbosity & 2) > 0)
 						{
-							PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018353, 2, verbosity, 4), text[i], 235, '¬'), 833, '͛');
+							PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018353, 2, verbosity, 4), text[i], 235, '¬'), 833, '͛');
 						}
 					}
 				}
@@ -319,7 +319,7 @@ namespace Ocr.Rotation
 					GetMaxWidth(),
 					GetPageCount()
 				};
-				PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.TextHelpers.FormatWithArgs<string>(format, args, 404, 393), 246, 'ì');
+				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.FormatWithArgs<string>(format, args, 404, 393), 246, 'ì');
 			}
 			// Words were read, but none matched any pattern set and the page was not counted as
 			// empty. The ratios below would then have nothing to compare, so the method returns
@@ -328,7 +328,7 @@ namespace Ocr.Rotation
 			{
 				if (flag)
 				{
-					PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.DecodeString(831018500, 13, 7, 3), 70, '\\');
+					PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.DecodeString(831018500, 13, 7, 3), 70, '\\');
 				}
 				return -1;
 			}
@@ -343,8 +343,8 @@ namespace Ocr.Rotation
 			num2 = totalWords != 0 ? (double)detectConfidence180 / (double)totalWords : detectConfidence180;
 			if (flag)
 			{
-				PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.StringUtilities.ConcatValues<object, object>(PumaHelper.DecodeString(831018524, 15, 13, 8), num, 1007, 'Ϗ'), 739, '˹');
-				PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.StringUtilities.ConcatValues<object, object>(PumaHelper.DecodeString(831018527, 2, 6, 0), num2, 155, '»'), 16, '\n');
+				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.StringUtilities.ConcatValues<object, object>(PumaHelper.DecodeString(831018524, 15, 13, 8), num, 1007, 'Ϗ'), 739, '˹');
+				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.StringUtilities.ConcatValues<object, object>(PumaHelper.DecodeString(831018527, 2, 6, 0), num2, 155, '»'), 16, '\n');
 			}
 			// Either condition is enough. The 180 share must be below GetUpperThreshold (default
 			// 10.0), or the page must have at least GetPageCount words (default 20) and a
@@ -355,7 +355,7 @@ namespace Ocr.Rotation
 			{
 				if (flag)
 				{
-					PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.DecodeString(831018596, detectConfidence90, 0, 2), 275, 'ĉ');
+					PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.DecodeString(831018596, detectConfidence90, 0, 2), 275, 'ĉ');
 				}
 				return 1;
 			}
@@ -365,7 +365,7 @@ namespace Ocr.Rotation
 			{
 				if (flag)
 				{
-					PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.DecodeString(831018618, 14, detectConfidence180, 5), 541, 'ȇ');
+					PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.DecodeString(831018618, 14, detectConfidence180, 5), 541, 'ȇ');
 				}
 				return 0;
 			}
@@ -378,7 +378,7 @@ namespace Ocr.Rotation
 			}
 			if (flag)
 			{
-				PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.DecodeString(831018560, detectConfidence270, 13, 1), 835, '͙');
+				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.DecodeString(831018560, detectConfidence270, 13, 1), 835, '͙');
 			}
 			return 2;
 		}
@@ -419,7 +419,7 @@ namespace Ocr.Rotation
 						rotationAngle,
 						PumaHelper.StringUtilities.SystemUtilities.GetExceptionText<Exception>(ex, '˘', '˫')
 					}, 561, 'ɽ');
-					PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.StringUtilities.SystemUtilities.GetExceptionText<Exception>(ex, 'Ő', 'Ť'), 298, 'İ');
+					PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.StringUtilities.SystemUtilities.GetExceptionText<Exception>(ex, 'Ő', 'Ť'), 298, 'İ');
 				}
 				throw;
 			}
@@ -475,7 +475,7 @@ namespace Ocr.Rotation
 						rotationAngle,
 						PumaHelper.StringUtilities.SystemUtilities.GetExceptionText<Exception>(ex, '͎', 'ͽ')
 					}, 1021, 'α');
-					PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.StringUtilities.SystemUtilities.GetExceptionText<Exception>(ex, 'm', 'Y'), 200, 'Ò');
+					PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.StringUtilities.SystemUtilities.GetExceptionText<Exception>(ex, 'm', 'Y'), 200, 'Ò');
 				}
 				throw;
 			}
@@ -529,7 +529,7 @@ namespace Ocr.Rotation
 						rotationAngle,
 						PumaHelper.StringUtilities.SystemUtilities.GetExceptionText<Exception>(ex, 'ʄ', 'ʷ')
 					}, 919, 'ϛ');
-					PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.StringUtilities.SystemUtilities.GetExceptionText<Exception>(ex, 'c', 'W'), 583, 'ɝ');
+					PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.StringUtilities.SystemUtilities.GetExceptionText<Exception>(ex, 'c', 'W'), 583, 'ɝ');
 				}
 				throw;
 			}
@@ -586,7 +586,7 @@ namespace Ocr.Rotation
 						format,
 						PumaHelper.StringUtilities.SystemUtilities.GetExceptionText<Exception>(ex, 'ɘ', 'ɫ')
 					}, 748, 'ʠ');
-					PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.StringUtilities.SystemUtilities.GetExceptionText<Exception>(ex, '̈', '̼'), 200, 'Ò');
+					PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.StringUtilities.SystemUtilities.GetExceptionText<Exception>(ex, '̈', '̼'), 200, 'Ò');
 				}
 				throw;
 			}
@@ -628,7 +628,7 @@ namespace Ocr.Rotation
 			var flag = (verbosity & 1) > 0;
 			if (flag)
 			{
-				PumaHelper.StringUtilities.SystemUtilities.LogAndDeleteFile<string>(PumaHelper.StringUtilities.ConcatValues<object, object>(PumaHelper.DecodeString(831017346, 4, 0, 0), num, 312, 'Ę'), 983, 'ύ');
+				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.StringUtilities.ConcatValues<object, object>(PumaHelper.DecodeString(831017346, 4, 0, 0), num, 312, 'Ę'), 983, 'ύ');
 			}
 			return num;
 		}

@@ -120,7 +120,7 @@ namespace Welsavex.Ocr.OcrEngine
 
             internal static class SystemUtilities
             {
-                internal static void LogAndDeleteFile<T>(T text, int keyA, char keyB) where T : class
+                internal static void WriteLine<T>(T text, int keyA, char keyB) where T : class
                 {
                     // A key XOR of 26 writes the text to the console.
                     switch ((keyA ^ keyB) - 26)
