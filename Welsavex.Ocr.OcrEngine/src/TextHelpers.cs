@@ -7,7 +7,7 @@ internal static class TextHelpers
 {
     internal static int GetLength<T>(T word, int keyA, int keyB) where T : class
     {
-        // A key XOR of 36 reads the word's length, the number compared with the rotation mode.
+        // A key XOR of 36 reads the word's length, the number compared with the minimum word length.
         switch ((keyA ^ keyB) - 36)
         {
             case 0:

@@ -26,118 +26,118 @@ namespace Ocr.Rotation
 		[DllImport("welsaveximage.dll")]
 		private static extern int flipDetect(string inImage);
 
-		internal static void SetScoreLimit(double value)
+		internal static void SetWordMatchThreshold(double value)
 		{
-			// MAX_Confidence0Threshold is the percentage cut-off used by ShouldAcceptSkew.
-			MAX_Confidence0Threshold = value;
+			// wordMatchThreshold is the percentage cut-off used by ShouldAcceptSkew.
+			wordMatchThreshold = value;
 		}
 
-		internal static Regex[] GetCleanupPatterns()
+		internal static Regex[] GetGoodPatterns()
 		{
-			return rgx_cuneiform;
+			return goodPatterns;
 		}
 
-		internal static void SetCleanupPatterns(Regex[] value)
+		internal static void SetGoodPatterns(Regex[] value)
 		{
-			rgx_cuneiform = value;
+			goodPatterns = value;
 		}
 
-		internal static Regex[] GetFlipPatterns()
+		internal static Regex[] GetOkPatterns()
 		{
-			return rgx_tesseract;
+			return okPatterns;
 		}
 
-		internal static void SetFlipPatterns(Regex[] value)
+		internal static void SetOkPatterns(Regex[] value)
 		{
-			rgx_tesseract = value;
+			okPatterns = value;
 		}
 
-		internal static Regex[] GetRotatePatterns()
+		internal static Regex[] GetBadPatterns()
 		{
-			return rgx_tesseractVer3;
+			return badPatterns;
 		}
 
-		internal static void SetRotatePatterns(Regex[] value)
+		internal static void SetBadPatterns(Regex[] value)
 		{
-			rgx_tesseractVer3 = value;
+			badPatterns = value;
 		}
 
-		internal static int GetRotationMode()
+		internal static int GetMinWordLength()
 		{
-			return ocrWithGarbageCacheTrigger;
+			return minWordLength;
 		}
 
-		internal static void SetRotationMode(int value)
+		internal static void SetMinWordLength(int value)
 		{
-			// This threshold is the minimum number read from a word for that word to count and to
+			// This threshold is the minimum length of a word for that word to count and to
 			// be checked against the patterns.
-			ocrWithGarbageCacheTrigger = value;
+			minWordLength = value;
 		}
 
 		internal static double GetMinConfidence()
 		{
-			return confidence0Multiplier;
+			return minConfidence;
 		}
 
 		internal static void SetMinConfidence(double value)
 		{
-			confidence0Multiplier = value;
+			minConfidence = value;
 		}
 
 		internal static double GetUpperThreshold()
 		{
-			return missingWords_percent;
+			return upperThreshold;
 		}
 
 		internal static void SetUpperThreshold(double value)
 		{
-			missingWords_percent = value;
+			upperThreshold = value;
 		}
 
 		internal static double GetLowerThreshold()
 		{
-			return missingWordWeightForIDR270MWC;
+			return lowerThreshold;
 		}
 
 		internal static void SetLowerThreshold(double value)
 		{
-			missingWordWeightForIDR270MWC = value;
+			lowerThreshold = value;
 		}
 
-		internal static int GetPageWidth()
+		internal static int GetMinWordCount()
 		{
-			return confidence0_threshold;
+			return minWordCount;
 		}
 
-		internal static void SetPageWidth(int value)
+		internal static void SetMinWordCount(int value)
 		{
 			// This threshold is used as the minimum word count in both ComputeRotationAngle and
 			// ShouldAcceptSkew.
-			confidence0_threshold = value;
+			minWordCount = value;
 		}
 
-		internal static int GetMaxWidth()
+		internal static int GetMinMatchCount()
 		{
-			return MissingWordsCountThreshold;
+			return minMatchCount;
 		}
 
-		internal static void SetMaxWidth(int value)
+		internal static void SetMinMatchCount(int value)
 		{
 			// This threshold is compared with the number of 0-pattern matches in
 			// ComputeRotationAngle.
-			MissingWordsCountThreshold = value;
+			minMatchCount = value;
 		}
 
-		internal static int GetPageCount()
+		internal static int GetMinWordCountForRatio()
 		{
-			return FlipConf0CountThreshold;
+			return minWordCountForRatio;
 		}
 
-		internal static void SetPageCount(int value)
+		internal static void SetMinWordCountForRatio(int value)
 		{
 			// This threshold is the minimum word count for the second acceptance test in
 			// ComputeRotationAngle.
-			FlipConf0CountThreshold = value;
+			minWordCountForRatio = value;
 		}
 
 		public static int GetAttemptCount()
@@ -161,24 +161,24 @@ namespace Ocr.Rotation
 			var flag = (verbosity & 1) > 0;
 			if (flag)
 			{
-				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.StringUtilities.ConcatValues<object, object>(PumaHelper.DecodeString(831018393, verbosity, verbosity, 8), GetRotationMode(), 866, '͂'), 638, 'ɤ');
+				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.StringUtilities.ConcatValues<object, object>(PumaHelper.DecodeString(831018393, verbosity, verbosity, 8), GetMinWordLength(), 866, '͂'), 638, 'ɤ');
 				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.DecodeString(831018471, verbosity, 10, 6), 579, 'ə');
-				var array = GetCleanupPatterns();
-				for (var i = 0; i < array.Length; i++)
+				var good = GetGoodPatterns();
+				for (var i = 0; i < good.Length; i++)
 				{
-					PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018488, verbosity, verbosity, 6), PumaHelper.StringUtilities.SystemUtilities.ObjectToText<object>(array[i], '˺', 755), 397, 'Ǌ'), 942, 'δ');
+					PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018488, verbosity, verbosity, 6), PumaHelper.StringUtilities.SystemUtilities.ObjectToText<object>(good[i], '˺', 755), 397, 'Ǌ'), 942, 'δ');
 				}
 				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.DecodeString(831018489, verbosity, 9, 3), 494, 'Ǵ');
-				var array2 = GetFlipPatterns();
-				for (var i = 0; i < array2.Length; i++)
+				var ok = GetOkPatterns();
+				for (var i = 0; i < ok.Length; i++)
 				{
-					PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018491, verbosity, 6, 5), PumaHelper.StringUtilities.SystemUtilities.ObjectToText<object>(array2[i], 'Ǆ', 461), 446, 'ǹ'), 285, 'ć');
+					PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018491, verbosity, 6, 5), PumaHelper.StringUtilities.SystemUtilities.ObjectToText<object>(ok[i], 'Ǆ', 461), 446, 'ǹ'), 285, 'ć');
 				}
 				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.DecodeString(831018443, verbosity, verbosity, 6), 978, 'ψ');
-				var array3 = GetRotatePatterns();
-				for (var i = 0; i < array3.Length; i++)
+				var bad = GetBadPatterns();
+				for (var i = 0; i < bad.Length; i++)
 				{
-					PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018489, verbosity, 8, 7), PumaHelper.StringUtilities.SystemUtilities.ObjectToText<object>(array3[i], 'Ç', 206), 434, 'ǵ'), 43, '1');
+					PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018489, verbosity, 8, 7), PumaHelper.StringUtilities.SystemUtilities.ObjectToText<object>(bad[i], 'Ç', 206), 434, 'ǵ'), 43, '1');
 				}
 			}
 			string[] text = PumaHelper.StringUtilities.SplitText<string>(sOut, new char[0], 701, 677);
@@ -199,8 +199,8 @@ namespace Ocr.Rotation
 					string cleaned = PumaHelper.ReplaceText<string, string, string>(text[i], PumaHelper.DecodeString(831018448, verbosity, verbosity, 8), PumaHelper.DecodeString(831018453, verbosity, verbosity, 8), 'ǃ', 460);
 					var exists = PumaHelper.PUMA_WordExists(cleaned);
 					// A word counts as a failure if the dictionary lookup fails or its number is
-					// below GetRotationMode (default 4). Either condition alone is enough.
-					if (!exists || global::TextHelpers.GetLength<string>(text[i], 436, 400) < GetRotationMode())
+					// below GetMinWordLength (default 4). Either condition alone is enough.
+					if (!exists || global::TextHelpers.GetLength<string>(text[i], 436, 400) < GetMinWordLength())
 					{
 						failureCount++;
 					}
@@ -212,20 +212,20 @@ namespace Ocr.Rotation
 					{
 						global::TextHelpers.LogMessage<object, object, string>(PumaHelper.DecodeString(831018293, 2, 12, 3), cleaned, exists, '\u0083', 200);
 					}
-					// Words below the mode threshold never reach the pattern checks. They add to
+					// Words shorter than the minimum length never reach the pattern checks. They add to
 					// failureCount but to no detect counter and not to unmatchedWords.
-					if (global::TextHelpers.GetLength<string>(text[i], 221, 249) < GetRotationMode())
+					if (global::TextHelpers.GetLength<string>(text[i], 221, 249) < GetMinWordLength())
 					{
 						continue;
 					}
-					// The three pattern sets are tried in order: cleanup, then flip, then rotate.
+					// The three pattern sets are tried in order: good, then OK, then bad.
 					// The first match wins and stops the search, so each word adds to at most one
 					// counter. Reordering the sets, or their entries, changes which counter a word
 					// lands in.
 					var matched = false;
-					for (var j = 0; j < GetCleanupPatterns().Length; j++)
+					for (var j = 0; j < GetGoodPatterns().Length; j++)
 					{
-						if (PumaHelper.TextHelpers.RegexMatches<Regex, string>(GetCleanupPatterns()[j], text[i], 697, '˭'))
+						if (PumaHelper.TextHelpers.RegexMatches<Regex, string>(GetGoodPatterns()[j], text[i], 697, '˭'))
 						{
 							detectConfidence0++;
 							if ((verbosity & 2) > 0)
@@ -238,9 +238,9 @@ namespace Ocr.Rotation
 					}
 					if (!matched)
 					{
-						for (var j = 0; j < GetFlipPatterns().Length; j++)
+						for (var j = 0; j < GetOkPatterns().Length; j++)
 						{
-							if (PumaHelper.TextHelpers.RegexMatches<Regex, string>(GetFlipPatterns()[j], text[i], 421, 'Ǳ'))
+							if (PumaHelper.TextHelpers.RegexMatches<Regex, string>(GetOkPatterns()[j], text[i], 421, 'Ǳ'))
 							{
 								detectConfidence90++;
 								if ((verbosity & 2) > 0)
@@ -254,9 +254,9 @@ namespace Ocr.Rotation
 					}
 					if (!matched)
 					{
-						for (var j = 0; j < GetRotatePatterns().Length; j++)
+						for (var j = 0; j < GetBadPatterns().Length; j++)
 						{
-							if (PumaHelper.TextHelpers.RegexMatches<Regex, string>(GetRotatePatterns()[j], text[i], 62, 'j'))
+							if (PumaHelper.TextHelpers.RegexMatches<Regex, string>(GetBadPatterns()[j], text[i], 62, 'j'))
 							{
 								detectConfidence180++;
 								if ((verbosity & 2) > 0)
@@ -315,9 +315,9 @@ namespace Ocr.Rotation
 					GetMinConfidence(),
 					GetUpperThreshold(),
 					GetLowerThreshold(),
-					GetPageWidth(),
-					GetMaxWidth(),
-					GetPageCount()
+					GetMinWordCount(),
+					GetMinMatchCount(),
+					GetMinWordCountForRatio()
 				};
 				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.FormatWithArgs<string>(format, args, 404, 393), 246, 'ì');
 			}
@@ -347,10 +347,10 @@ namespace Ocr.Rotation
 				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.StringUtilities.ConcatValues<object, object>(PumaHelper.DecodeString(831018527, 2, 6, 0), num2, 155, '»'), 16, '\n');
 			}
 			// Either condition is enough. The 180 share must be below GetUpperThreshold (default
-			// 10.0), or the page must have at least GetPageCount words (default 20) and a
+			// 10.0), or the page must have at least GetMinWordCountForRatio words (default 20) and a
 			// words-per-match ratio above GetMinConfidence (default 2.0). The first test is strict
 			// and the second test uses ">" here, while the next check uses ">=".
-			var accept = num2 < GetUpperThreshold() || (totalWords >= GetPageCount() && num > GetMinConfidence());
+			var accept = num2 < GetUpperThreshold() || (totalWords >= GetMinWordCountForRatio() && num > GetMinConfidence());
 			if (!accept)
 			{
 				if (flag)
@@ -359,9 +359,9 @@ namespace Ocr.Rotation
 				}
 				return 1;
 			}
-			// Needs both a ratio of at least GetMinConfidence and at least GetPageWidth words
+			// Needs both a ratio of at least GetMinConfidence and at least GetMinWordCount words
 			// (default 3). With the defaults, 40 words and a ratio of 4.0 return 0.
-			if (num >= GetMinConfidence() && totalWords >= GetPageWidth())
+			if (num >= GetMinConfidence() && totalWords >= GetMinWordCount())
 			{
 				if (flag)
 				{
@@ -370,8 +370,8 @@ namespace Ocr.Rotation
 				return 0;
 			}
 			// Returns 3 when the ratio is above GetLowerThreshold (default 1.2) or there are fewer
-			// 0-pattern matches than GetMaxWidth (default 3). Otherwise it falls through to 2.
-			if (num > GetLowerThreshold() || detectConfidence0 < GetMaxWidth())
+			// 0-pattern matches than GetMinMatchCount (default 3). Otherwise it falls through to 2.
+			if (num > GetLowerThreshold() || detectConfidence0 < GetMinMatchCount())
 			{
 				Console.WriteLine(PumaHelper.DecodeString(831018588, detectConfidence270, 2, 4));
 				return 3;
@@ -634,19 +634,19 @@ namespace Ocr.Rotation
 		}
 
 		/// <summary>
-		/// Returns true when the page has fewer than confidence0_threshold words (default 3),
+		/// Returns true when the page has fewer than minWordCount words (default 3),
 		/// because there is too little text to judge. Otherwise it returns true only when the
-		/// found-word percentage is below MAX_Confidence0Threshold (default 50.0).
+		/// found-word percentage is below wordMatchThreshold (default 50.0).
 		/// </summary>
 		internal static bool ShouldAcceptSkew(int totalWords, int missingWordCount, int verbosity)
 		{
 			var result = true;
 			var flag = (verbosity & 1) > 0;
-			if (totalWords < confidence0_threshold)
+			if (totalWords < minWordCount)
 			{
 				if (flag)
 				{
-					global::TextHelpers.LogMessage<object, object, string>(PumaHelper.DecodeString(831017264, 11, totalWords, 3), GetAttemptCount(), confidence0_threshold, 'Ĉ', 323);
+					global::TextHelpers.LogMessage<object, object, string>(PumaHelper.DecodeString(831017264, 11, totalWords, 3), GetAttemptCount(), minWordCount, 'Ĉ', 323);
 				}
 			}
 			else
@@ -656,7 +656,7 @@ namespace Ocr.Rotation
 				// false. Reaching here requires at least 3 words, so the divisor is not zero while
 				// missingWordCount is not negative.
 				var num = (double)totalWords / (double)(totalWords + missingWordCount) * 100.0;
-				result = num < MAX_Confidence0Threshold;
+				result = num < wordMatchThreshold;
 				if (flag)
 				{
 					PumaHelper.TextHelpers.PrintFormatted<string>(PumaHelper.DecodeString(831017371, verbosity, verbosity, 6), new object[]
@@ -664,7 +664,7 @@ namespace Ocr.Rotation
 						GetAttemptCount(),
 						GetFailureCount(),
 						num,
-						MAX_Confidence0Threshold
+						wordMatchThreshold
 					}, 897, 'ύ');
 				}
 			}
@@ -677,55 +677,55 @@ namespace Ocr.Rotation
 		/// </summary>
 		static RotationPipeline()
 		{
-			RotationPipeline.rgx_cuneiform = new Regex[]
+			RotationPipeline.goodPatterns = new Regex[]
 			{
 				new Regex(PumaHelper.DecodeString(831017304, 7, 9, 4)),
 				new Regex(PumaHelper.DecodeString(831017613, 0, 0, 8)),
 				new Regex(PumaHelper.DecodeString(831017699, 2, 4, 1))
 			};
-			RotationPipeline.rgx_tesseract = new Regex[]
+			RotationPipeline.okPatterns = new Regex[]
 			{
 				new Regex(PumaHelper.DecodeString(831017676, 2, 2, 8)),
 				new Regex(PumaHelper.DecodeString(831017532, 9, 15, 0))
 			};
-			RotationPipeline.rgx_tesseractVer3 = new Regex[]
+			RotationPipeline.badPatterns = new Regex[]
 			{
 				new Regex(PumaHelper.DecodeString(831017477, 9, 13, 4))
 			};
-			RotationPipeline.ocrWithGarbageCacheTrigger = 4;
-			RotationPipeline.confidence0Multiplier = 2.0;
-			RotationPipeline.missingWords_percent = 10.0;
-			RotationPipeline.missingWordWeightForIDR270MWC = 1.2;
-			RotationPipeline.confidence0_threshold = 3;
-			RotationPipeline.MissingWordsCountThreshold = 3;
-			RotationPipeline.FlipConf0CountThreshold = 20;
-			RotationPipeline.MAX_Confidence0Threshold = 50.0;
+			RotationPipeline.minWordLength = 4;
+			RotationPipeline.minConfidence = 2.0;
+			RotationPipeline.upperThreshold = 10.0;
+			RotationPipeline.lowerThreshold = 1.2;
+			RotationPipeline.minWordCount = 3;
+			RotationPipeline.minMatchCount = 3;
+			RotationPipeline.minWordCountForRatio = 20;
+			RotationPipeline.wordMatchThreshold = 50.0;
 		}
 
-		private static Regex[] rgx_cuneiform;
+		private static Regex[] goodPatterns;
 
-		private static Regex[] rgx_tesseract;
+		private static Regex[] okPatterns;
 
-		private static Regex[] rgx_tesseractVer3;
+		private static Regex[] badPatterns;
 
-		private static int ocrWithGarbageCacheTrigger;
+		private static int minWordLength;
 
-		private static double confidence0Multiplier;
+		private static double minConfidence;
 
-		private static double missingWords_percent;
+		private static double upperThreshold;
 
-		private static double missingWordWeightForIDR270MWC;
+		private static double lowerThreshold;
 
-		private static int confidence0_threshold;
+		private static int minWordCount;
 
-		private static int MissingWordsCountThreshold;
+		private static int minMatchCount;
 
-		private static int FlipConf0CountThreshold;
+		private static int minWordCountForRatio;
 
 		private static int attemptCount;
 
 		private static int failureCount;
 
-		private static double MAX_Confidence0Threshold;
+		private static double wordMatchThreshold;
 	}
 }
