@@ -28,7 +28,7 @@ namespace Ocr.Rotation
 
 		internal static void SetWordMatchThreshold(double value)
 		{
-			// wordMatchThreshold is the percentage cut-off used by ShouldAcceptSkew.
+			// wordMatchThreshold is the percentage cut-off used by IsBadOrUnknownUsingLookup.
 			wordMatchThreshold = value;
 		}
 
@@ -111,8 +111,8 @@ namespace Ocr.Rotation
 
 		internal static void SetMinWordCount(int value)
 		{
-			// This threshold is used as the minimum word count in both ComputeRotationAngle and
-			// ShouldAcceptSkew.
+			// This threshold is used as the minimum word count in both RotateDecision and
+			// IsBadOrUnknownUsingLookup.
 			minWordCount = value;
 		}
 
@@ -124,7 +124,7 @@ namespace Ocr.Rotation
 		internal static void SetMinMatchCount(int value)
 		{
 			// This threshold is compared with the number of 0-pattern matches in
-			// ComputeRotationAngle.
+			// RotateDecision.
 			minMatchCount = value;
 		}
 
@@ -136,13 +136,13 @@ namespace Ocr.Rotation
 		internal static void SetMinWordCountForRatio(int value)
 		{
 			// This threshold is the minimum word count for the second acceptance test in
-			// ComputeRotationAngle.
+			// RotateDecision.
 			minWordCountForRatio = value;
 		}
 
-		public static int GetAttemptCount()
+		public static int GetFoundCount()
 		{
-			return attemptCount;
+			return foundCount;
 		}
 
 		public static int GetFailureCount()
@@ -182,11 +182,11 @@ namespace Ocr.Rotation
 				}
 			}
 			string[] text = PumaHelper.StringUtilities.SplitText<string>(sOut, new char[0], 701, 677);
-			// The static attempt and failure counts are reset only when there is at least one
+			// The static found and failure counts are reset only when there is at least one
 			// word. Output with no words only increments detectConfidence270.
 			if (text.Length > 0)
 			{
-				attemptCount = 0;
+				foundCount = 0;
 				failureCount = 0;
 				for (var i = 0; i < text.Length; i++)
 				{
@@ -206,7 +206,7 @@ namespace Ocr.Rotation
 					}
 					else
 					{
-						attemptCount++;
+						foundCount++;
 					}
 					if ((verbosity & 2) > 0)
 					{
@@ -284,9 +284,9 @@ namespace Ocr.Rotation
 			}
 			// These read the static counters, so the values are those of the last call that had
 			// words.
-			wordCount = GetAttemptCount();
+			wordCount = GetFoundCount();
 			missingWordCount = GetFailureCount();
-			Console.WriteLine(PumaHelper.DecodeString(831018311, verbosity, verbosity, 7), GetAttemptCount(), GetFailureCount(), GetAttemptCount() + GetFailureCount());
+			Console.WriteLine(PumaHelper.DecodeString(831018311, verbosity, verbosity, 7), GetFoundCount(), GetFailureCount(), GetFoundCount() + GetFailureCount());
 			var flag2 = (verbosity & 1) > 0;
 			if (flag2)
 			{
@@ -304,7 +304,7 @@ namespace Ocr.Rotation
 		/// but no pattern counts, 1 when the rotation test fails, 0, 3 or 2 from the checks after
 		/// that, in that order. Callers tell the results apart only by these codes.
 		/// </summary>
-		internal static int ComputeRotationAngle(int totalWords, int detectConfidence0, int detectConfidence90, int detectConfidence180, int detectConfidence270, int verbosity)
+		internal static int RotateDecision(int totalWords, int detectConfidence0, int detectConfidence90, int detectConfidence180, int detectConfidence270, int verbosity)
 		{
 			var flag = (verbosity & 1) > 0;
 			if (flag)
@@ -638,7 +638,7 @@ namespace Ocr.Rotation
 		/// because there is too little text to judge. Otherwise it returns true only when the
 		/// found-word percentage is below wordMatchThreshold (default 50.0).
 		/// </summary>
-		internal static bool ShouldAcceptSkew(int totalWords, int missingWordCount, int verbosity)
+		internal static bool IsBadOrUnknownUsingLookup(int totalWords, int missingWordCount, int verbosity)
 		{
 			var result = true;
 			var flag = (verbosity & 1) > 0;
@@ -646,7 +646,7 @@ namespace Ocr.Rotation
 			{
 				if (flag)
 				{
-					global::TextHelpers.LogMessage<object, object, string>(PumaHelper.DecodeString(831017264, 11, totalWords, 3), GetAttemptCount(), minWordCount, 'Ĉ', 323);
+					global::TextHelpers.LogMessage<object, object, string>(PumaHelper.DecodeString(831017264, 11, totalWords, 3), GetFoundCount(), minWordCount, 'Ĉ', 323);
 				}
 			}
 			else
@@ -661,7 +661,7 @@ namespace Ocr.Rotation
 				{
 					PumaHelper.TextHelpers.PrintFormatted<string>(PumaHelper.DecodeString(831017371, verbosity, verbosity, 6), new object[]
 					{
-						GetAttemptCount(),
+						GetFoundCount(),
 						GetFailureCount(),
 						num,
 						wordMatchThreshold
@@ -722,7 +722,7 @@ namespace Ocr.Rotation
 
 		private static int minWordCountForRatio;
 
-		private static int attemptCount;
+		private static int foundCount;
 
 		private static int failureCount;
 
