@@ -152,11 +152,11 @@ namespace Ocr.Rotation
 
 		/// <summary>
 		/// Splits the OCR output into words and adds them into the caller's counters through ref.
-		/// The detect and unmatched counters are incremented and never reset here, so their
+		/// The pattern and unmatched counters are incremented and never reset here, so their
 		/// starting values must be set by the caller. wordCount and missingWordCount are
 		/// overwritten from the static counts.
 		/// </summary>
-		internal static void ScanPageMatches(string sOut, ref int detectConfidence0, ref int detectConfidence90, ref int detectConfidence180, ref int detectConfidence270, ref int unmatchedWords, ref int wordCount, ref int missingWordCount, int verbosity)
+		internal static void ScanPageMatches(string sOut, ref int goodWords, ref int okWords, ref int badWords, ref int emptyOutputs, ref int unmatchedWords, ref int wordCount, ref int missingWordCount, int verbosity)
 		{
 			var flag = (verbosity & 1) > 0;
 			if (flag)
@@ -183,7 +183,7 @@ namespace Ocr.Rotation
 			}
 			string[] text = PumaHelper.StringUtilities.SplitText<string>(sOut, new char[0], 701, 677);
 			// The static found and failure counts are reset only when there is at least one
-			// word. Output with no words only increments detectConfidence270.
+			// word. Output with no words only increments emptyOutputs.
 			if (text.Length > 0)
 			{
 				foundCount = 0;
@@ -213,7 +213,7 @@ namespace Ocr.Rotation
 						global::TextHelpers.LogMessage<object, object, string>(PumaHelper.DecodeString(831018293, 2, 12, 3), cleaned, exists, '\u0083', 200);
 					}
 					// Words shorter than the minimum length never reach the pattern checks. They add to
-					// failureCount but to no detect counter and not to unmatchedWords.
+					// failureCount but to no pattern counter and not to unmatchedWords.
 					if (global::TextHelpers.GetLength<string>(text[i], 221, 249) < GetMinWordLength())
 					{
 						continue;
@@ -227,7 +227,7 @@ namespace Ocr.Rotation
 					{
 						if (PumaHelper.TextHelpers.RegexMatches<Regex, string>(GetGoodPatterns()[j], text[i], 697, '˭'))
 						{
-							detectConfidence0++;
+							goodWords++;
 							if ((verbosity & 2) > 0)
 							{
 								PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018253, verbosity, 10, 2), text[i], 615, 'Ƞ'), 972, 'ϖ');
@@ -242,7 +242,7 @@ namespace Ocr.Rotation
 						{
 							if (PumaHelper.TextHelpers.RegexMatches<Regex, string>(GetOkPatterns()[j], text[i], 421, 'Ǳ'))
 							{
-								detectConfidence90++;
+								okWords++;
 								if ((verbosity & 2) > 0)
 								{
 									PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018262, 11, 13, 8), text[i], 550, 'ɡ'), 108, 'v');
@@ -258,7 +258,7 @@ namespace Ocr.Rotation
 						{
 							if (PumaHelper.TextHelpers.RegexMatches<Regex, string>(GetBadPatterns()[j], text[i], 62, 'j'))
 							{
-								detectConfidence180++;
+								badWords++;
 								if ((verbosity & 2) > 0)
 								{
 									PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018337, 4, verbosity, 2), text[i], 411, 'ǜ'), 1004, '϶');
@@ -280,7 +280,7 @@ namespace Ocr.Rotation
 			}
 			else
 			{
-				detectConfidence270++;
+				emptyOutputs++;
 			}
 			// These read the static counters, so the values are those of the last call that had
 			// words.
@@ -291,10 +291,10 @@ namespace Ocr.Rotation
 			if (flag2)
 			{
 				Console.WriteLine(PumaHelper.DecodeString(831018680, verbosity, verbosity, 3));
-				Console.WriteLine(PumaHelper.DecodeString(831018631, 1, 1, 7) + detectConfidence0);
-				Console.WriteLine(PumaHelper.DecodeString(831018632, verbosity, 3, 3) + detectConfidence90);
-				Console.WriteLine(PumaHelper.DecodeString(831018642, 8, verbosity, 0) + detectConfidence180);
-				Console.WriteLine(PumaHelper.DecodeString(831018649, verbosity, 2, 4) + detectConfidence270);
+				Console.WriteLine(PumaHelper.DecodeString(831018631, 1, 1, 7) + goodWords);
+				Console.WriteLine(PumaHelper.DecodeString(831018632, verbosity, 3, 3) + okWords);
+				Console.WriteLine(PumaHelper.DecodeString(831018642, 8, verbosity, 0) + badWords);
+				Console.WriteLine(PumaHelper.DecodeString(831018649, verbosity, 2, 4) + emptyOutputs);
 				Console.WriteLine(PumaHelper.DecodeString(831018723, 7, 6, 7) + unmatchedWords);
 			}
 		}
