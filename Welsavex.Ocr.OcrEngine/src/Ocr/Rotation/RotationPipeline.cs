@@ -332,25 +332,25 @@ namespace Ocr.Rotation
 				}
 				return -1;
 			}
-			double num = 0.0;
-			double num2 = 0.0;
+			double wordsPerMatch = 0.0;
+			double matchShare = 0.0;
 			// This is words per 90-pattern match. When there are no such matches it falls back to
 			// totalWords, so a zero count never divides. For example, 40 words with 10 matches
 			// gives 4.0.
-			num = detectConfidence90 != 0 ? (double)totalWords / (double)detectConfidence90 : totalWords;
+			wordsPerMatch = detectConfidence90 != 0 ? (double)totalWords / (double)detectConfidence90 : totalWords;
 			// This is the share of words that matched the 180 patterns. When totalWords is 0 the
 			// raw count is used instead. For example, 2 matches in 40 words gives 0.05.
-			num2 = totalWords != 0 ? (double)detectConfidence180 / (double)totalWords : detectConfidence180;
+			matchShare = totalWords != 0 ? (double)detectConfidence180 / (double)totalWords : detectConfidence180;
 			if (flag)
 			{
-				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.StringUtilities.ConcatValues<object, object>(PumaHelper.DecodeString(831018524, 15, 13, 8), num, 1007, 'Ϗ'), 739, '˹');
-				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.StringUtilities.ConcatValues<object, object>(PumaHelper.DecodeString(831018527, 2, 6, 0), num2, 155, '»'), 16, '\n');
+				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.StringUtilities.ConcatValues<object, object>(PumaHelper.DecodeString(831018524, 15, 13, 8), wordsPerMatch, 1007, 'Ϗ'), 739, '˹');
+				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.StringUtilities.ConcatValues<object, object>(PumaHelper.DecodeString(831018527, 2, 6, 0), matchShare, 155, '»'), 16, '\n');
 			}
 			// Either condition is enough. The 180 share must be below GetUpperThreshold (default
 			// 10.0), or the page must have at least GetMinWordCountForRatio words (default 20) and a
 			// words-per-match ratio above GetMinConfidence (default 2.0). The first test is strict
 			// and the second test uses ">" here, while the next check uses ">=".
-			var accept = num2 < GetUpperThreshold() || (totalWords >= GetMinWordCountForRatio() && num > GetMinConfidence());
+			var accept = matchShare < GetUpperThreshold() || (totalWords >= GetMinWordCountForRatio() && wordsPerMatch > GetMinConfidence());
 			if (!accept)
 			{
 				if (flag)
@@ -361,7 +361,7 @@ namespace Ocr.Rotation
 			}
 			// Needs both a ratio of at least GetMinConfidence and at least GetMinWordCount words
 			// (default 3). With the defaults, 40 words and a ratio of 4.0 return 0.
-			if (num >= GetMinConfidence() && totalWords >= GetMinWordCount())
+			if (wordsPerMatch >= GetMinConfidence() && totalWords >= GetMinWordCount())
 			{
 				if (flag)
 				{
@@ -371,7 +371,7 @@ namespace Ocr.Rotation
 			}
 			// Returns 3 when the ratio is above GetLowerThreshold (default 1.2) or there are fewer
 			// 0-pattern matches than GetMinMatchCount (default 3). Otherwise it falls through to 2.
-			if (num > GetLowerThreshold() || detectConfidence0 < GetMinMatchCount())
+			if (wordsPerMatch > GetLowerThreshold() || detectConfidence0 < GetMinMatchCount())
 			{
 				Console.WriteLine(PumaHelper.DecodeString(831018588, detectConfidence270, 2, 4));
 				return 3;
