@@ -124,11 +124,11 @@ namespace Welsavex.Ocr.OcrEngine
                     
                     #region Get Word Characters
 
-                    var v = words[wrdIdx];
+                    var wordText = words[wrdIdx];
                     String charPositions;
                     // The lookup uses the exact word, case and all. A match stores the
                     // substitute's characters, paired with the first boxes of the original word.
-                    if (bbox.TryGetValue(v, out charPositions))
+                    if (bbox.TryGetValue(wordText, out charPositions))
                     {
                         for (int i = 0; i < charPositions.Length; i++)
                         {
@@ -154,13 +154,13 @@ namespace Welsavex.Ocr.OcrEngine
                         // substitute uses 12 values and skips 8 more, so 20 are consumed in all,
                         // exactly as the unmapped word would. If the substitute is longer than the
                         // word, the difference is negative and the index moves back.
-                        chrIdx += 4 * (v.Length - charPositions.Length);
+                        chrIdx += 4 * (wordText.Length - charPositions.Length);
                     }
                     else
                     {
-                        for (int i = 0; i < v.Length; i++)
+                        for (int i = 0; i < wordText.Length; i++)
                         {
-                            char chr = v[i];
+                            char chr = wordText[i];
 
                             var chardata = new BBoxData(
                                 Convert.ToInt32(data[chrIdx++], CultureInfo.InvariantCulture),
