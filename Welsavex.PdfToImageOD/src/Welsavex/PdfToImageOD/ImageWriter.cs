@@ -1,5 +1,4 @@
 using System;
-using Y;
 
 namespace Welsavex.PdfToImageOD
 {

@@ -7,7 +7,7 @@ using System.Text;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 
-namespace Y
+namespace Welsavex.PdfToImageOD
 {
 	internal sealed class JU
 	{
