@@ -12,31 +12,6 @@ namespace Welsavex.PdfToImageOD
 	internal sealed class JU
 	{
 		/// <summary>
-		/// No CharSet is given, so the string arguments are marshalled as ANSI. The native entry
-		/// point names are fixed by the attributes, not by the C# method names.
-		/// </summary>
-		[DllImport("pdf2image", EntryPoint = "oakBegin", CallingConvention = CallingConvention.StdCall)]
-		public static extern int B(string p0, string p1, string p2);
-
-		[DllImport("pdf2image", EntryPoint = "oakEnd", CallingConvention = CallingConvention.StdCall)]
-		public static extern int D(int p0);
-
-		[DllImport("pdf2image", EntryPoint = "oakExport", CallingConvention = CallingConvention.StdCall)]
-		public static extern int L(int p0, int p1);
-
-		/// <summary>
-		/// This D and the other two overloads differ only in their parameter lists.
-		/// </summary>
-		[DllImport("pdf2image", EntryPoint = "oakSetup", CallingConvention = CallingConvention.StdCall)]
-		public static extern int D(int p0, int p1, string p2, int p3, int p4);
-
-		/// <summary>
-		/// The native call writes its result back through p1.
-		/// </summary>
-		[DllImport("pdf2image", EntryPoint = "oakGetPageTotal", CallingConvention = CallingConvention.StdCall)]
-		public static extern int D(int p0, ref int p1);
-
-		/// <summary>
 		/// Key and code are combined and offset by 112. For example, key 113 and code 0 give 1 and
 		/// return Height. Any other result returns 0.
 		/// </summary>
