@@ -74,14 +74,14 @@ namespace Welsavex.PdfToImageOD
                     resolution = ParserUtilities.Min(MaxResolution, resolution);
 
                     // Generate image of the same resolution of input
-                    pageParsedSuccessfully = (ImageWriter.GeneratePageImage(sourcePage, pageSource, m_tempFolder, resolution, pdfParser.BitsPerComponent, true, tempFileName) == (1));
+                    pageParsedSuccessfully = (ImageWriter.GeneratePageImage(sourcePage, pageSource, m_tempFolder, resolution, pdfParser.BitsPerComponent, true, tempFileName) == Definitions.RTN_OK);
                 }
                 else
                 {
                     // If the page details or text stripping failed, the page is still rendered, at
                     // a fixed 300 dpi and 24 bits per component, rather than from values read off
                     // the page.
-                    pageParsedSuccessfully = (ImageWriter.GeneratePageImage(sourcePage, pageSource, m_tempFolder, 300, 24, true, tempFileName) == (1));
+                    pageParsedSuccessfully = (ImageWriter.GeneratePageImage(sourcePage, pageSource, m_tempFolder, 300, 24, true, tempFileName) == Definitions.RTN_OK);
                 }
 
                 if (pageParsedSuccessfully)

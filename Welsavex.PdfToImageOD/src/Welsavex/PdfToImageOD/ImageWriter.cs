@@ -7,14 +7,12 @@ namespace Welsavex.PdfToImageOD
 		public static Int32 GeneratePageImage( Int32 pageNumber, String source, String output, Int32 dpi, Int32 bpc, Boolean ignoreText, String ownerPassword )
 		{
 			Int32 Status = 0, Handle, PageCount;
-			Boolean ed;
 			
 			Handle = Imports.oakBegin( source, ownerPassword, JU.P.O( null, 637693528, 1 ) );
 			
 			// A negative handle ends the method here, before any other call is made, and it
 			// returns 0.
-			ed = Handle < 0;		
-			if ( ed )
+			if ( Handle < 0 )
 			{
 				return Status;
 			}
@@ -23,7 +21,7 @@ namespace Welsavex.PdfToImageOD
 			Status = Imports.oakSetup( Handle, Definitions.oak_PROP_PREFIX, JU.P.O( null, 637693530, 0 ), 0, 0 );
 			Status = Imports.oakSetup( Handle, Definitions.oak_PROP_IMAGETYPE, JU.P.O( null, 637693529, 0 ), Definitions.oak_IMAGE_TIF, 0 );
 			Status = Imports.oakSetup( Handle, Definitions.oak_PROP_BITCOUNT, JU.P.O( null, 637693532, 5 ), bpc, 0 );
-			// Passes 4 when bpc is 1 and passes 1 for any other depth.
+			// Passes CCITT Group 4 when bpc is 1 and LZW for any other depth.
 			Status = Imports.oakSetup( Handle, Definitions.oak_PROP_COMPRESSION, JU.P.O( null, 637693532, 5 ), bpc == 1 ? Definitions.oak_TIFF_COMPRESSION_CCITTG4 : Definitions.oak_TIFF_COMPRESSION_LZW, 0 );
 			Status = Imports.oakSetup( Handle, Definitions.oak_PROP_XDPI, JU.P.O( null, 637693535, 6 ), dpi, 0 );
 			Status = Imports.oakSetup( Handle, Definitions.oak_PROP_YDPI, JU.P.O( null, 637693530, 3 ), dpi, 0 );
