@@ -128,17 +128,17 @@ internal sealed class StringHelpers
         /// <summary>
         /// Plain holder with public fields; fields stay null until the writer assigns them.
         /// </summary>
-        internal sealed class LookupState
+        internal sealed class DocumentState
         {
             /// <summary>
             /// Null until assigned, so create the dictionary before adding entries.
             /// </summary>
             internal System.Collections.Generic.Dictionary<int, string> Entries;
-            internal string Label;
-            internal string Pattern;
-            internal string Query;
+            internal string Body;
+            internal string Destination;
+            internal string Header;
 
-            internal LookupState()
+            internal DocumentState()
             {
             }
         }

@@ -13,7 +13,7 @@ namespace Welsavex.OCR.RtfHandler
 
         private int debug = 0;
 
-        private StringHelpers.FileHelpers.LookupState state = new StringHelpers.FileHelpers.LookupState();
+        private StringHelpers.FileHelpers.DocumentState state = new StringHelpers.FileHelpers.DocumentState();
 
         public int Debug
         {
@@ -30,9 +30,9 @@ namespace Welsavex.OCR.RtfHandler
 
         public void CreateDocument(string destination)
         {
-            this.state.Pattern = destination;
+            this.state.Destination = destination;
             this.state.Entries = new Dictionary<int, string>();
-            this.state.Label = StringDecoder.DecodeString(3, 965071279, null);
+            this.state.Body = StringDecoder.DecodeString(3, 965071279, null);
         }
 
         public void AddPage(string source)
@@ -51,12 +51,12 @@ namespace Welsavex.OCR.RtfHandler
             // Each page is read in full and edited as one string. Every later step uses plain text
             // search and replace, so the page is never parsed as a structure.
             string content = StringDecoder.TextFileOps.ReadTextFile<Encoding, string>(d, StringHelpers.FileHelpers.GetDefaultEncoding('̞', 860), 572, 608);
-            // A non-empty Label means a page was already taken in, so this branch handles every
+            // A non-empty Body means a page was already taken in, so this branch handles every
             // page after the first. The else branch runs once and sets the header and the shared
             // entry table that later pages are merged into.
-            if (StringHelpers.FileHelpers.GetLength<string>(this.state.Label, 421, 426) > 0)
+            if (StringHelpers.FileHelpers.GetLength<string>(this.state.Body, 421, 426) > 0)
             {
-                this.state.Label = StringHelpers.FileHelpers.ConcatStrings<string, string>(this.state.Label, StringDecoder.DecodeString(8, 965071271, null), 647, 645);
+                this.state.Body = StringHelpers.FileHelpers.ConcatStrings<string, string>(this.state.Body, StringDecoder.DecodeString(8, 965071271, null), 647, 645);
                 string header = ExtractHeader(content);
                 if (StringHelpers.AreStringsEqual<string, string>(header, string.Empty, 455, 'Ǿ'))
                 {
@@ -80,16 +80,16 @@ namespace Welsavex.OCR.RtfHandler
                 // so the stripped groups are no longer there to be rewritten.
                 this.RemoveGroups();
                 this.MergeEntries(entries);
-                this.state.Label = this.state.Label + this.pageContent;
+                this.state.Body = this.state.Body + this.pageContent;
             }
             else
             {
-                // The first page's header is kept in Query. CloseDocument writes it as the head of
+                // The first page's header is kept in Header. CloseDocument writes it as the head of
                 // the output, ahead of the rebuilt entry table.
-                this.state.Query = ExtractHeader(content);
-                if (StringHelpers.AreStringsEqual<string, string>(this.state.Query, string.Empty, 762, '˃'))
+                this.state.Header = ExtractHeader(content);
+                if (StringHelpers.AreStringsEqual<string, string>(this.state.Header, string.Empty, 762, '˃'))
                 {
-                    content = StringHelpers.ReplaceText<string, string, string>(content, this.state.Query, StringDecoder.DecodeString(8, 965071268, null), 704, '˚');
+                    content = StringHelpers.ReplaceText<string, string, string>(content, this.state.Header, StringDecoder.DecodeString(8, 965071268, null), 704, '˚');
                 }
                 // The first page's entries seed the shared table with their original numbers
                 // unchanged, so its body needs no renumbering.
@@ -107,7 +107,7 @@ namespace Welsavex.OCR.RtfHandler
                 // The first page's trailing closing character is removed here for the same reason
                 // as on later pages.
                 content = StringDecoder.TextFileOps.RemoveText<string>(content, StringHelpers.FileHelpers.LastIndexOfChar<string>(content, '}', 201, 'Ö'), 1, 925, 'γ');
-                this.state.Label = content;
+                this.state.Body = content;
             }
         }
 
@@ -120,13 +120,13 @@ namespace Welsavex.OCR.RtfHandler
                 // BuildEntryTable runs.
                 string text = StringHelpers.FileHelpers.JoinStrings(new string[5]
                 {
-                    this.state.Query,
+                    this.state.Header,
                     this.BuildEntryTable(),
                     StringDecoder.DecodeString(2, 965071294, null),
-                    this.state.Label,
+                    this.state.Body,
                     StringDecoder.DecodeString(3, 965071251, null)
                 }, 276, 294);
-                StringDecoder.WriteTextFile<Encoding, string, string>(this.state.Pattern, text, StringHelpers.FileHelpers.GetDefaultEncoding('ϑ', 915), 'y', 92);
+                StringDecoder.WriteTextFile<Encoding, string, string>(this.state.Destination, text, StringHelpers.FileHelpers.GetDefaultEncoding('ϑ', 915), 'y', 92);
             }
             catch (Exception ex)
             {
