@@ -46,11 +46,11 @@ namespace Welsavex.OCR.RtfHandler
             this.ProcessPage(source);
         }
 
-        private void ProcessPage(string d)
+        private void ProcessPage(string source)
         {
             // Each page is read in full and edited as one string. Every later step uses plain text
             // search and replace, so the page is never parsed as a structure.
-            string content = StringDecoder.TextFileOps.ReadTextFile<Encoding, string>(d, StringHelpers.FileHelpers.GetDefaultEncoding('̞', 860), 572, 608);
+            string content = StringDecoder.TextFileOps.ReadTextFile<Encoding, string>(source, StringHelpers.FileHelpers.GetDefaultEncoding('̞', 860), 572, 608);
             // A non-empty Body means a page was already taken in, so this branch handles every
             // page after the first. The else branch runs once and sets the header and the shared
             // entry table that later pages are merged into.
@@ -170,9 +170,9 @@ namespace Welsavex.OCR.RtfHandler
             }
         }
 
-        private void MergeEntries(Dictionary<int, string> d)
+        private void MergeEntries(Dictionary<int, string> pageEntries)
         {
-            foreach (KeyValuePair<int, string> current in d)
+            foreach (KeyValuePair<int, string> current in pageEntries)
             {
                 // An entry whose number and text both match the shared table keeps its number, and
                 // no rewrite is needed. A number the shared table lacks matches nothing.
@@ -223,21 +223,21 @@ namespace Welsavex.OCR.RtfHandler
             return text;
         }
 
-        private void RemapEntry(int d, int e)
+        private void RemapEntry(int oldIndex, int newIndex)
         {
-            string value = StringDecoder.TextFileOps.ConcatText<object, object>(StringDecoder.DecodeString(8, 965071350, null), (object)d, 1000, 1010);
-            string value2 = StringDecoder.TextFileOps.ConcatText<object, object>(StringDecoder.DecodeString(6, 965071352, null) + "\0", (object)e, 967, 989);
+            string value = StringDecoder.TextFileOps.ConcatText<object, object>(StringDecoder.DecodeString(8, 965071350, null), (object)oldIndex, 1000, 1010);
+            string value2 = StringDecoder.TextFileOps.ConcatText<object, object>(StringDecoder.DecodeString(6, 965071352, null) + "\0", (object)newIndex, 967, 989);
             // The replace takes a reference only where its number ends, so 1 does not rewrite 10,
             // and the new reference carries a mark until MergeEntries ends, so a later remap of
             // its number does not rewrite it again.
             this.pageContent = Regex.Replace(this.pageContent, Regex.Escape(value) + "(?![0-9])", m => value2);
         }
 
-        private void ParseEntries(string d, Dictionary<int, string> e)
+        private void ParseEntries(string content, Dictionary<int, string> entries)
         {
             // Entries are expected to be numbered 0, 1, 2, … in order. Parsing stops at the first
             // number that cannot be found.
-            string group = ExtractEntryGroup(d);
+            string group = ExtractEntryGroup(content);
             int num = 0;
             int start = StringHelpers.FileHelpers.GetLength<string>(StringDecoder.DecodeString(0, 965071338, null), 124, 115);
             int index = 0;
@@ -259,52 +259,52 @@ namespace Welsavex.OCR.RtfHandler
                 }
                 // A repeated number would throw here, because Dictionary.Add rejects duplicate
                 // keys.
-                e.Add(num, group.Substring(index, next - index));
+                entries.Add(num, group.Substring(index, next - index));
                 start = next;
                 num++;
             }
         }
 
-        private static string ExtractAuxiliaryGroup(string d)
+        private static string ExtractAuxiliaryGroup(string content)
         {
-            return ExtractGroup(d, StringDecoder.DecodeString(3, 965071352, null));
+            return ExtractGroup(content, StringDecoder.DecodeString(3, 965071352, null));
         }
 
-        private static string ExtractEntryGroup(string d)
+        private static string ExtractEntryGroup(string content)
         {
-            return ExtractGroup(d, StringDecoder.DecodeString(0, 965071338, null));
+            return ExtractGroup(content, StringDecoder.DecodeString(0, 965071338, null));
         }
 
-        private static string ExtractFirstGroup(string d)
+        private static string ExtractFirstGroup(string content)
         {
-            return ExtractGroup(d, StringDecoder.DecodeString(7, 965071308, null));
+            return ExtractGroup(content, StringDecoder.DecodeString(7, 965071308, null));
         }
 
-        private static string ExtractSecondGroup(string d)
+        private static string ExtractSecondGroup(string content)
         {
-            return ExtractGroup(d, StringDecoder.DecodeString(1, 965071321, null));
+            return ExtractGroup(content, StringDecoder.DecodeString(1, 965071321, null));
         }
 
-        private static string ExtractThirdGroup(string d)
+        private static string ExtractThirdGroup(string content)
         {
-            return ExtractGroup(d, StringDecoder.DecodeString(4, 965071147, null));
+            return ExtractGroup(content, StringDecoder.DecodeString(4, 965071147, null));
         }
 
-        private static string ExtractFourthGroup(string d)
+        private static string ExtractFourthGroup(string content)
         {
-            return ExtractGroup(d, StringDecoder.DecodeString(4, 965071163, null));
+            return ExtractGroup(content, StringDecoder.DecodeString(4, 965071163, null));
         }
 
         /// <summary>
         /// The scan collects characters until nesting depth first reaches 2. That gives everything
         /// before the first nested group, and the whole text if depth never reaches 2.
         /// </summary>
-        private static string ExtractHeader(string d)
+        private static string ExtractHeader(string content)
         {
             string text = string.Empty;
             int depth = 0;
-            char[] chars = StringHelpers.ConvertToCharArray<string>(d, 203, 225);
-            for (int i = 0; i < d.Length; i++)
+            char[] chars = StringHelpers.ConvertToCharArray<string>(content, 203, 225);
+            for (int i = 0; i < content.Length; i++)
             {
                 if (chars[i] == StringHelpers.ParseChar<string>(StringDecoder.DecodeString(2, 965071112, null), 743, 717))
                 {
@@ -326,19 +326,19 @@ namespace Welsavex.OCR.RtfHandler
         }
 
         /// <summary>
-        /// The scan starts at the first occurrence of marker e and returns text through the
+        /// The scan starts at the first occurrence of the marker and returns text through the
         /// character that brings depth back to 0. If the group never closes, everything to the end
         /// is returned.
         /// </summary>
-        private static string ExtractGroup(string d, string e)
+        private static string ExtractGroup(string content, string marker)
         {
             string text = string.Empty;
-            int index = StringDecoder.IndexOfText<string, string>(d, e, 'ˤ', '˝');
-            char[] chars = StringHelpers.ConvertToCharArray<string>(d, 796, 822);
+            int index = StringDecoder.IndexOfText<string, string>(content, marker, 'ˤ', '˝');
+            char[] chars = StringHelpers.ConvertToCharArray<string>(content, 796, 822);
             try
             {
                 // When the marker is absent, a fixed decoded string is returned instead of any
-                // part of d.
+                // part of content.
                 if (index < 0)
                 {
                     return StringDecoder.DecodeString(0, 965071276, null);
