@@ -16,7 +16,7 @@ namespace Welsavex.PdfToImageOD
         private bool _removeExistingText = false;
 
         private Variables v;
-        private PdfReader reader2;
+        private PdfReader readerCopy;
 
         public int PageCount
         {
@@ -107,21 +107,21 @@ namespace Welsavex.PdfToImageOD
 
             v._visibleTextStatus = new Dictionary<int, bool>();
             v._ocrTextStatus = new Dictionary<int, bool>();
-            reader2 = null;
+            readerCopy = null;
 
             SourceFilePath = filePath;
             PdfReader = r;
-            File_path();
+            CopyReader();
         }
 
         /// <summary>
         /// The copy lets a single page be stamped out without changing the content of the main
         /// reader.
         /// </summary>
-        private void File_path()
+        private void CopyReader()
         {
             //keeping a second copy of the document for writing stripped pages
-            reader2 = new PdfReader(v._pdfReader);
+            readerCopy = new PdfReader(v._pdfReader);
         }
 
         public bool GetPageDetails(int pageNumber)
@@ -299,7 +299,7 @@ namespace Welsavex.PdfToImageOD
 
                 if (!RemoveExistingText)
                 {
-                    PdfReader pdfReader = new PdfReader(reader2);
+                    PdfReader pdfReader = new PdfReader(readerCopy);
                     // The copy is addressed with startPage + page - 1, while the other branch uses
                     // page on the main reader. Both numbers must refer to the same page.
                     pdfReader.SetPageContent(startPage + page - 1, content2);
