@@ -19,8 +19,7 @@ namespace Welsavex.OCR.RtfHandler
         {
             get
             {
-                int num = this.debug;
-                return num;
+                return this.debug;
             }
             set
             {
@@ -132,8 +131,7 @@ namespace Welsavex.OCR.RtfHandler
             {
                 // Any failure in building or writing is passed on to the caller, and no file may
                 // be produced. The stack trace is printed only when bit 16 of Debug is set.
-                bool flag = (this.Debug & 16) > 0;
-                if (flag)
+                if ((this.Debug & 16) > 0)
                 {
                     Console.WriteLine(ex.StackTrace);
                 }
