@@ -338,7 +338,7 @@ namespace PdfImaging {
 				/// <summary>
 				/// The six elements m11, m12, m21, m22, dx, dy of the matrix.
 				/// </summary>
-				internal static float[] D<T>(T matrix, short keyA, int keyB) where T : class {
+				internal static float[] GetMatrixElements<T>(T matrix, short keyA, int keyB) where T : class {
 					switch ((keyA ^ keyB) - 40) {
 						case 0:
 							return ((System.Drawing.Drawing2D.Matrix)(object)matrix).Elements;

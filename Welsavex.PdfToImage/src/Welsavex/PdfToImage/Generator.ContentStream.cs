@@ -83,7 +83,7 @@ namespace Welsavex.PdfToImage
                         // Later runs only set the region flag.
                         if (!removedHidden)
                         {
-                            MarkCurrentImage();
+                            MarkHiddenText();
                         }
                         removedHidden = true;
                         modifications.Tr3Region = true;
@@ -98,7 +98,7 @@ namespace Welsavex.PdfToImage
                 {
                     if (!((inTr3Region) || ((modifications != null) && (modifications.Tr3Region))))
                     {
-                        MarkCurrentPage();
+                        MarkVisibleText();
                         inTr3Region = true;
                     }
 
@@ -242,7 +242,7 @@ namespace Welsavex.PdfToImage
             }
         }
 
-        private void MarkCurrentPage()
+        private void MarkVisibleText()
         {
             // The flag is set only if the rotation already exists as a key, so no new key is
             // added. The break leaves the loop before the enumeration would see the change to the
@@ -257,7 +257,7 @@ namespace Welsavex.PdfToImage
             }
         }
 
-        private void MarkCurrentImage()
+        private void MarkHiddenText()
         {
             foreach (KeyValuePair<int, bool> entry in renderOptions.PageFlags)
             {

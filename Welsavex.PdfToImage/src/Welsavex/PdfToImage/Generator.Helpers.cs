@@ -67,7 +67,7 @@ namespace Welsavex.PdfToImage
         /// <summary>
         /// A key XOR check of 82 gives the matrix's horizontal offset and 83 its vertical one.
         /// </summary>
-        internal float JR(Matrix matrix, int key, int check)
+        internal float GetMatrixOffset(Matrix matrix, int key, int check)
         {
             switch ((key ^ check) - 82)
             {
@@ -111,7 +111,7 @@ namespace Welsavex.PdfToImage
             {
                 // The six matrix elements arrive in the same order the constructor takes them, so
                 // the indices map straight back onto the fields.
-                float[] elements = global::PdfImaging.ImageConverter.ImageUtilities.Converters.D<Matrix>(m, 304, 280) as float[];
+                float[] elements = global::PdfImaging.ImageConverter.ImageUtilities.Converters.GetMatrixElements<Matrix>(m, 304, 280);
                 return new XFORM(elements[0], elements[1], elements[2], elements[3], elements[4], elements[5]);
             }
         }

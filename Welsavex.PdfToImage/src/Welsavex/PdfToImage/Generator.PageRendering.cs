@@ -26,7 +26,7 @@ namespace Welsavex.PdfToImage
             }
             bool renderPage;
             // A full page is rendered whenever there is more than one image. A single image is
-            // saved directly unless its transform is unsupported.
+            // saved directly when its transform is a plain scale.
             if (renderOptions.Images.Count != 1)
             {
                 renderPage = true;
@@ -37,7 +37,7 @@ namespace Welsavex.PdfToImage
             }
             else
             {
-                renderPage = !HasUnsupportedTransform(renderOptions.Images[0].rawTransformations, pageSize);
+                renderPage = !IsPlainScaleTransform(renderOptions.Images[0].rawTransformations, pageSize);
             }
             if (!renderPage)
             {

@@ -409,7 +409,7 @@ namespace Welsavex.PdfToImage
         /// Selector key.
         /// </param>
         /// <returns></returns>
-        static internal int GetPageRotation2<T0>(T0 reader, int page, int key1, char key2) where T0 : PdfReader
+        static internal int GetPageRotation<T0>(T0 reader, int page, int key1, char key2) where T0 : PdfReader
         {
             int r;
             // The reader is queried only when key1 XOR key2 equals 92. Otherwise 4 is returned

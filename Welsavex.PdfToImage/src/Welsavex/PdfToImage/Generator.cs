@@ -133,7 +133,7 @@ namespace Welsavex.PdfToImage
 				this.renderOptions.ClipBounds = new System.Drawing.Rectangle();
 				this.renderOptions.CropBox = (iTextSharp.text.Rectangle)PdfImaging.ImageConverter.ImageUtilities.GetPageBox(this.PdfReader, pageNumber, BitmapUtilities.ResolveTableString('x', 1985803204, null, 6), 456, '\u01B2');
 				this.renderOptions.MediaBox = PdfImaging.ImageConverter.ImageUtilities.GetPageBox(this.PdfReader, pageNumber, BitmapUtilities.ResolveTableString('\u00B8', 1985803198, null, 3), 229, '\u009F') as iTextSharp.text.Rectangle;
-				this.renderOptions.ColorDepth = GetPageRotation2(this.PdfReader, pageNumber, 698, '\u02E6');
+				this.renderOptions.ColorDepth = GetPageRotation(this.PdfReader, pageNumber, 698, '\u02E6');
 
 				//find global coordinates of the page
 				PdfImaging.ImageConverter.ImageUtilities.Converters.SetRectangleBounds(ref this.renderOptions.ClipBounds, (int)PdfImaging.ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, '\u00C1', '\u00D3'), 206, 173);
@@ -200,19 +200,19 @@ namespace Welsavex.PdfToImage
 		/// Returns true only when all four checked matrix entries are zero and both diagonal
 		/// magnitudes are within 1 of the box values. Any exception yields false.
 		/// </summary>
-		private bool HasUnsupportedTransform(System.Drawing.Drawing2D.Matrix matrix, System.Drawing.Rectangle mediaBox)
+		private bool IsPlainScaleTransform(System.Drawing.Drawing2D.Matrix matrix, System.Drawing.Rectangle mediaBox)
 		{
 			bool isValid = false;
 			try
 			{
-				bool hasOffset = this.JR(matrix, 16, 66) != 0f
-					|| this.JR(matrix, 536, 587) != 0f
-					|| PdfImaging.ImageConverter.ImageUtilities.Converters.D(matrix, 104, 64)[1] != 0f
-					|| PdfImaging.ImageConverter.ImageUtilities.Converters.D(matrix, 459, 483)[2] != 0f;
+				bool hasOffset = this.GetMatrixOffset(matrix, 16, 66) != 0f
+					|| this.GetMatrixOffset(matrix, 536, 587) != 0f
+					|| PdfImaging.ImageConverter.ImageUtilities.Converters.GetMatrixElements(matrix, 104, 64)[1] != 0f
+					|| PdfImaging.ImageConverter.ImageUtilities.Converters.GetMatrixElements(matrix, 459, 483)[2] != 0f;
 				// The three ifs nest, so isValid is set only when every condition holds.
 				if (!hasOffset)
-				if (PdfImaging.ImageConverter.AbsoluteValue(PdfImaging.ImageConverter.ImageUtilities.Converters.D(matrix, 814, 774)[0], '\u037F', '\u0307') - PdfImaging.ImageConverter.ImageUtilities.AbsoluteInt(GetRectangleValue(ref mediaBox, 522, '\u0262'), 634, '\u021B') < 1f)
-				if (PdfImaging.ImageConverter.AbsoluteValue(PdfImaging.ImageConverter.ImageUtilities.Converters.D(matrix, 835, 875)[3], '\u03EB', '\u0393') - PdfImaging.ImageConverter.ImageUtilities.AbsoluteInt(GetRectangleValue(ref mediaBox, 133, '\u00EC'), 737, '\u0280') < 1f)
+				if (PdfImaging.ImageConverter.AbsoluteValue(PdfImaging.ImageConverter.ImageUtilities.Converters.GetMatrixElements(matrix, 814, 774)[0], '\u037F', '\u0307') - PdfImaging.ImageConverter.ImageUtilities.AbsoluteInt(GetRectangleValue(ref mediaBox, 522, '\u0262'), 634, '\u021B') < 1f)
+				if (PdfImaging.ImageConverter.AbsoluteValue(PdfImaging.ImageConverter.ImageUtilities.Converters.GetMatrixElements(matrix, 835, 875)[3], '\u03EB', '\u0393') - PdfImaging.ImageConverter.ImageUtilities.AbsoluteInt(GetRectangleValue(ref mediaBox, 133, '\u00EC'), 737, '\u0280') < 1f)
 				{
 					isValid = true;
 				}
