@@ -18,34 +18,34 @@ namespace Welsavex.PdfToImage
 		/// and corner points, then merges them into one ARGB bitmap. Returns null when the mask is
 		/// null or any step throws.
 		/// </summary>
-		private Bitmap ComposeBitmap(ImageData m, ImageData n, float o, float p, Matrix q, PointF[] r)
+		private Bitmap ComposeBitmap(ImageData image, ImageData mask, float width, float height, Matrix matrix, PointF[] points)
 		{
-			object result = null;
-			if (n != null)
+			Bitmap result = null;
+			if (mask != null)
 			{
 				try
 				{
-					using Bitmap bitmap = BitmapUtilities.ToBitmap(m.fibitmap, 648, 699);
-					using Bitmap bitmap2 = BitmapUtilities.ToBitmap(n.fibitmap, 946, 897);
-					using Bitmap bitmap3 = new Bitmap((int)o, (int)p, PixelFormat.Format24bppRgb);
-					using Bitmap bitmap4 = new Bitmap((int)o, (int)p, PixelFormat.Format24bppRgb);
-					using (Graphics graphics = BitmapUtilities.CreateGraphics<Image>(bitmap3, 652, 759))
+					using Bitmap imageBitmap = BitmapUtilities.ToBitmap(image.fibitmap, 648, 699);
+					using Bitmap maskBitmap = BitmapUtilities.ToBitmap(mask.fibitmap, 946, 897);
+					using Bitmap maskCanvas = new Bitmap((int)width, (int)height, PixelFormat.Format24bppRgb);
+					using Bitmap imageCanvas = new Bitmap((int)width, (int)height, PixelFormat.Format24bppRgb);
+					using (Graphics graphics = BitmapUtilities.CreateGraphics<Image>(maskCanvas, 652, 759))
 					{
-						Converters.SetTransform(graphics, q, 238, 'ß');
+						Converters.SetTransform(graphics, matrix, 238, 'ß');
 						Converters.FillBackground(graphics, ImageConverter.DefaultColor(261, 'œ'), 749, 648);
-						DrawBitmap<Graphics, Image>(graphics, bitmap2, r, '\u0300', 816);
+						DrawBitmap<Graphics, Image>(graphics, maskBitmap, points, '\u0300', 816);
 						ImageUtilities.FinishGraphics(graphics, 'Δ', 956);
 					}
-					using (Graphics graphics2 = BitmapUtilities.CreateGraphics<Image>(bitmap4, 582, 573))
+					using (Graphics graphics2 = BitmapUtilities.CreateGraphics<Image>(imageCanvas, 582, 573))
 					{
-						Converters.SetTransform(graphics2, q, 297, 'Ę');
+						Converters.SetTransform(graphics2, matrix, 297, 'Ę');
 						Converters.FillBackground(graphics2, ImageConverter.DefaultColor(739, 'ʵ'), 333, 296);
-						DrawBitmap<Graphics, Image>(graphics2, bitmap, r, 'Ț', 554);
+						DrawBitmap<Graphics, Image>(graphics2, imageBitmap, points, 'Ț', 554);
 						ImageUtilities.FinishGraphics(graphics2, 'Ǵ', 476);
 					}
 					// The image canvas goes first and the mask canvas second; both share size and
 					// transform, so their pixels line up one to one.
-					result = ComposeArgbBitmaps(bitmap4, bitmap3, n);
+					result = ComposeArgbBitmaps(imageCanvas, maskCanvas, mask);
 				}
 				catch (Exception ex)
 				{
@@ -58,71 +58,71 @@ namespace Welsavex.PdfToImage
 					}
 				}
 			}
-			return result as Bitmap;
+			return result;
 		}
 
 		/// <summary>
 		/// Returns false only when drawing throws; a missing mask leaves the target untouched and
 		/// still returns true.
 		/// </summary>
-		private bool TryDrawMasked(float m, float n, Bitmap o, Graphics p, Matrix q, ImageData r, PointF[] s)
+		private bool TryDrawMasked(float width, float height, Bitmap pageBitmap, Graphics pageGraphics, Matrix matrix, ImageData image, PointF[] points)
 		{
 			bool result = true;
-			Image image = null;
-			IntPtr intPtr = IntPtr.Zero;
-			MaskFinder t = new MaskFinder
+			Image composedImage = null;
+			IntPtr hBitmap = IntPtr.Zero;
+			MaskFinder maskFinder = new MaskFinder
 			{
-				ExpectedId = r.mask
+				ExpectedId = image.mask
 			};
-			ImageData imageData;
+			ImageData maskData;
 			// A stencil mask carries its own pixels, so it serves as its own mask instead of being
 			// looked up by id.
-			if (r.imageMask)
+			if (image.imageMask)
 			{
-				imageData = r;
+				maskData = image;
 			}
 			else
 			{
-				imageData = renderOptions.Images.Find(t.IsIdMatch);
+				maskData = renderOptions.Images.Find(maskFinder.IsIdMatch);
 			}
-			if (imageData != null)
+			if (maskData != null)
 			{
 				try
 				{
-					using Bitmap bitmap = BitmapUtilities.ToBitmap(imageData.fibitmap, 706, 753);
-					using Bitmap bitmap2 = new Bitmap((int)m, (int)n, PixelFormat.Format24bppRgb);
-					using (Graphics graphics = BitmapUtilities.CreateGraphics<Image>(bitmap2, 921, 994))
+					using Bitmap maskBitmap = BitmapUtilities.ToBitmap(maskData.fibitmap, 706, 753);
+					using Bitmap maskCanvas = new Bitmap((int)width, (int)height, PixelFormat.Format24bppRgb);
+					using (Graphics graphics = BitmapUtilities.CreateGraphics<Image>(maskCanvas, 921, 994))
 					{
-						Converters.SetTransform(graphics, q, 739, '˒');
+						Converters.SetTransform(graphics, matrix, 739, '˒');
 						Converters.FillBackground(graphics, ImageConverter.DefaultColor(438, 'Ǡ'), 941, 968);
-						DrawBitmap<Graphics, Image>(graphics, bitmap, s, 'ʧ', 663);
+						DrawBitmap<Graphics, Image>(graphics, maskBitmap, points, 'ʧ', 663);
 						ImageUtilities.FinishGraphics(graphics, '˪', 706);
 					}
 					if ((renderOptions.PageIndex & 0x100) > 0)
 					{
-						image = ((!r.imageMask) ? ComposeArgbBitmaps(o, bitmap2, imageData) : ComposeRgbBitmaps(o, bitmap2, imageData));
+						composedImage = ((!image.imageMask) ? ComposeArgbBitmaps(pageBitmap, maskCanvas, maskData) : ComposeRgbBitmaps(pageBitmap, maskCanvas, maskData));
 					}
 					else
 					{
-						image = ComposeArgbBitmaps(o, bitmap2, imageData);
+						composedImage = ComposeArgbBitmaps(pageBitmap, maskCanvas, maskData);
 					}
-					intPtr = Converters.GetHBitmap(image as Bitmap, 602, 628);
-					using (Bitmap bitmap3 = ImageUtilities.FromHandle(intPtr, 124, 13))
+					hBitmap = Converters.GetHBitmap(composedImage as Bitmap, 602, 628);
+					using (Bitmap composedBitmap = ImageUtilities.FromHandle(hBitmap, 124, 13))
 					{
-						if (r.imageMask)
+						if (image.imageMask)
 						{
-							// Corner points (0,n), (m,n), (0,0) map the image's top edge to the
+							// Corners (0,height), (width,height), (0,0) map the image's top edge to the
 							// canvas bottom, flipping it vertically.
-							ImageUtilities.DrawImageAtPoints<Graphics, Image>(p, bitmap3, new Point[3]
+							ImageUtilities.DrawImageAtPoints<Graphics, Image>(pageGraphics, composedBitmap, new Point[3]
 							{
-								new Point(0, (int)n),
-								new Point((int)m, (int)n),
+								new Point(0, (int)height),
+								new Point((int)width, (int)height),
 								new Point(0, 0)
 							}, 'Ƒ', 404);
 						}
 						else
 						{
-							DrawBitmap<Graphics, Image>(p, bitmap3, s, 'ͤ', 852);
+							DrawBitmap<Graphics, Image>(pageGraphics, composedBitmap, points, 'ͤ', 852);
 						}
 					}
 				}
@@ -139,28 +139,28 @@ namespace Welsavex.PdfToImage
 				{
 					// Runs on both paths so the composed image and the GDI bitmap handle are
 					// released even after an exception.
-					image?.Dispose();
-					DeleteObject(intPtr);
+					composedImage?.Dispose();
+					DeleteObject(hBitmap);
 				}
 			}
 			return result;
 		}
 
-		private bool SaveDocument(string m, bool n)
+		private bool SaveDocument(string fileName, bool saved)
 		{
 			try
 			{
 				// Only the first image's depth picks compression: 1-bit pages use CCITT fax group
 				// 4, all others JPEG.
-				int num = (int)ImageConverter.GetBitDepth(renderOptions.Images[0].fibitmap, 619, 'ɋ');
-				FREE_IMAGE_SAVE_FLAGS fREE_IMAGE_SAVE_FLAGS;
-				if (num == 1)
+				int bitDepth = (int)ImageConverter.GetBitDepth(renderOptions.Images[0].fibitmap, 619, 'ɋ');
+				FREE_IMAGE_SAVE_FLAGS saveFlags;
+				if (bitDepth == 1)
 				{
-					fREE_IMAGE_SAVE_FLAGS = FREE_IMAGE_SAVE_FLAGS.TIFF_CCITTFAX4;
+					saveFlags = FREE_IMAGE_SAVE_FLAGS.TIFF_CCITTFAX4;
 				}
 				else
 				{
-					fREE_IMAGE_SAVE_FLAGS = FREE_IMAGE_SAVE_FLAGS.TIFF_JPEG;
+					saveFlags = FREE_IMAGE_SAVE_FLAGS.TIFF_JPEG;
 				}
 				if (renderOptions.ColorDepth != 0)
 				{
@@ -178,9 +178,9 @@ namespace Welsavex.PdfToImage
 					// is not leaked.
 					renderOptions.Images[0].fibitmap = dib;
 				}
-				// n is returned unchanged when saving fails.
-				if (ImageConverter.SaveImage(FREE_IMAGE_FORMAT.FIF_TIFF, renderOptions.Images[0].fibitmap, m, fREE_IMAGE_SAVE_FLAGS, 315, 380))
-					n = true;
+				// saved is returned unchanged when saving fails.
+				if (ImageConverter.SaveImage(FREE_IMAGE_FORMAT.FIF_TIFF, renderOptions.Images[0].fibitmap, fileName, saveFlags, 315, 380))
+					saved = true;
 			}
 			catch (Exception ex)
 			{
@@ -190,7 +190,7 @@ namespace Welsavex.PdfToImage
 					Console.WriteLine(ex.StackTrace);
 				}
 			}
-			return n;
+			return saved;
 		}
 	}
 }
