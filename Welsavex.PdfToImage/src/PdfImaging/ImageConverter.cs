@@ -362,23 +362,23 @@ namespace PdfImaging {
 		/// </summary>
 		internal sealed class PageState {
 			internal System.Collections.Generic.Dictionary<int,bool> PageFlags;
-			internal int PageIndex;
+			internal int DebugFlags;
 			internal System.Collections.Generic.List<Welsavex.PdfToImage.ImageData> Images;
 			internal System.Collections.Generic.List<Welsavex.PdfToImage.CTMModifications> Transforms;
 			internal System.Drawing.Rectangle ClipBounds;
-			internal string FileName;
+			internal string ResourceFolder;
 			/// <summary>
-			/// MediaBox and CropBox are in PDF user units (points), not pixels. Scale, Rotation and
-			/// ResolutionDpi are needed to map them to image pixels.
+			/// MediaBox and CropBox are in PDF user units (points), not pixels. Scale and PageRotation
+			/// are needed to map them to image pixels.
 			/// </summary>
 			internal iTextSharp.text.Rectangle MediaBox;
 			internal iTextSharp.text.Rectangle CropBox;
 			internal float Scale;
-			internal int Rotation;
-			internal int ColorDepth;
-			internal int ResolutionDpi;
-			internal float[] Weights;
-			internal bool IsEncrypted;
+			internal int PageNumber;
+			internal int PageRotation;
+			internal int MaxBitsPerComponent;
+			internal float[] RenderingCtm;
+			internal bool ContainsJBIG2;
 			internal PageState() {}
 		}
 	}

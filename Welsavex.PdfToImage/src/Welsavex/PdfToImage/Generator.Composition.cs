@@ -182,9 +182,9 @@ namespace Welsavex.PdfToImage
             }
             catch (Exception e)
             {
-                // Bit 256 of PageIndex acts as a switch for writing the exception to the console.
+                // Bit 256 of DebugFlags acts as a switch for writing the exception to the console.
                 // Either way the exception is swallowed and the bitmap is still returned.
-                if ((renderOptions.PageIndex & 256) > 0)
+                if ((renderOptions.DebugFlags & 256) > 0)
                 {
                     Console.WriteLine(e.Message);
                     Console.WriteLine(e.StackTrace);
@@ -302,9 +302,9 @@ namespace Welsavex.PdfToImage
             }
             catch (Exception e)
             {
-                // Bit 256 of PageIndex gates console output of the exception. The exception is
+                // Bit 256 of DebugFlags gates console output of the exception. The exception is
                 // swallowed and the result is still returned.
-                if ((renderOptions.PageIndex & 256) > 0)
+                if ((renderOptions.DebugFlags & 256) > 0)
                 {
                     Console.WriteLine(e.Message);
                     Console.WriteLine(e.StackTrace);

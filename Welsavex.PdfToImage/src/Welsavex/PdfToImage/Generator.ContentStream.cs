@@ -72,7 +72,7 @@ namespace Welsavex.PdfToImage
                 {
                     if (modifications == null)
                     {
-                        modifications = new CTMModifications(renderOptions.Weights);
+                        modifications = new CTMModifications(renderOptions.RenderingCtm);
                     }
 
                     // Render mode 3 draws text invisibly. The check needs an operand besides the
@@ -110,7 +110,7 @@ namespace Welsavex.PdfToImage
 
                         if (modifications == null)
                         {
-                            modifications = new CTMModifications(renderOptions.Weights);
+                            modifications = new CTMModifications(renderOptions.RenderingCtm);
                         }
 
                         // Bytes are copied only when startTr3 lies between the last copied
@@ -138,7 +138,7 @@ namespace Welsavex.PdfToImage
                     // instead of pushing one.
                     if ((modifications == null) || (modifications.TransformationMatrix == null))
                     {
-                        modifications = new CTMModifications(renderOptions.Weights);
+                        modifications = new CTMModifications(renderOptions.RenderingCtm);
                     }
                     else
                     {
@@ -249,9 +249,9 @@ namespace Welsavex.PdfToImage
             // dictionary.
             foreach (KeyValuePair<int, bool> entry in pageFlags)
             {
-                if (entry.Key == renderOptions.Rotation)
+                if (entry.Key == renderOptions.PageNumber)
                 {
-                    pageFlags[renderOptions.Rotation] = true;
+                    pageFlags[renderOptions.PageNumber] = true;
                     break;
                 }
             }
@@ -261,9 +261,9 @@ namespace Welsavex.PdfToImage
         {
             foreach (KeyValuePair<int, bool> entry in renderOptions.PageFlags)
             {
-                if (entry.Key == renderOptions.Rotation)
+                if (entry.Key == renderOptions.PageNumber)
                 {
-                    renderOptions.PageFlags[renderOptions.Rotation] = true;
+                    renderOptions.PageFlags[renderOptions.PageNumber] = true;
                     break;
                 }
             }

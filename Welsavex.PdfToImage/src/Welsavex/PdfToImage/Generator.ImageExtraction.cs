@@ -43,7 +43,7 @@ namespace Welsavex.PdfToImage
 					// levels, because they all share one list. Walking at this level then stops.
 					ClearImages();
 
-					if ((renderOptions.PageIndex & 256) > 0)
+					if ((renderOptions.DebugFlags & 256) > 0)
 						ImageConverter.PrintValue(BitmapUtilities.ResolveTableString('¾', 1985803083, null, 6), 514, 611);
 
 					// Leaving the set balanced before the early return lets callers higher up walk
@@ -125,11 +125,11 @@ namespace Welsavex.PdfToImage
 
 							localImageData.bitsPerComponent = GetPixelFormat(bitsPerComponent);
 
-							// ResolutionDpi is raised to the highest bits per component seen and
+							// MaxBitsPerComponent is raised to the highest bits per component seen and
 							// never lowered here.
-							if (bitsPerComponent > renderOptions.ResolutionDpi)
+							if (bitsPerComponent > renderOptions.MaxBitsPerComponent)
 							{
-								renderOptions.ResolutionDpi = bitsPerComponent;
+								renderOptions.MaxBitsPerComponent = bitsPerComponent;
 
 								ImageConverter.PrintValue(ConcatStrings(BitmapUtilities.ResolveTableString('V', 1985802888, null, 2), (object)bitsPerComponent, 19, '\u0007'), 1007, 910);
 							}

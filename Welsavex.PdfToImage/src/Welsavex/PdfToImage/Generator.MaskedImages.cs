@@ -49,9 +49,9 @@ namespace Welsavex.PdfToImage
 				}
 				catch (Exception ex)
 				{
-					// Bit 0x100 of PageIndex acts as a diagnostic switch here; without it,
+					// Bit 0x100 of DebugFlags acts as a diagnostic switch here; without it,
 					// failures are swallowed silently.
-					if ((renderOptions.PageIndex & 0x100) > 0)
+					if ((renderOptions.DebugFlags & 0x100) > 0)
 					{
 						Console.WriteLine(ex.Message);
 						Console.WriteLine(ex.StackTrace);
@@ -98,7 +98,7 @@ namespace Welsavex.PdfToImage
 						DrawBitmap<Graphics, Image>(graphics, maskBitmap, points, 'ʧ', 663);
 						ImageUtilities.FinishGraphics(graphics, '˪', 706);
 					}
-					if ((renderOptions.PageIndex & 0x100) > 0)
+					if ((renderOptions.DebugFlags & 0x100) > 0)
 					{
 						composedImage = ((!image.imageMask) ? ComposeArgbBitmaps(pageBitmap, maskCanvas, maskData) : ComposeRgbBitmaps(pageBitmap, maskCanvas, maskData));
 					}
@@ -129,7 +129,7 @@ namespace Welsavex.PdfToImage
 				catch (Exception ex)
 				{
 					result = false;
-					if ((renderOptions.PageIndex & 0x100) > 0)
+					if ((renderOptions.DebugFlags & 0x100) > 0)
 					{
 						Console.WriteLine(BitmapUtilities.GetExceptionText(ex, 'ľ', 301));
 						Console.WriteLine(ex.StackTrace);
@@ -162,11 +162,11 @@ namespace Welsavex.PdfToImage
 				{
 					saveFlags = FREE_IMAGE_SAVE_FLAGS.TIFF_JPEG;
 				}
-				if (renderOptions.ColorDepth != 0)
+				if (renderOptions.PageRotation != 0)
 				{
 					// Rotating by (360 - angle) % 360 undoes the page rotation; e.g. 90 gives 270
 					// and 0 would give 0.
-					FIBITMAP dib = ImageUtilities.RotateBitmap(renderOptions.Images[0].fibitmap, (360 - renderOptions.ColorDepth) % 360, 353, 'Ā');
+					FIBITMAP dib = ImageUtilities.RotateBitmap(renderOptions.Images[0].fibitmap, (360 - renderOptions.PageRotation) % 360, 353, 'Ā');
 					ImageUtilities.SetBitmapResolution(dib, (uint)DpiY, 57, '/');
 					ImageUtilities.SetBitmapResolution(dib, (uint)DpiY, 84, 'C');
 					if (!IsBitmapEmpty(ref renderOptions.Images[0].fibitmap, 29, 38))
@@ -184,7 +184,7 @@ namespace Welsavex.PdfToImage
 			}
 			catch (Exception ex)
 			{
-				if ((renderOptions.PageIndex & 0x100) > 0)
+				if ((renderOptions.DebugFlags & 0x100) > 0)
 				{
 					Console.WriteLine(ex.Message);
 					Console.WriteLine(ex.StackTrace);

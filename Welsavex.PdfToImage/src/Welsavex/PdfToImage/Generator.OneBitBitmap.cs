@@ -75,9 +75,9 @@ namespace Welsavex.PdfToImage
             }
             catch (Exception e)
             {
-                // Bit 256 of PageIndex works as the diagnostics switch. Without it, failures only
+                // Bit 256 of DebugFlags works as the diagnostics switch. Without it, failures only
                 // return false.
-                if ((renderOptions.PageIndex & 256) > 0)
+                if ((renderOptions.DebugFlags & 256) > 0)
                 {
                     Console.WriteLine(e.Message);
                     Console.WriteLine(e.StackTrace);

@@ -111,9 +111,9 @@ namespace Welsavex.PdfToImage
                                 catch (Exception e)
                                 {
                                     result = false;
-                                    // Bit 256 of PageIndex turns on diagnostic output. Failures
+                                    // Bit 256 of DebugFlags turns on diagnostic output. Failures
                                     // are reported through the result either way.
-                                    if ((renderOptions.PageIndex & 256) > 0)
+                                    if ((renderOptions.DebugFlags & 256) > 0)
                                     {
                                         PdfImaging.ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText<Exception>(e, '\u0253', 576), 627, 530);
                                         PdfImaging.ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText<Exception>(e, '\u02E6', 754), 511, 414);
@@ -137,11 +137,11 @@ namespace Welsavex.PdfToImage
                     }
                     if (result)
                     {
-                        // ColorDepth is used here as the rotate or flip selector. Zero leaves the
+                        // PageRotation is used here as the rotate or flip selector. Zero leaves the
                         // bitmap as it is.
-                        if (renderOptions.ColorDepth != 0)
+                        if (renderOptions.PageRotation != 0)
                         {
-                            bitmap.RotateFlip(GetRotateFlipType(renderOptions.ColorDepth));
+                            bitmap.RotateFlip(GetRotateFlipType(renderOptions.PageRotation));
                         }
                         SaveBitonal(bitmap, FilePath);
                     }
@@ -149,7 +149,7 @@ namespace Welsavex.PdfToImage
                 catch (Exception e)
                 {
                     result = false;
-                    if ((renderOptions.PageIndex & 256) > 0)
+                    if ((renderOptions.DebugFlags & 256) > 0)
                     {
                         Console.WriteLine(e.Message);
                         Console.WriteLine(e.StackTrace);
@@ -229,7 +229,7 @@ namespace Welsavex.PdfToImage
                 catch (Exception e)
                 {
                     result = false;
-                    if ((renderOptions.PageIndex & 256) > 0)
+                    if ((renderOptions.DebugFlags & 256) > 0)
                     {
                         PdfImaging.ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText<Exception>(e, '\u010F', 284), 233, 136);
                         PdfImaging.ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText<Exception>(e, '\u017B', 367), 300, 333);

@@ -135,10 +135,10 @@ namespace Welsavex.PdfToImage
             catch (Exception ex)
             {
                 ImageConverter.PrintValue(BitmapUtilities.GetExceptionText(ex, 'Ɠ', 384), 565, 596);
-                // When bit 16384 is set in renderOptions.ResolutionDpi (the value assigned through
+                // When bit 16384 is set in renderOptions.MaxBitsPerComponent (the value assigned through
                 // DebugOutput), a write failure ends the whole process with exit code -2 instead
                 // of returning false.
-                if ((renderOptions.ResolutionDpi & 16384) > 0)
+                if ((renderOptions.MaxBitsPerComponent & 16384) > 0)
                 {
                     Environment.Exit(-2);
                 }
@@ -162,11 +162,11 @@ namespace Welsavex.PdfToImage
         {
             get
             {
-                return renderOptions.IsEncrypted;
+                return renderOptions.ContainsJBIG2;
             }
             set
             {
-                renderOptions.IsEncrypted = value;
+                renderOptions.ContainsJBIG2 = value;
             }
         }
 
@@ -225,8 +225,8 @@ namespace Welsavex.PdfToImage
         /// </summary>
         public string ResourceFolder
         {
-            get { return renderOptions.FileName; }
-            set { renderOptions.FileName = value; }
+            get { return renderOptions.ResourceFolder; }
+            set { renderOptions.ResourceFolder = value; }
         }
 
         /// <summary>
@@ -251,7 +251,7 @@ namespace Welsavex.PdfToImage
         {
             set
             {
-                renderOptions.ResolutionDpi = value;
+                renderOptions.MaxBitsPerComponent = value;
             }
         }
 

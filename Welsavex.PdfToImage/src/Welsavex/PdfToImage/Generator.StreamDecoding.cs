@@ -235,9 +235,9 @@ using System.Diagnostics.CodeAnalysis;namespace Welsavex.PdfToImage
             }
             catch (Exception)
             {
-                // Bit 16384 of PageIndex turns a missing output file into a process exit with code
+                // Bit 16384 of DebugFlags turns a missing output file into a process exit with code
                 // -2, so the caller never sees a null here when that bit is set.
-                if ((renderOptions.PageIndex & 16384) > 0)
+                if ((renderOptions.DebugFlags & 16384) > 0)
                 {
                     // Exits the whole process, not just this conversion; callers that must survive
                     // a failed page need bit 16384 cleared.
@@ -275,7 +275,7 @@ using System.Diagnostics.CodeAnalysis;namespace Welsavex.PdfToImage
             {
                 ret = true;
             }
-            else if ((renderOptions.PageIndex & 16384) > 0)
+            else if ((renderOptions.DebugFlags & 16384) > 0)
             {
                 Environment.Exit(-2);
             }

@@ -175,9 +175,9 @@ namespace Welsavex.PdfToImage
             EncoderParameter FaxEncodingParam;
             EncoderParameter BwEncodingParam;
 
-            // This path applies only with a single image at ResolutionDpi 1: colour or grey pages
+            // This path applies only with a single image at MaxBitsPerComponent 1: colour or grey pages
             // are forced to 1 bit and written with CCITT Group 4.
-            if (compr > 1 && this.renderOptions.Images.Count == 1 && this.renderOptions.ResolutionDpi == 1)
+            if (compr > 1 && this.renderOptions.Images.Count == 1 && this.renderOptions.MaxBitsPerComponent == 1)
             {
                 compr = 1;
                 FaxEncodingParam = new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, 4L);

@@ -33,17 +33,17 @@ namespace Welsavex.PdfToImage
 		{
 			// populate pages dictionary
 			this.renderOptions.PageFlags = new Dictionary<int, bool>();
-			this.renderOptions.PageIndex = 0;
+			this.renderOptions.DebugFlags = 0;
 			this.SourceFilePath = filePath;
 			this.renderOptions.Scale = 72f;
 			this.resolution = 72f;
-			this.renderOptions.ResolutionDpi = 1;
+			this.renderOptions.MaxBitsPerComponent = 1;
 			this.DpiY = 150f;
 			this.extractImages = false;
 			// This is the identity transform in PDF matrix order [a b c d e f]: scale 1 on both
 			// axes, no skew and no offset.
-			this.renderOptions.Weights = new float[] { 1f, 0, 0, 1f, 0, 0 };
-			this.renderOptions.IsEncrypted = false;
+			this.renderOptions.RenderingCtm = new float[] { 1f, 0, 0, 1f, 0, 0 };
+			this.renderOptions.ContainsJBIG2 = false;
 			//open a stream to read the given PDF
 
 			var passwordBytes = System.Text.Encoding.ASCII.GetBytes(password);
@@ -56,15 +56,15 @@ namespace Welsavex.PdfToImage
 		{
 			// populate pages dictionary
 			this.renderOptions.PageFlags = new Dictionary<int, bool>();
-			this.renderOptions.PageIndex = 0;
+			this.renderOptions.DebugFlags = 0;
 			this.SourceFilePath = filePath;
 			this.renderOptions.Scale = 72f;
 			this.resolution = 72f;
-			this.renderOptions.ResolutionDpi = 1;
+			this.renderOptions.MaxBitsPerComponent = 1;
 			this.DpiY = 150f;
 			this.extractImages = false;
-			this.renderOptions.Weights = new float[] { 1f, 0, 0, 1f, 0, 0 };
-			this.renderOptions.IsEncrypted = false;
+			this.renderOptions.RenderingCtm = new float[] { 1f, 0, 0, 1f, 0, 0 };
+			this.renderOptions.ContainsJBIG2 = false;
 			//open a stream to read the given PDF
 
 			this.pdfReader = new PdfReader(filePath);
@@ -92,15 +92,15 @@ namespace Welsavex.PdfToImage
 					var result = this.RenderPageImage(this.renderOptions.ClipBounds, output);
                     return result;
 				}
-				// Bit 256 of renderOptions.PageIndex acts as the debug switch for all diagnostic
-				// output here. Both constructors start PageIndex at 0, so nothing is printed until
+				// Bit 256 of renderOptions.DebugFlags acts as the debug switch for all diagnostic
+				// output here. Both constructors start DebugFlags at 0, so nothing is printed until
 				// that bit is set.
-				if ((this.renderOptions.PageIndex & 256) != 0)
+				if ((this.renderOptions.DebugFlags & 256) != 0)
 					PdfImaging.ImageConverter.PrintValue<string>(BitmapUtilities.ResolveTableString('\u00E0', 1985803260, null, 2), 726, 695);
 			}
 			catch (Exception e)
 			{
-				if ((this.renderOptions.PageIndex & 256) != 0)
+				if ((this.renderOptions.DebugFlags & 256) != 0)
 				{
 					PdfImaging.ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText(e, '\u0321', 818), 230, 135);
 					PdfImaging.ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText(e, '\u037A', 878), 107, 10);
@@ -123,8 +123,8 @@ namespace Welsavex.PdfToImage
 				// DPI and resolution are reset on each page so values changed while handling an
 				// earlier page do not leak into this one.
 				this.DpiY = 150f;
-				this.renderOptions.ResolutionDpi = 1;
-				this.renderOptions.Rotation = pageNumber;
+				this.renderOptions.MaxBitsPerComponent = 1;
+				this.renderOptions.PageNumber = pageNumber;
 				// Fresh lists per page, because CreatePageImage fills Images for the current page
 				// only.
 				this.renderOptions.Images = new List<ImageData>();
@@ -133,7 +133,7 @@ namespace Welsavex.PdfToImage
 				this.renderOptions.ClipBounds = new System.Drawing.Rectangle();
 				this.renderOptions.CropBox = (iTextSharp.text.Rectangle)PdfImaging.ImageConverter.ImageUtilities.GetPageBox(this.PdfReader, pageNumber, BitmapUtilities.ResolveTableString('x', 1985803204, null, 6), 456, '\u01B2');
 				this.renderOptions.MediaBox = PdfImaging.ImageConverter.ImageUtilities.GetPageBox(this.PdfReader, pageNumber, BitmapUtilities.ResolveTableString('\u00B8', 1985803198, null, 3), 229, '\u009F') as iTextSharp.text.Rectangle;
-				this.renderOptions.ColorDepth = GetPageRotation(this.PdfReader, pageNumber, 698, '\u02E6');
+				this.renderOptions.PageRotation = GetPageRotation(this.PdfReader, pageNumber, 698, '\u02E6');
 
 				//find global coordinates of the page
 				PdfImaging.ImageConverter.ImageUtilities.Converters.SetRectangleBounds(ref this.renderOptions.ClipBounds, (int)PdfImaging.ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, '\u00C1', '\u00D3'), 206, 173);
@@ -151,7 +151,7 @@ namespace Welsavex.PdfToImage
 			{
 				// Failures during page setup are swallowed. CreatePageImage then goes on with
 				// whatever state was set before the throw.
-				if ((this.renderOptions.PageIndex & 256) != 0)
+				if ((this.renderOptions.DebugFlags & 256) != 0)
 				{
 					Console.WriteLine(e.Message);
 					Console.WriteLine(e.StackTrace);
