@@ -241,8 +241,8 @@ namespace Welsavex.PdfToImage
         /// </summary>
         public string TempFolder
         {
-            get { return pendingFilePath; }
-            set { pendingFilePath = value; }
+            get { return tempFolder; }
+            set { tempFolder = value; }
         }
         /// <summary>
         /// Sets the debug output level.
@@ -258,7 +258,7 @@ namespace Welsavex.PdfToImage
         /// <summary>
         /// Should existing invisible text be removed?
         /// </summary>
-        public Boolean RemoveExistingText { get { return this.extractImages; } set { this.extractImages = value; } }
+        public Boolean RemoveExistingText { get { return this.removeExistingText; } set { this.removeExistingText = value; } }
 
         /// <summary>
         /// Clean up of images.

@@ -9,11 +9,12 @@ using iTextSharp.text.pdf;
 using PdfImaging;
 
 
-using System.Diagnostics.CodeAnalysis;namespace Welsavex.PdfToImage
+using System.Diagnostics.CodeAnalysis;
+namespace Welsavex.PdfToImage
 {
     public partial class Generator : IDisposable, IPdfToImage 
     {
-        private byte[] DecodeStreamBytes(PdfStream pdfStream, byte[] decodedBytes, PdfDictionary pageDic, string props, int jbigGlob)
+        private byte[] DecodeStreamBytes(PdfStream pdfStream, byte[] decodedBytes, PdfDictionary pageDic, string tempFile, int decodeParmsIndex)
         {
             var height = 0;
             var width = 0;
@@ -74,9 +75,9 @@ using System.Diagnostics.CodeAnalysis;namespace Welsavex.PdfToImage
                                 double upper = ((PdfNumber)array[0]).DoubleValue;
                                 double lower = ((PdfNumber)array[1]).DoubleValue;
                                 // Inversion is only taken when the first Decode entry exceeds the
-                                // second and props fails the check, so a Decode of [1 0] inverts
+                                // second and tempFile fails the check, so a Decode of [1 0] inverts
                                 // while [0 1] does not.
-                                if (upper > lower && !BitmapUtilities.StringMatches(props, BitmapUtilities.ResolveTableString('¾', 1985802646, null, 0), 588, 527))
+                                if (upper > lower && !BitmapUtilities.StringMatches(tempFile, BitmapUtilities.ResolveTableString('¾', 1985802646, null, 0), 588, 527))
                                     invertDecode = true;
                             }
                             break;
@@ -86,10 +87,10 @@ using System.Diagnostics.CodeAnalysis;namespace Welsavex.PdfToImage
                             string parms = BitmapUtilities.ToText(pageDic.Get(PdfName.Decodeparms), '^', 29);
                             if (BitmapUtilities.StringMatches(parms, BitmapUtilities.ResolveTableString('\0', 1985802873, null, 8), 636, 574))
                             {
-                                // When DecodeParms is an array, the entry is chosen by jbigGlob,
-                                // so jbigGlob must be a valid index into that array or the indexer
+                                // When DecodeParms is an array, the entry is chosen by decodeParmsIndex,
+                                // so decodeParmsIndex must be a valid index into that array or the indexer
                                 // throws.
-                                decParms = (PdfDictionary)((PdfArray)pageDic.Get(PdfName.Decodeparms)).ArrayList[jbigGlob];
+                                decParms = (PdfDictionary)((PdfArray)pageDic.Get(PdfName.Decodeparms)).ArrayList[decodeParmsIndex];
                             }
                             else if (BitmapUtilities.StringMatches(parms, BitmapUtilities.ResolveTableString('»', 1985802637, null, 3), 119, 53))
                             {
@@ -196,9 +197,9 @@ using System.Diagnostics.CodeAnalysis;namespace Welsavex.PdfToImage
             else if (k != 0)
                 compression = 2;
 
-            // The raw encoded bytes are written beside props first, because the converter reads
+            // The raw encoded bytes are written beside tempFile first, because the converter reads
             // its input from disk and not from memory.
-            WriteBytesToFile(decodedBytes, props + BitmapUtilities.ResolveTableString('F', 1985802540, null, 2));
+            WriteBytesToFile(decodedBytes, tempFile + BitmapUtilities.ResolveTableString('F', 1985802540, null, 2));
 
             // The horizontal value uses the render scale and the vertical one uses resolution,
             // each divided by a value taken from ClipBounds; if that value is zero, the division
@@ -212,8 +213,8 @@ using System.Diagnostics.CodeAnalysis;namespace Welsavex.PdfToImage
                 blackIs1 = !blackIs1;
 
             var cmd = string.Format(BitmapUtilities.ResolveTableString('S', 1985802543, null, 6),
-                props + BitmapUtilities.ResolveTableString('¼', 1985802541, null, 3),
-                props + BitmapUtilities.ResolveTableString('¶', 1985802442, null, 7),
+                tempFile + BitmapUtilities.ResolveTableString('¼', 1985802541, null, 3),
+                tempFile + BitmapUtilities.ResolveTableString('¶', 1985802442, null, 7),
                 width,
                 height,
                 compression,
@@ -231,7 +232,7 @@ using System.Diagnostics.CodeAnalysis;namespace Welsavex.PdfToImage
 
             try
             {
-                img = File.ReadAllBytes(props + BitmapUtilities.ResolveTableString('<', 1985802446, null, 3));
+                img = File.ReadAllBytes(tempFile + BitmapUtilities.ResolveTableString('<', 1985802446, null, 3));
             }
             catch (Exception)
             {

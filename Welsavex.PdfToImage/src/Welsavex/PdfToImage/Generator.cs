@@ -19,9 +19,9 @@ namespace Welsavex.PdfToImage
 		private int pageIndex;
 		private PdfReader pdfReader;
 		private float resolution;
-		private string pendingFilePath;
+		private string tempFolder;
 		private float DpiY;
-		private bool extractImages;
+		private bool removeExistingText;
 		private static Predicate<PdfObject> objectFilter;
 		private PdfImaging.ImageConverter.PageState renderOptions = new PdfImaging.ImageConverter.PageState();
 
@@ -39,7 +39,7 @@ namespace Welsavex.PdfToImage
 			this.resolution = 72f;
 			this.renderOptions.MaxBitsPerComponent = 1;
 			this.DpiY = 150f;
-			this.extractImages = false;
+			this.removeExistingText = false;
 			// This is the identity transform in PDF matrix order [a b c d e f]: scale 1 on both
 			// axes, no skew and no offset.
 			this.renderOptions.RenderingCtm = new float[] { 1f, 0, 0, 1f, 0, 0 };
@@ -62,7 +62,7 @@ namespace Welsavex.PdfToImage
 			this.resolution = 72f;
 			this.renderOptions.MaxBitsPerComponent = 1;
 			this.DpiY = 150f;
-			this.extractImages = false;
+			this.removeExistingText = false;
 			this.renderOptions.RenderingCtm = new float[] { 1f, 0, 0, 1f, 0, 0 };
 			this.renderOptions.ContainsJBIG2 = false;
 			//open a stream to read the given PDF
@@ -88,7 +88,7 @@ namespace Welsavex.PdfToImage
 				// images falls through and the method returns false.
 				if (this.renderOptions.Images.Count > 0)
 				{
-					this.ProcessPageContentStream(pageNumber, this.extractImages);
+					this.ProcessPageContentStream(pageNumber, this.removeExistingText);
 					var result = this.RenderPageImage(this.renderOptions.ClipBounds, output);
                     return result;
 				}
