@@ -277,7 +277,7 @@ namespace PdfImaging {
 					return file.Read(buffer, offset, length);
 				}
 				internal static iTextSharp.text.pdf.PdfDictionary GetPageDictionary<T>(T reader, int pageNumber, int keyA, int keyB) where T : iTextSharp.text.pdf.PdfReader {
-					return (iTextSharp.text.pdf.PdfDictionary)reader.GetPageN(pageNumber);
+					return reader.GetPageN(pageNumber);
 				}
 				internal static iTextSharp.text.pdf.PdfObject GetDictionaryValue<T,P>(T dictionary, P key, short keyA, char keyB) where T : iTextSharp.text.pdf.PdfDictionary where P : iTextSharp.text.pdf.PdfName {
 					return dictionary.Get(key);

@@ -191,7 +191,7 @@ namespace Welsavex.PdfToImage
                 }
             }
 
-            return (Bitmap)final;
+            return final;
         }//end ComposeRgbBitmaps
 
         private Bitmap ComposeArgbBitmaps(Bitmap imgBack, Bitmap addLayerImg, ImageData data)
@@ -311,7 +311,7 @@ namespace Welsavex.PdfToImage
                 }
             }
 
-            return (Bitmap)final;
+            return final;
         }//end ComposeArgbBitmaps
 
         #endregion

@@ -131,7 +131,7 @@ namespace Welsavex.PdfToImage
 							{
 								renderOptions.MaxBitsPerComponent = bitsPerComponent;
 
-								ImageConverter.PrintValue(ConcatStrings(BitmapUtilities.ResolveTableString('V', 1985802888, null, 2), (object)bitsPerComponent, 19, '\u0007'), 1007, 910);
+								ImageConverter.PrintValue(ConcatStrings(BitmapUtilities.ResolveTableString('V', 1985802888, null, 2), bitsPerComponent, 19, '\u0007'), 1007, 910);
 							}
 						}
 						else if (entryName == BitmapUtilities.ResolveTableString('Ó', 1985802982, null, 4))
@@ -256,7 +256,7 @@ namespace Welsavex.PdfToImage
 
 			if (pdfStream.Get(PdfName.Filter) != null)
 			{
-				var pdfFilters = (PdfObject)pdfStream.Get(PdfName.Filter);
+				var pdfFilters = pdfStream.Get(PdfName.Filter);
 
 				if (pdfFilters.ToString().Contains(BitmapUtilities.ResolveTableString('\u0089', 1985802858, null, 2)))
 				{

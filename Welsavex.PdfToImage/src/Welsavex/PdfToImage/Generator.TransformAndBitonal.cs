@@ -23,7 +23,7 @@ namespace Welsavex.PdfToImage
             float NewSizeX, NewSizeY;
 
             float rotation = 0.0f;
-            IDisposable m;
+            Matrix matrix;
 
             // When the off-diagonal term dominates, the image is treated as rotated and scale is
             // derived from m12 and m21 instead of the diagonal.
@@ -43,14 +43,14 @@ namespace Welsavex.PdfToImage
                 NewSizeY = m22 - m12 * m21 / m11;
                 // no need to rotate - rotation = 0
             }
-            m = new Matrix();
-            (m as Matrix).Translate(dx * DpiY / 72f, dy * DpiY / 72f);
+            matrix = new Matrix();
+            matrix.Translate(dx * DpiY / 72f, dy * DpiY / 72f);
             if (rotation != 0.0f)
             {
-                (m as Matrix).Rotate(rotation);
+                matrix.Rotate(rotation);
             }
-            (m as Matrix).Scale(NewSizeX / bounds.Width, NewSizeY / bounds.Height);
-            return m as Matrix;
+            matrix.Scale(NewSizeX / bounds.Width, NewSizeY / bounds.Height);
+            return matrix;
         }
 
         public static Bitmap ConvertToBitonal(Bitmap original)

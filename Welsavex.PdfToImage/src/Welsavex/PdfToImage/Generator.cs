@@ -131,8 +131,8 @@ namespace Welsavex.PdfToImage
 				this.renderOptions.Transforms = new List<CTMModifications>();
 				this.pageIndex = pageNumber;
 				this.renderOptions.ClipBounds = new System.Drawing.Rectangle();
-				this.renderOptions.CropBox = (iTextSharp.text.Rectangle)PdfImaging.ImageConverter.ImageUtilities.GetPageBox(this.PdfReader, pageNumber, BitmapUtilities.ResolveTableString('x', 1985803204, null, 6), 456, '\u01B2');
-				this.renderOptions.MediaBox = PdfImaging.ImageConverter.ImageUtilities.GetPageBox(this.PdfReader, pageNumber, BitmapUtilities.ResolveTableString('\u00B8', 1985803198, null, 3), 229, '\u009F') as iTextSharp.text.Rectangle;
+				this.renderOptions.CropBox = PdfImaging.ImageConverter.ImageUtilities.GetPageBox(this.PdfReader, pageNumber, BitmapUtilities.ResolveTableString('x', 1985803204, null, 6), 456, '\u01B2');
+				this.renderOptions.MediaBox = PdfImaging.ImageConverter.ImageUtilities.GetPageBox(this.PdfReader, pageNumber, BitmapUtilities.ResolveTableString('\u00B8', 1985803198, null, 3), 229, '\u009F');
 				this.renderOptions.PageRotation = GetPageRotation(this.PdfReader, pageNumber, 698, '\u02E6');
 
 				//find global coordinates of the page
