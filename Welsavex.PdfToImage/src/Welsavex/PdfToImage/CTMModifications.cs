@@ -115,27 +115,27 @@ namespace Welsavex.PdfToImage
 			}
 			// The parent's linear part is copied into locals before the writes below, so the
 			// result stays right even when buffer.Values is the parentMatrix array itself.
-			float num = parentMatrix[0];
-			float num2 = parentMatrix[1];
-			float num3 = parentMatrix[2];
-			float num4 = parentMatrix[3];
-			buffer.Values[0] = newMatrix[0] * num + newMatrix[1] * num3;
-			buffer.Values[1] = newMatrix[0] * num2 + newMatrix[1] * num4;
-			buffer.Values[2] = newMatrix[2] * num + newMatrix[3] * num3;
-			buffer.Values[3] = newMatrix[2] * num2 + newMatrix[3] * num4;
-			buffer.Values[4] = newMatrix[4] * num + newMatrix[5] * num3 + parentMatrix[4];
-			buffer.Values[5] = newMatrix[4] * num2 + newMatrix[5] * num4 + parentMatrix[5];
+			float parentA = parentMatrix[0];
+			float parentB = parentMatrix[1];
+			float parentC = parentMatrix[2];
+			float parentD = parentMatrix[3];
+			buffer.Values[0] = newMatrix[0] * parentA + newMatrix[1] * parentC;
+			buffer.Values[1] = newMatrix[0] * parentB + newMatrix[1] * parentD;
+			buffer.Values[2] = newMatrix[2] * parentA + newMatrix[3] * parentC;
+			buffer.Values[3] = newMatrix[2] * parentB + newMatrix[3] * parentD;
+			buffer.Values[4] = newMatrix[4] * parentA + newMatrix[5] * parentC + parentMatrix[4];
+			buffer.Values[5] = newMatrix[4] * parentB + newMatrix[5] * parentD + parentMatrix[5];
 			// Every entry is clamped to ±1E+10 so later drawing gets finite, bounded values;
 			// overflowed infinities are clamped too, but NaN passes through unchanged.
-			for (int num5 = 0; num5 < 6; num5++)
+			for (int i = 0; i < 6; i++)
 			{
-				if (buffer.Values[num5] > 1E+10)
+				if (buffer.Values[i] > 1E+10)
 				{
-					buffer.Values[num5] = 1E+10f;
+					buffer.Values[i] = 1E+10f;
 				}
-				else if (buffer.Values[num5] < -1E+10)
+				else if (buffer.Values[i] < -1E+10)
 				{
-					buffer.Values[num5] = -1E+10f;
+					buffer.Values[i] = -1E+10f;
 				}
 			}
 		}
