@@ -180,7 +180,7 @@ namespace Welsavex.PdfToImage
             if (compr > 1 && this.renderOptions.Images.Count == 1 && this.renderOptions.MaxBitsPerComponent == 1)
             {
                 compr = 1;
-                FaxEncodingParam = new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, 4L);
+                FaxEncodingParam = new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, (long)EncoderValue.CompressionCCITT4);
                 Bitmap bitonalbm = null;
                 try
                 {
@@ -213,10 +213,10 @@ namespace Welsavex.PdfToImage
             // value 2, LZW, which is lossless.
             if (compr == 1)
                 FaxEncodingParam =
-                new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, 4L);
+                new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, (long)EncoderValue.CompressionCCITT4);
             else
                 FaxEncodingParam =
-                new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, 2L);
+                new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, (long)EncoderValue.CompressionLZW);
             BwEncodingParam = new EncoderParameter(System.Drawing.Imaging.Encoder.ColorDepth, compr);
             FaxParms.Param[0] = FaxEncodingParam;
             FaxParms.Param[1] = BwEncodingParam;
