@@ -14,7 +14,7 @@ namespace Welsavex.PdfToImage
 		private Matrix transformationMatrix;
 		private string name;
 		private bool tr3Region;
-		private PdfImaging.ImageConverter.ImageUtilities.Converters.Buffer buffer = new PdfImaging.ImageConverter.ImageUtilities.Converters.Buffer();
+		private ImageConverter.ImageUtilities.Converters.Buffer buffer = new ImageConverter.ImageUtilities.Converters.Buffer();
 
 		public CTMModifications()
 		{

@@ -111,7 +111,7 @@ namespace Welsavex.PdfToImage
             {
                 // The six matrix elements arrive in the same order the constructor takes them, so
                 // the indices map straight back onto the fields.
-                float[] elements = global::PdfImaging.ImageConverter.ImageUtilities.Converters.GetMatrixElements<Matrix>(m, 304, 280);
+                float[] elements = ImageConverter.ImageUtilities.Converters.GetMatrixElements<Matrix>(m, 304, 280);
                 return new XFORM(elements[0], elements[1], elements[2], elements[3], elements[4], elements[5]);
             }
         }
@@ -168,7 +168,7 @@ namespace Welsavex.PdfToImage
             {
                 // Only the first entry of Names is compared, so an empty list fails inside the
                 // lookup rather than returning false.
-                return image.name == BitmapUtilities.ToText<object>(global::PdfImaging.ImageConverter.ImageUtilities.Converters.GetListItem<IList>(Names, 0, 521, 544), '[', 24);
+                return image.name == BitmapUtilities.ToText<object>(ImageConverter.ImageUtilities.Converters.GetListItem<IList>(Names, 0, 521, 544), '[', 24);
             }
         }
 

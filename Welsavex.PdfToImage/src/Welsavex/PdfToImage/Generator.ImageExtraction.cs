@@ -6,8 +6,6 @@ using FreeImageAPI;
 using Welsavex.OCR.Definitions;
 using Welsavex.OCR.Definitions.Interfaces;
 using System.Drawing.Imaging;
-using PdfImaging;
-using ImageConverter = PdfImaging.ImageConverter;
 
 
 namespace Welsavex.PdfToImage

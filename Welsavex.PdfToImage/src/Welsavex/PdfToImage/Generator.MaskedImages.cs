@@ -1,13 +1,11 @@
 using Welsavex.OCR.Definitions.Interfaces;
 using FreeImageAPI;
-using PdfImaging;
-using ImageConverter = PdfImaging.ImageConverter;
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
-using ImageUtilities = PdfImaging.ImageConverter.ImageUtilities;
-using Converters = PdfImaging.ImageConverter.ImageUtilities.Converters;
+using ImageUtilities = Welsavex.PdfToImage.ImageConverter.ImageUtilities;
+using Converters = Welsavex.PdfToImage.ImageConverter.ImageUtilities.Converters;
 
 namespace Welsavex.PdfToImage
 {

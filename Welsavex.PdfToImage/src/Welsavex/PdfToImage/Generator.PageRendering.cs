@@ -49,7 +49,7 @@ namespace Welsavex.PdfToImage
             {
                 try
                 {
-                    graphics.Clear(PdfImaging.ImageConverter.DefaultColor(877, '\u033B'));
+                    graphics.Clear(ImageConverter.DefaultColor(877, '\u033B'));
                     // This matrix flips the y axis. Page space grows upward while GDI+ grows
                     // downward, so without it the drawn images would come out upside down.
                     Matrix matrix = new Matrix(1f, 0f, 0f, -1f, 0f, 0f);
@@ -84,9 +84,9 @@ namespace Welsavex.PdfToImage
                                             // is loaded back as this entry's bitmap. The old
                                             // bitmap is unloaded first, so later drawing uses the
                                             // composed result.
-                                            BitmapUtilities.SaveImage<Image, string>(composedImage, PdfImaging.ImageConverter.ImageUtilities.ConcatStrings<string, string>(TempFolder, BitmapUtilities.ResolveTableString('\u001A', 1985803155, null, 0), 379, 347), '\u0319', 880);
+                                            BitmapUtilities.SaveImage<Image, string>(composedImage, ImageConverter.ImageUtilities.ConcatStrings<string, string>(TempFolder, BitmapUtilities.ResolveTableString('\u001A', 1985803155, null, 0), 379, 347), '\u0319', 880);
                                             UnloadBitmap(wrapper.Config.fibitmap, 18, 'm');
-                                            wrapper.Config.fibitmap = PdfImaging.ImageConverter.LoadBitmap<string>(PdfImaging.ImageConverter.ImageUtilities.ConcatStrings<string, string>(TempFolder, BitmapUtilities.ResolveTableString('>', 1985803163, null, 8), 840, 872), 452, '\u01E6');
+                                            wrapper.Config.fibitmap = ImageConverter.LoadBitmap<string>(ImageConverter.ImageUtilities.ConcatStrings<string, string>(TempFolder, BitmapUtilities.ResolveTableString('>', 1985803163, null, 8), 840, 872), 452, '\u01E6');
                                         }
                                         // Only images with no mask of either kind go through the
                                         // plain draw. Any mask sends them through the masked path
@@ -115,8 +115,8 @@ namespace Welsavex.PdfToImage
                                     // are reported through the result either way.
                                     if ((renderOptions.DebugFlags & 256) > 0)
                                     {
-                                        PdfImaging.ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText<Exception>(e, '\u0253', 576), 627, 530);
-                                        PdfImaging.ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText<Exception>(e, '\u02E6', 754), 511, 414);
+                                        ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText<Exception>(e, '\u0253', 576), 627, 530);
+                                        ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText<Exception>(e, '\u02E6', 754), 511, 414);
                                     }
                                 }
                             }
@@ -231,8 +231,8 @@ namespace Welsavex.PdfToImage
                     result = false;
                     if ((renderOptions.DebugFlags & 256) > 0)
                     {
-                        PdfImaging.ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText<Exception>(e, '\u010F', 284), 233, 136);
-                        PdfImaging.ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText<Exception>(e, '\u017B', 367), 300, 333);
+                        ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText<Exception>(e, '\u010F', 284), 233, 136);
+                        ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText<Exception>(e, '\u017B', 367), 300, 333);
                     }
                 }
             }

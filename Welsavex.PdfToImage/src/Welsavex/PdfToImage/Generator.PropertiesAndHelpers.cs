@@ -4,8 +4,6 @@ using System.IO;
 using FreeImageAPI;
 using System.Drawing;
 using Welsavex.OCR.Definitions.Interfaces;
-using PdfImaging;
-using ImageConverter = PdfImaging.ImageConverter;
 
 namespace Welsavex.PdfToImage
 {

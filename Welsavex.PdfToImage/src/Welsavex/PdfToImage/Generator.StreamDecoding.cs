@@ -6,7 +6,6 @@ using Welsavex.OCR.Definitions.Interfaces;
 using FreeImageAPI;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using PdfImaging;
 
 
 using System.Diagnostics.CodeAnalysis;

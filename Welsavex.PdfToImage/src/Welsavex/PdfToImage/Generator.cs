@@ -23,7 +23,7 @@ namespace Welsavex.PdfToImage
 		private float DpiY;
 		private bool removeExistingText;
 		private static Predicate<PdfObject> objectFilter;
-		private PdfImaging.ImageConverter.PageState renderOptions = new PdfImaging.ImageConverter.PageState();
+		private ImageConverter.PageState renderOptions = new ImageConverter.PageState();
 
 		#endregion Private members
 
@@ -96,14 +96,14 @@ namespace Welsavex.PdfToImage
 				// output here. Both constructors start DebugFlags at 0, so nothing is printed until
 				// that bit is set.
 				if ((this.renderOptions.DebugFlags & 256) != 0)
-					PdfImaging.ImageConverter.PrintValue<string>(BitmapUtilities.ResolveTableString('\u00E0', 1985803260, null, 2), 726, 695);
+					ImageConverter.PrintValue<string>(BitmapUtilities.ResolveTableString('\u00E0', 1985803260, null, 2), 726, 695);
 			}
 			catch (Exception e)
 			{
 				if ((this.renderOptions.DebugFlags & 256) != 0)
 				{
-					PdfImaging.ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText(e, '\u0321', 818), 230, 135);
-					PdfImaging.ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText(e, '\u037A', 878), 107, 10);
+					ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText(e, '\u0321', 818), 230, 135);
+					ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText(e, '\u037A', 878), 107, 10);
 				}
 			}
 			finally
@@ -131,15 +131,15 @@ namespace Welsavex.PdfToImage
 				this.renderOptions.Transforms = new List<CTMModifications>();
 				this.pageIndex = pageNumber;
 				this.renderOptions.ClipBounds = new System.Drawing.Rectangle();
-				this.renderOptions.CropBox = PdfImaging.ImageConverter.ImageUtilities.GetPageBox(this.PdfReader, pageNumber, BitmapUtilities.ResolveTableString('x', 1985803204, null, 6), 456, '\u01B2');
-				this.renderOptions.MediaBox = PdfImaging.ImageConverter.ImageUtilities.GetPageBox(this.PdfReader, pageNumber, BitmapUtilities.ResolveTableString('\u00B8', 1985803198, null, 3), 229, '\u009F');
+				this.renderOptions.CropBox = ImageConverter.ImageUtilities.GetPageBox(this.PdfReader, pageNumber, BitmapUtilities.ResolveTableString('x', 1985803204, null, 6), 456, '\u01B2');
+				this.renderOptions.MediaBox = ImageConverter.ImageUtilities.GetPageBox(this.PdfReader, pageNumber, BitmapUtilities.ResolveTableString('\u00B8', 1985803198, null, 3), 229, '\u009F');
 				this.renderOptions.PageRotation = GetPageRotation(this.PdfReader, pageNumber, 698, '\u02E6');
 
 				//find global coordinates of the page
-				PdfImaging.ImageConverter.ImageUtilities.Converters.SetRectangleBounds(ref this.renderOptions.ClipBounds, (int)PdfImaging.ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, '\u00C1', '\u00D3'), 206, 173);
-				PdfImaging.ImageConverter.ImageUtilities.Converters.SetRectangleBounds(ref this.renderOptions.ClipBounds, (int)(PdfImaging.ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, '\u03DF', '\u03CC') - PdfImaging.ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, '\u038A', '\u039E')), 201, 173);
-				PdfImaging.ImageConverter.ImageUtilities.Converters.SetRectangleBounds(ref this.renderOptions.ClipBounds, (int)PdfImaging.ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, '\u0173', '\u0166'), 279, 370);
-				PdfImaging.ImageConverter.ImageUtilities.Converters.SetRectangleBounds(ref this.renderOptions.ClipBounds, (int)PdfImaging.ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, 'k', '\u007F'), 775, 865);
+				ImageConverter.ImageUtilities.Converters.SetRectangleBounds(ref this.renderOptions.ClipBounds, (int)ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, '\u00C1', '\u00D3'), 206, 173);
+				ImageConverter.ImageUtilities.Converters.SetRectangleBounds(ref this.renderOptions.ClipBounds, (int)(ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, '\u03DF', '\u03CC') - ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, '\u038A', '\u039E')), 201, 173);
+				ImageConverter.ImageUtilities.Converters.SetRectangleBounds(ref this.renderOptions.ClipBounds, (int)ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, '\u0173', '\u0166'), 279, 370);
+				ImageConverter.ImageUtilities.Converters.SetRectangleBounds(ref this.renderOptions.ClipBounds, (int)ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, 'k', '\u007F'), 775, 865);
 					
 				// Dictionary.Add throws on a duplicate key, so a second InitializePage for the
 				// same page on one instance ends here. The catch below swallows that, and
@@ -207,12 +207,12 @@ namespace Welsavex.PdfToImage
 			{
 				bool hasOffset = this.GetMatrixOffset(matrix, 16, 66) != 0f
 					|| this.GetMatrixOffset(matrix, 536, 587) != 0f
-					|| PdfImaging.ImageConverter.ImageUtilities.Converters.GetMatrixElements(matrix, 104, 64)[1] != 0f
-					|| PdfImaging.ImageConverter.ImageUtilities.Converters.GetMatrixElements(matrix, 459, 483)[2] != 0f;
+					|| ImageConverter.ImageUtilities.Converters.GetMatrixElements(matrix, 104, 64)[1] != 0f
+					|| ImageConverter.ImageUtilities.Converters.GetMatrixElements(matrix, 459, 483)[2] != 0f;
 				// The three ifs nest, so isValid is set only when every condition holds.
 				if (!hasOffset)
-				if (PdfImaging.ImageConverter.AbsoluteValue(PdfImaging.ImageConverter.ImageUtilities.Converters.GetMatrixElements(matrix, 814, 774)[0], '\u037F', '\u0307') - PdfImaging.ImageConverter.ImageUtilities.AbsoluteInt(GetRectangleValue(ref mediaBox, 522, '\u0262'), 634, '\u021B') < 1f)
-				if (PdfImaging.ImageConverter.AbsoluteValue(PdfImaging.ImageConverter.ImageUtilities.Converters.GetMatrixElements(matrix, 835, 875)[3], '\u03EB', '\u0393') - PdfImaging.ImageConverter.ImageUtilities.AbsoluteInt(GetRectangleValue(ref mediaBox, 133, '\u00EC'), 737, '\u0280') < 1f)
+				if (ImageConverter.AbsoluteValue(ImageConverter.ImageUtilities.Converters.GetMatrixElements(matrix, 814, 774)[0], '\u037F', '\u0307') - ImageConverter.ImageUtilities.AbsoluteInt(GetRectangleValue(ref mediaBox, 522, '\u0262'), 634, '\u021B') < 1f)
+				if (ImageConverter.AbsoluteValue(ImageConverter.ImageUtilities.Converters.GetMatrixElements(matrix, 835, 875)[3], '\u03EB', '\u0393') - ImageConverter.ImageUtilities.AbsoluteInt(GetRectangleValue(ref mediaBox, 133, '\u00EC'), 737, '\u0280') < 1f)
 				{
 					isValid = true;
 				}

@@ -10,7 +10,7 @@ using iTextSharp.text.pdf;
 using System.Runtime.InteropServices;
 using FreeImageAPI;
 
-namespace PdfImaging {
+namespace Welsavex.PdfToImage {
 	internal sealed class ImageConverter {
 		internal static Dictionary<string,int> ExtensionMap;
 		internal static Dictionary<string,int> NameMap;
