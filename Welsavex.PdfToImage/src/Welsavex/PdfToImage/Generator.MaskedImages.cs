@@ -18,7 +18,7 @@ namespace Welsavex.PdfToImage
 		/// </summary>
 		private Bitmap ComposeBitmap(ImageData image, ImageData mask, float width, float height, Matrix matrix, PointF[] points)
 		{
-			Bitmap result = null;
+			object result = null;
 			if (mask != null)
 			{
 				try
@@ -56,7 +56,7 @@ namespace Welsavex.PdfToImage
 					}
 				}
 			}
-			return result;
+			return result as Bitmap;
 		}
 
 		/// <summary>
@@ -67,7 +67,7 @@ namespace Welsavex.PdfToImage
 		{
 			bool result = true;
 			Image composedImage = null;
-			IntPtr hBitmap = IntPtr.Zero;
+			IntPtr intPtr = IntPtr.Zero;
 			MaskFinder maskFinder = new MaskFinder
 			{
 				ExpectedId = image.mask
@@ -104,8 +104,8 @@ namespace Welsavex.PdfToImage
 					{
 						composedImage = ComposeArgbBitmaps(pageBitmap, maskCanvas, maskData);
 					}
-					hBitmap = Converters.GetHBitmap(composedImage as Bitmap, 602, 628);
-					using (Bitmap composedBitmap = ImageUtilities.FromHandle(hBitmap, 124, 13))
+					intPtr = Converters.GetHBitmap(composedImage as Bitmap, 602, 628);
+					using (Bitmap composedBitmap = ImageUtilities.FromHandle(intPtr, 124, 13))
 					{
 						if (image.imageMask)
 						{
@@ -138,7 +138,7 @@ namespace Welsavex.PdfToImage
 					// Runs on both paths so the composed image and the GDI bitmap handle are
 					// released even after an exception.
 					composedImage?.Dispose();
-					DeleteObject(hBitmap);
+					DeleteObject(intPtr);
 				}
 			}
 			return result;
