@@ -244,7 +244,7 @@ namespace Welsavex.PdfToImage
 
         private void MarkVisibleText()
         {
-            // The flag is set only if the rotation already exists as a key, so no new key is
+            // The flag is set only if the page number already exists as a key, so no new key is
             // added. The break leaves the loop before the enumeration would see the change to the
             // dictionary.
             foreach (KeyValuePair<int, bool> entry in pageFlags)

@@ -271,11 +271,11 @@ namespace Welsavex.PdfToImage
 			strByte = data;
 		}
 
-		private unsafe void CopyPixelRow(byte* bgr, byte* num, byte[] imageData, int samplesPerPixel)
+		private unsafe void CopyPixelRow(byte* bgr, byte* pixelIndex, byte[] imageData, int samplesPerPixel)
 		{
-			// The byte at num picks the pixel, and it is scaled by the sample count; for example 5
+			// The byte at pixelIndex picks the pixel, and it is scaled by the sample count; for example 5
 			// with 3 samples starts at byte 15.
-			var pixelOffset = *num * samplesPerPixel;
+			var pixelOffset = *pixelIndex * samplesPerPixel;
 
 			// Three-sample input is written in reverse order, so the first sample lands at bgr +
 			// 2, matching the blue-green-red layout of the bitmap. Four-sample input is written

@@ -104,26 +104,26 @@ namespace Welsavex.PdfToImage
         /// <summary>
         /// Write Byte[] to file.
         /// </summary>
-        /// <param name="b">
+        /// <param name="bytes">
         /// Byte[]
         /// </param>
-        /// <param name="f">
+        /// <param name="path">
         /// Target file.
         /// </param>
         /// <returns>
         /// True or False
         /// </returns>
-        private bool WriteBytesToFile(byte[] b, string f)
+        private bool WriteBytesToFile(byte[] bytes, string path)
         {
             bool flag = false;
             try
             {
                 // FileMode.Create truncates an existing file, so a failed write can leave behind a
                 // file that is shorter than before or empty.
-                using (FileStream stream = new FileStream(f, FileMode.Create, FileAccess.ReadWrite))
+                using (FileStream stream = new FileStream(path, FileMode.Create, FileAccess.ReadWrite))
                 using (BinaryWriter writer = new BinaryWriter(stream))
                 {
-                    writer.Write(b);
+                    writer.Write(bytes);
                     writer.Flush();
                 }
                 // The result is set only after the writer has been flushed and both streams
@@ -291,15 +291,15 @@ namespace Welsavex.PdfToImage
         /// <summary>
         /// Checks the kind of a PdfObject.
         /// </summary>
-        /// <param name="v">
+        /// <param name="value">
         /// PdfObject
         /// </param>
         /// <returns>
         /// True or False
         /// </returns>
-        private static bool CheckPdfObject(PdfObject v)
+        private static bool CheckPdfObject(PdfObject value)
         {
-            return ImageConverter.ImageUtilities.CheckObjectKind(v, 649, '˷');
+            return ImageConverter.ImageUtilities.CheckObjectKind(value, 649, '˷');
         }
 
         /// <summary>
