@@ -104,7 +104,7 @@ namespace Welsavex.PdfToImage
                                     {
                                         if (path != null)
                                         {
-                                            ((IDisposable)path).Dispose();
+                                            path.Dispose();
                                         }
                                     }
                                 }
@@ -132,7 +132,7 @@ namespace Welsavex.PdfToImage
                     {
                         if (matrix != null)
                         {
-                            ((IDisposable)matrix).Dispose();
+                            matrix.Dispose();
                         }
                     }
                     if (result)
@@ -193,7 +193,7 @@ namespace Welsavex.PdfToImage
            {
                if (matrix != null)
                {
-                   ((IDisposable)matrix).Dispose();
+                   matrix.Dispose();
                }
            }
            return pageDataPath.PathPoints;
@@ -222,7 +222,7 @@ namespace Welsavex.PdfToImage
                     {
                         if (fiImage != null)
                         {
-                            ((IDisposable)fiImage).Dispose();
+                            fiImage.Dispose();
                         }
                     }
                 }

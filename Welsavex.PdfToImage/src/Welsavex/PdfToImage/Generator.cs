@@ -89,8 +89,7 @@ namespace Welsavex.PdfToImage
 				if (this.renderOptions.Images.Count > 0)
 				{
 					this.ProcessPageContentStream(pageNumber, this.removeExistingText);
-					var result = this.RenderPageImage(this.renderOptions.ClipBounds, output);
-                    return result;
+					return this.RenderPageImage(this.renderOptions.ClipBounds, output);
 				}
 				// Bit 256 of renderOptions.DebugFlags acts as the debug switch for all diagnostic
 				// output here. Both constructors start DebugFlags at 0, so nothing is printed until
