@@ -19,11 +19,11 @@ namespace Welsavex.PdfToImage
 		private int pageIndex;
 		private PdfReader pdfReader;
 		private float resolution;
-		private string pendingFilePath;
+		private string tempFolder;
 		private float DpiY;
-		private bool extractImages;
+		private bool removeExistingText;
 		private static Predicate<PdfObject> objectFilter;
-		private PdfImaging.ImageConverter.PageState renderOptions = new PdfImaging.ImageConverter.PageState();
+		private ImageConverter.PageState renderOptions = new ImageConverter.PageState();
 
 		#endregion Private members
 
@@ -33,17 +33,17 @@ namespace Welsavex.PdfToImage
 		{
 			// populate pages dictionary
 			this.renderOptions.PageFlags = new Dictionary<int, bool>();
-			this.renderOptions.PageIndex = 0;
+			this.renderOptions.DebugFlags = 0;
 			this.SourceFilePath = filePath;
 			this.renderOptions.Scale = 72f;
 			this.resolution = 72f;
-			this.renderOptions.ResolutionDpi = 1;
+			this.renderOptions.MaxBitsPerComponent = 1;
 			this.DpiY = 150f;
-			this.extractImages = false;
+			this.removeExistingText = false;
 			// This is the identity transform in PDF matrix order [a b c d e f]: scale 1 on both
 			// axes, no skew and no offset.
-			this.renderOptions.Weights = new float[] { 1f, 0, 0, 1f, 0, 0 };
-			this.renderOptions.IsEncrypted = false;
+			this.renderOptions.RenderingCtm = new float[] { 1f, 0, 0, 1f, 0, 0 };
+			this.renderOptions.ContainsJBIG2 = false;
 			//open a stream to read the given PDF
 
 			var passwordBytes = System.Text.Encoding.ASCII.GetBytes(password);
@@ -56,15 +56,15 @@ namespace Welsavex.PdfToImage
 		{
 			// populate pages dictionary
 			this.renderOptions.PageFlags = new Dictionary<int, bool>();
-			this.renderOptions.PageIndex = 0;
+			this.renderOptions.DebugFlags = 0;
 			this.SourceFilePath = filePath;
 			this.renderOptions.Scale = 72f;
 			this.resolution = 72f;
-			this.renderOptions.ResolutionDpi = 1;
+			this.renderOptions.MaxBitsPerComponent = 1;
 			this.DpiY = 150f;
-			this.extractImages = false;
-			this.renderOptions.Weights = new float[] { 1f, 0, 0, 1f, 0, 0 };
-			this.renderOptions.IsEncrypted = false;
+			this.removeExistingText = false;
+			this.renderOptions.RenderingCtm = new float[] { 1f, 0, 0, 1f, 0, 0 };
+			this.renderOptions.ContainsJBIG2 = false;
 			//open a stream to read the given PDF
 
 			this.pdfReader = new PdfReader(filePath);
@@ -88,22 +88,21 @@ namespace Welsavex.PdfToImage
 				// images falls through and the method returns false.
 				if (this.renderOptions.Images.Count > 0)
 				{
-					this.ProcessPageContentStream(pageNumber, this.extractImages);
-					var result = this.RenderPageImage(this.renderOptions.ClipBounds, output);
-                    return result;
+					this.ProcessPageContentStream(pageNumber, this.removeExistingText);
+					return this.RenderPageImage(this.renderOptions.ClipBounds, output);
 				}
-				// Bit 256 of renderOptions.PageIndex acts as the debug switch for all diagnostic
-				// output here. Both constructors start PageIndex at 0, so nothing is printed until
+				// Bit 256 of renderOptions.DebugFlags acts as the debug switch for all diagnostic
+				// output here. Both constructors start DebugFlags at 0, so nothing is printed until
 				// that bit is set.
-				if ((this.renderOptions.PageIndex & 256) != 0)
-					PdfImaging.ImageConverter.PrintValue<string>(BitmapUtilities.ResolveTableString('\u00E0', 1985803260, null, 2), 726, 695);
+				if ((this.renderOptions.DebugFlags & 256) != 0)
+					ImageConverter.PrintValue<string>(BitmapUtilities.ResolveTableString('\u00E0', 1985803260, null, 2), 726, 695);
 			}
 			catch (Exception e)
 			{
-				if ((this.renderOptions.PageIndex & 256) != 0)
+				if ((this.renderOptions.DebugFlags & 256) != 0)
 				{
-					PdfImaging.ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText(e, '\u0321', 818), 230, 135);
-					PdfImaging.ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText(e, '\u037A', 878), 107, 10);
+					ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText(e, '\u0321', 818), 230, 135);
+					ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText(e, '\u037A', 878), 107, 10);
 				}
 			}
 			finally
@@ -123,23 +122,23 @@ namespace Welsavex.PdfToImage
 				// DPI and resolution are reset on each page so values changed while handling an
 				// earlier page do not leak into this one.
 				this.DpiY = 150f;
-				this.renderOptions.ResolutionDpi = 1;
-				this.renderOptions.Rotation = pageNumber;
+				this.renderOptions.MaxBitsPerComponent = 1;
+				this.renderOptions.PageNumber = pageNumber;
 				// Fresh lists per page, because CreatePageImage fills Images for the current page
 				// only.
 				this.renderOptions.Images = new List<ImageData>();
 				this.renderOptions.Transforms = new List<CTMModifications>();
 				this.pageIndex = pageNumber;
 				this.renderOptions.ClipBounds = new System.Drawing.Rectangle();
-				this.renderOptions.CropBox = (iTextSharp.text.Rectangle)PdfImaging.ImageConverter.ImageUtilities.GetPageBox(this.PdfReader, pageNumber, BitmapUtilities.ResolveTableString('x', 1985803204, null, 6), 456, '\u01B2');
-				this.renderOptions.MediaBox = PdfImaging.ImageConverter.ImageUtilities.GetPageBox(this.PdfReader, pageNumber, BitmapUtilities.ResolveTableString('\u00B8', 1985803198, null, 3), 229, '\u009F') as iTextSharp.text.Rectangle;
-				this.renderOptions.ColorDepth = GetPageRotation2(this.PdfReader, pageNumber, 698, '\u02E6');
+				this.renderOptions.CropBox = ImageConverter.ImageUtilities.GetPageBox(this.PdfReader, pageNumber, BitmapUtilities.ResolveTableString('x', 1985803204, null, 6), 456, '\u01B2');
+				this.renderOptions.MediaBox = ImageConverter.ImageUtilities.GetPageBox(this.PdfReader, pageNumber, BitmapUtilities.ResolveTableString('\u00B8', 1985803198, null, 3), 229, '\u009F');
+				this.renderOptions.PageRotation = GetPageRotation(this.PdfReader, pageNumber, 698, '\u02E6');
 
 				//find global coordinates of the page
-				PdfImaging.ImageConverter.ImageUtilities.Converters.SetRectangleBounds(ref this.renderOptions.ClipBounds, (int)PdfImaging.ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, '\u00C1', '\u00D3'), 206, 173);
-				PdfImaging.ImageConverter.ImageUtilities.Converters.SetRectangleBounds(ref this.renderOptions.ClipBounds, (int)(PdfImaging.ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, '\u03DF', '\u03CC') - PdfImaging.ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, '\u038A', '\u039E')), 201, 173);
-				PdfImaging.ImageConverter.ImageUtilities.Converters.SetRectangleBounds(ref this.renderOptions.ClipBounds, (int)PdfImaging.ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, '\u0173', '\u0166'), 279, 370);
-				PdfImaging.ImageConverter.ImageUtilities.Converters.SetRectangleBounds(ref this.renderOptions.ClipBounds, (int)PdfImaging.ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, 'k', '\u007F'), 775, 865);
+				ImageConverter.ImageUtilities.Converters.SetRectangleBounds(ref this.renderOptions.ClipBounds, (int)ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, '\u00C1', '\u00D3'), 206, 173);
+				ImageConverter.ImageUtilities.Converters.SetRectangleBounds(ref this.renderOptions.ClipBounds, (int)(ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, '\u03DF', '\u03CC') - ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, '\u038A', '\u039E')), 201, 173);
+				ImageConverter.ImageUtilities.Converters.SetRectangleBounds(ref this.renderOptions.ClipBounds, (int)ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, '\u0173', '\u0166'), 279, 370);
+				ImageConverter.ImageUtilities.Converters.SetRectangleBounds(ref this.renderOptions.ClipBounds, (int)ImageConverter.ImageUtilities.GetRectangleComponent(this.renderOptions.MediaBox, 'k', '\u007F'), 775, 865);
 					
 				// Dictionary.Add throws on a duplicate key, so a second InitializePage for the
 				// same page on one instance ends here. The catch below swallows that, and
@@ -151,7 +150,7 @@ namespace Welsavex.PdfToImage
 			{
 				// Failures during page setup are swallowed. CreatePageImage then goes on with
 				// whatever state was set before the throw.
-				if ((this.renderOptions.PageIndex & 256) != 0)
+				if ((this.renderOptions.DebugFlags & 256) != 0)
 				{
 					Console.WriteLine(e.Message);
 					Console.WriteLine(e.StackTrace);
@@ -200,19 +199,19 @@ namespace Welsavex.PdfToImage
 		/// Returns true only when all four checked matrix entries are zero and both diagonal
 		/// magnitudes are within 1 of the box values. Any exception yields false.
 		/// </summary>
-		private bool HasUnsupportedTransform(System.Drawing.Drawing2D.Matrix matrix, System.Drawing.Rectangle mediaBox)
+		private bool IsPlainScaleTransform(System.Drawing.Drawing2D.Matrix matrix, System.Drawing.Rectangle mediaBox)
 		{
 			bool isValid = false;
 			try
 			{
-				bool hasOffset = this.JR(matrix, 16, 66) != 0f
-					|| this.JR(matrix, 536, 587) != 0f
-					|| PdfImaging.ImageConverter.ImageUtilities.Converters.D(matrix, 104, 64)[1] != 0f
-					|| PdfImaging.ImageConverter.ImageUtilities.Converters.D(matrix, 459, 483)[2] != 0f;
+				bool hasOffset = this.GetMatrixOffset(matrix, 16, 66) != 0f
+					|| this.GetMatrixOffset(matrix, 536, 587) != 0f
+					|| ImageConverter.ImageUtilities.Converters.GetMatrixElements(matrix, 104, 64)[1] != 0f
+					|| ImageConverter.ImageUtilities.Converters.GetMatrixElements(matrix, 459, 483)[2] != 0f;
 				// The three ifs nest, so isValid is set only when every condition holds.
 				if (!hasOffset)
-				if (PdfImaging.ImageConverter.AbsoluteValue(PdfImaging.ImageConverter.ImageUtilities.Converters.D(matrix, 814, 774)[0], '\u037F', '\u0307') - PdfImaging.ImageConverter.ImageUtilities.AbsoluteInt(GetRectangleValue(ref mediaBox, 522, '\u0262'), 634, '\u021B') < 1f)
-				if (PdfImaging.ImageConverter.AbsoluteValue(PdfImaging.ImageConverter.ImageUtilities.Converters.D(matrix, 835, 875)[3], '\u03EB', '\u0393') - PdfImaging.ImageConverter.ImageUtilities.AbsoluteInt(GetRectangleValue(ref mediaBox, 133, '\u00EC'), 737, '\u0280') < 1f)
+				if (ImageConverter.AbsoluteValue(ImageConverter.ImageUtilities.Converters.GetMatrixElements(matrix, 814, 774)[0], '\u037F', '\u0307') - ImageConverter.ImageUtilities.AbsoluteInt(GetRectangleValue(ref mediaBox, 522, '\u0262'), 634, '\u021B') < 1f)
+				if (ImageConverter.AbsoluteValue(ImageConverter.ImageUtilities.Converters.GetMatrixElements(matrix, 835, 875)[3], '\u03EB', '\u0393') - ImageConverter.ImageUtilities.AbsoluteInt(GetRectangleValue(ref mediaBox, 133, '\u00EC'), 737, '\u0280') < 1f)
 				{
 					isValid = true;
 				}

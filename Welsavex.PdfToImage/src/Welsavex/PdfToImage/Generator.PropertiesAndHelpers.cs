@@ -4,8 +4,6 @@ using System.IO;
 using FreeImageAPI;
 using System.Drawing;
 using Welsavex.OCR.Definitions.Interfaces;
-using PdfImaging;
-using ImageConverter = PdfImaging.ImageConverter;
 
 namespace Welsavex.PdfToImage
 {
@@ -106,26 +104,26 @@ namespace Welsavex.PdfToImage
         /// <summary>
         /// Write Byte[] to file.
         /// </summary>
-        /// <param name="b">
+        /// <param name="bytes">
         /// Byte[]
         /// </param>
-        /// <param name="f">
+        /// <param name="path">
         /// Target file.
         /// </param>
         /// <returns>
         /// True or False
         /// </returns>
-        private bool WriteBytesToFile(byte[] b, string f)
+        private bool WriteBytesToFile(byte[] bytes, string path)
         {
             bool flag = false;
             try
             {
                 // FileMode.Create truncates an existing file, so a failed write can leave behind a
                 // file that is shorter than before or empty.
-                using (FileStream stream = new FileStream(f, FileMode.Create, FileAccess.ReadWrite))
+                using (FileStream stream = new FileStream(path, FileMode.Create, FileAccess.ReadWrite))
                 using (BinaryWriter writer = new BinaryWriter(stream))
                 {
-                    writer.Write(b);
+                    writer.Write(bytes);
                     writer.Flush();
                 }
                 // The result is set only after the writer has been flushed and both streams
@@ -135,10 +133,10 @@ namespace Welsavex.PdfToImage
             catch (Exception ex)
             {
                 ImageConverter.PrintValue(BitmapUtilities.GetExceptionText(ex, 'Ɠ', 384), 565, 596);
-                // When bit 16384 is set in renderOptions.ResolutionDpi (the value assigned through
+                // When bit 16384 is set in renderOptions.MaxBitsPerComponent (the value assigned through
                 // DebugOutput), a write failure ends the whole process with exit code -2 instead
                 // of returning false.
-                if ((renderOptions.ResolutionDpi & 16384) > 0)
+                if ((renderOptions.MaxBitsPerComponent & 16384) > 0)
                 {
                     Environment.Exit(-2);
                 }
@@ -162,11 +160,11 @@ namespace Welsavex.PdfToImage
         {
             get
             {
-                return renderOptions.IsEncrypted;
+                return renderOptions.ContainsJBIG2;
             }
             set
             {
-                renderOptions.IsEncrypted = value;
+                renderOptions.ContainsJBIG2 = value;
             }
         }
 
@@ -225,8 +223,8 @@ namespace Welsavex.PdfToImage
         /// </summary>
         public string ResourceFolder
         {
-            get { return renderOptions.FileName; }
-            set { renderOptions.FileName = value; }
+            get { return renderOptions.ResourceFolder; }
+            set { renderOptions.ResourceFolder = value; }
         }
 
         /// <summary>
@@ -241,8 +239,8 @@ namespace Welsavex.PdfToImage
         /// </summary>
         public string TempFolder
         {
-            get { return pendingFilePath; }
-            set { pendingFilePath = value; }
+            get { return tempFolder; }
+            set { tempFolder = value; }
         }
         /// <summary>
         /// Sets the debug output level.
@@ -251,14 +249,14 @@ namespace Welsavex.PdfToImage
         {
             set
             {
-                renderOptions.ResolutionDpi = value;
+                renderOptions.MaxBitsPerComponent = value;
             }
         }
 
         /// <summary>
         /// Should existing invisible text be removed?
         /// </summary>
-        public Boolean RemoveExistingText { get { return this.extractImages; } set { this.extractImages = value; } }
+        public Boolean RemoveExistingText { get { return this.removeExistingText; } set { this.removeExistingText = value; } }
 
         /// <summary>
         /// Clean up of images.
@@ -293,15 +291,15 @@ namespace Welsavex.PdfToImage
         /// <summary>
         /// Checks the kind of a PdfObject.
         /// </summary>
-        /// <param name="v">
+        /// <param name="value">
         /// PdfObject
         /// </param>
         /// <returns>
         /// True or False
         /// </returns>
-        private static bool CheckPdfObject(PdfObject v)
+        private static bool CheckPdfObject(PdfObject value)
         {
-            return ImageConverter.ImageUtilities.CheckObjectKind(v, 649, '˷');
+            return ImageConverter.ImageUtilities.CheckObjectKind(value, 649, '˷');
         }
 
         /// <summary>
@@ -409,7 +407,7 @@ namespace Welsavex.PdfToImage
         /// Selector key.
         /// </param>
         /// <returns></returns>
-        static internal int GetPageRotation2<T0>(T0 reader, int page, int key1, char key2) where T0 : PdfReader
+        static internal int GetPageRotation<T0>(T0 reader, int page, int key1, char key2) where T0 : PdfReader
         {
             int r;
             // The reader is queried only when key1 XOR key2 equals 92. Otherwise 4 is returned

@@ -10,7 +10,7 @@ using iTextSharp.text.pdf;
 using System.Runtime.InteropServices;
 using FreeImageAPI;
 
-namespace PdfImaging {
+namespace Welsavex.PdfToImage {
 	internal sealed class ImageConverter {
 		internal static Dictionary<string,int> ExtensionMap;
 		internal static Dictionary<string,int> NameMap;
@@ -277,7 +277,7 @@ namespace PdfImaging {
 					return file.Read(buffer, offset, length);
 				}
 				internal static iTextSharp.text.pdf.PdfDictionary GetPageDictionary<T>(T reader, int pageNumber, int keyA, int keyB) where T : iTextSharp.text.pdf.PdfReader {
-					return (iTextSharp.text.pdf.PdfDictionary)reader.GetPageN(pageNumber);
+					return reader.GetPageN(pageNumber);
 				}
 				internal static iTextSharp.text.pdf.PdfObject GetDictionaryValue<T,P>(T dictionary, P key, short keyA, char keyB) where T : iTextSharp.text.pdf.PdfDictionary where P : iTextSharp.text.pdf.PdfName {
 					return dictionary.Get(key);
@@ -338,7 +338,7 @@ namespace PdfImaging {
 				/// <summary>
 				/// The six elements m11, m12, m21, m22, dx, dy of the matrix.
 				/// </summary>
-				internal static float[] D<T>(T matrix, short keyA, int keyB) where T : class {
+				internal static float[] GetMatrixElements<T>(T matrix, short keyA, int keyB) where T : class {
 					switch ((keyA ^ keyB) - 40) {
 						case 0:
 							return ((System.Drawing.Drawing2D.Matrix)(object)matrix).Elements;
@@ -362,23 +362,23 @@ namespace PdfImaging {
 		/// </summary>
 		internal sealed class PageState {
 			internal System.Collections.Generic.Dictionary<int,bool> PageFlags;
-			internal int PageIndex;
+			internal int DebugFlags;
 			internal System.Collections.Generic.List<Welsavex.PdfToImage.ImageData> Images;
 			internal System.Collections.Generic.List<Welsavex.PdfToImage.CTMModifications> Transforms;
 			internal System.Drawing.Rectangle ClipBounds;
-			internal string FileName;
+			internal string ResourceFolder;
 			/// <summary>
-			/// MediaBox and CropBox are in PDF user units (points), not pixels. Scale, Rotation and
-			/// ResolutionDpi are needed to map them to image pixels.
+			/// MediaBox and CropBox are in PDF user units (points), not pixels. Scale and PageRotation
+			/// are needed to map them to image pixels.
 			/// </summary>
 			internal iTextSharp.text.Rectangle MediaBox;
 			internal iTextSharp.text.Rectangle CropBox;
 			internal float Scale;
-			internal int Rotation;
-			internal int ColorDepth;
-			internal int ResolutionDpi;
-			internal float[] Weights;
-			internal bool IsEncrypted;
+			internal int PageNumber;
+			internal int PageRotation;
+			internal int MaxBitsPerComponent;
+			internal float[] RenderingCtm;
+			internal bool ContainsJBIG2;
 			internal PageState() {}
 		}
 	}

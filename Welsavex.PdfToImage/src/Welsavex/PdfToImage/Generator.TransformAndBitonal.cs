@@ -23,7 +23,7 @@ namespace Welsavex.PdfToImage
             float NewSizeX, NewSizeY;
 
             float rotation = 0.0f;
-            IDisposable m;
+            Matrix matrix;
 
             // When the off-diagonal term dominates, the image is treated as rotated and scale is
             // derived from m12 and m21 instead of the diagonal.
@@ -43,14 +43,14 @@ namespace Welsavex.PdfToImage
                 NewSizeY = m22 - m12 * m21 / m11;
                 // no need to rotate - rotation = 0
             }
-            m = new Matrix();
-            (m as Matrix).Translate(dx * DpiY / 72f, dy * DpiY / 72f);
+            matrix = new Matrix();
+            matrix.Translate(dx * DpiY / 72f, dy * DpiY / 72f);
             if (rotation != 0.0f)
             {
-                (m as Matrix).Rotate(rotation);
+                matrix.Rotate(rotation);
             }
-            (m as Matrix).Scale(NewSizeX / bounds.Width, NewSizeY / bounds.Height);
-            return m as Matrix;
+            matrix.Scale(NewSizeX / bounds.Width, NewSizeY / bounds.Height);
+            return matrix;
         }
 
         public static Bitmap ConvertToBitonal(Bitmap original)
@@ -175,12 +175,12 @@ namespace Welsavex.PdfToImage
             EncoderParameter FaxEncodingParam;
             EncoderParameter BwEncodingParam;
 
-            // This path applies only with a single image at ResolutionDpi 1: colour or grey pages
+            // This path applies only with a single image at MaxBitsPerComponent 1: colour or grey pages
             // are forced to 1 bit and written with CCITT Group 4.
-            if (compr > 1 && this.renderOptions.Images.Count == 1 && this.renderOptions.ResolutionDpi == 1)
+            if (compr > 1 && this.renderOptions.Images.Count == 1 && this.renderOptions.MaxBitsPerComponent == 1)
             {
                 compr = 1;
-                FaxEncodingParam = new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, 4L);
+                FaxEncodingParam = new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, (long)EncoderValue.CompressionCCITT4);
                 Bitmap bitonalbm = null;
                 try
                 {
@@ -213,10 +213,10 @@ namespace Welsavex.PdfToImage
             // value 2, LZW, which is lossless.
             if (compr == 1)
                 FaxEncodingParam =
-                new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, 4L);
+                new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, (long)EncoderValue.CompressionCCITT4);
             else
                 FaxEncodingParam =
-                new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, 2L);
+                new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, (long)EncoderValue.CompressionLZW);
             BwEncodingParam = new EncoderParameter(System.Drawing.Imaging.Encoder.ColorDepth, compr);
             FaxParms.Param[0] = FaxEncodingParam;
             FaxParms.Param[1] = BwEncodingParam;

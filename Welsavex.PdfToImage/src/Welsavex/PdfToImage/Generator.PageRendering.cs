@@ -26,7 +26,7 @@ namespace Welsavex.PdfToImage
             }
             bool renderPage;
             // A full page is rendered whenever there is more than one image. A single image is
-            // saved directly unless its transform is unsupported.
+            // saved directly when its transform is a plain scale.
             if (renderOptions.Images.Count != 1)
             {
                 renderPage = true;
@@ -37,7 +37,7 @@ namespace Welsavex.PdfToImage
             }
             else
             {
-                renderPage = !HasUnsupportedTransform(renderOptions.Images[0].rawTransformations, pageSize);
+                renderPage = !IsPlainScaleTransform(renderOptions.Images[0].rawTransformations, pageSize);
             }
             if (!renderPage)
             {
@@ -49,7 +49,7 @@ namespace Welsavex.PdfToImage
             {
                 try
                 {
-                    graphics.Clear(PdfImaging.ImageConverter.DefaultColor(877, '\u033B'));
+                    graphics.Clear(ImageConverter.DefaultColor(877, '\u033B'));
                     // This matrix flips the y axis. Page space grows upward while GDI+ grows
                     // downward, so without it the drawn images would come out upside down.
                     Matrix matrix = new Matrix(1f, 0f, 0f, -1f, 0f, 0f);
@@ -84,9 +84,9 @@ namespace Welsavex.PdfToImage
                                             // is loaded back as this entry's bitmap. The old
                                             // bitmap is unloaded first, so later drawing uses the
                                             // composed result.
-                                            BitmapUtilities.SaveImage<Image, string>(composedImage, PdfImaging.ImageConverter.ImageUtilities.ConcatStrings<string, string>(TempFolder, BitmapUtilities.ResolveTableString('\u001A', 1985803155, null, 0), 379, 347), '\u0319', 880);
+                                            BitmapUtilities.SaveImage<Image, string>(composedImage, ImageConverter.ImageUtilities.ConcatStrings<string, string>(TempFolder, BitmapUtilities.ResolveTableString('\u001A', 1985803155, null, 0), 379, 347), '\u0319', 880);
                                             UnloadBitmap(wrapper.Config.fibitmap, 18, 'm');
-                                            wrapper.Config.fibitmap = PdfImaging.ImageConverter.LoadBitmap<string>(PdfImaging.ImageConverter.ImageUtilities.ConcatStrings<string, string>(TempFolder, BitmapUtilities.ResolveTableString('>', 1985803163, null, 8), 840, 872), 452, '\u01E6');
+                                            wrapper.Config.fibitmap = ImageConverter.LoadBitmap<string>(ImageConverter.ImageUtilities.ConcatStrings<string, string>(TempFolder, BitmapUtilities.ResolveTableString('>', 1985803163, null, 8), 840, 872), 452, '\u01E6');
                                         }
                                         // Only images with no mask of either kind go through the
                                         // plain draw. Any mask sends them through the masked path
@@ -104,19 +104,19 @@ namespace Welsavex.PdfToImage
                                     {
                                         if (path != null)
                                         {
-                                            ((IDisposable)path).Dispose();
+                                            path.Dispose();
                                         }
                                     }
                                 }
                                 catch (Exception e)
                                 {
                                     result = false;
-                                    // Bit 256 of PageIndex turns on diagnostic output. Failures
+                                    // Bit 256 of DebugFlags turns on diagnostic output. Failures
                                     // are reported through the result either way.
-                                    if ((renderOptions.PageIndex & 256) > 0)
+                                    if ((renderOptions.DebugFlags & 256) > 0)
                                     {
-                                        PdfImaging.ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText<Exception>(e, '\u0253', 576), 627, 530);
-                                        PdfImaging.ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText<Exception>(e, '\u02E6', 754), 511, 414);
+                                        ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText<Exception>(e, '\u0253', 576), 627, 530);
+                                        ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText<Exception>(e, '\u02E6', 754), 511, 414);
                                     }
                                 }
                             }
@@ -132,16 +132,16 @@ namespace Welsavex.PdfToImage
                     {
                         if (matrix != null)
                         {
-                            ((IDisposable)matrix).Dispose();
+                            matrix.Dispose();
                         }
                     }
                     if (result)
                     {
-                        // ColorDepth is used here as the rotate or flip selector. Zero leaves the
+                        // PageRotation is used here as the rotate or flip selector. Zero leaves the
                         // bitmap as it is.
-                        if (renderOptions.ColorDepth != 0)
+                        if (renderOptions.PageRotation != 0)
                         {
-                            bitmap.RotateFlip(GetRotateFlipType(renderOptions.ColorDepth));
+                            bitmap.RotateFlip(GetRotateFlipType(renderOptions.PageRotation));
                         }
                         SaveBitonal(bitmap, FilePath);
                     }
@@ -149,7 +149,7 @@ namespace Welsavex.PdfToImage
                 catch (Exception e)
                 {
                     result = false;
-                    if ((renderOptions.PageIndex & 256) > 0)
+                    if ((renderOptions.DebugFlags & 256) > 0)
                     {
                         Console.WriteLine(e.Message);
                         Console.WriteLine(e.StackTrace);
@@ -193,7 +193,7 @@ namespace Welsavex.PdfToImage
            {
                if (matrix != null)
                {
-                   ((IDisposable)matrix).Dispose();
+                   matrix.Dispose();
                }
            }
            return pageDataPath.PathPoints;
@@ -222,17 +222,17 @@ namespace Welsavex.PdfToImage
                     {
                         if (fiImage != null)
                         {
-                            ((IDisposable)fiImage).Dispose();
+                            fiImage.Dispose();
                         }
                     }
                 }
                 catch (Exception e)
                 {
                     result = false;
-                    if ((renderOptions.PageIndex & 256) > 0)
+                    if ((renderOptions.DebugFlags & 256) > 0)
                     {
-                        PdfImaging.ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText<Exception>(e, '\u010F', 284), 233, 136);
-                        PdfImaging.ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText<Exception>(e, '\u017B', 367), 300, 333);
+                        ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText<Exception>(e, '\u010F', 284), 233, 136);
+                        ImageConverter.PrintValue<string>(BitmapUtilities.GetExceptionText<Exception>(e, '\u017B', 367), 300, 333);
                     }
                 }
             }

@@ -72,7 +72,7 @@ namespace Welsavex.PdfToImage
                 {
                     if (modifications == null)
                     {
-                        modifications = new CTMModifications(renderOptions.Weights);
+                        modifications = new CTMModifications(renderOptions.RenderingCtm);
                     }
 
                     // Render mode 3 draws text invisibly. The check needs an operand besides the
@@ -83,7 +83,7 @@ namespace Welsavex.PdfToImage
                         // Later runs only set the region flag.
                         if (!removedHidden)
                         {
-                            MarkCurrentImage();
+                            MarkHiddenText();
                         }
                         removedHidden = true;
                         modifications.Tr3Region = true;
@@ -98,7 +98,7 @@ namespace Welsavex.PdfToImage
                 {
                     if (!((inTr3Region) || ((modifications != null) && (modifications.Tr3Region))))
                     {
-                        MarkCurrentPage();
+                        MarkVisibleText();
                         inTr3Region = true;
                     }
 
@@ -110,7 +110,7 @@ namespace Welsavex.PdfToImage
 
                         if (modifications == null)
                         {
-                            modifications = new CTMModifications(renderOptions.Weights);
+                            modifications = new CTMModifications(renderOptions.RenderingCtm);
                         }
 
                         // Bytes are copied only when startTr3 lies between the last copied
@@ -138,7 +138,7 @@ namespace Welsavex.PdfToImage
                     // instead of pushing one.
                     if ((modifications == null) || (modifications.TransformationMatrix == null))
                     {
-                        modifications = new CTMModifications(renderOptions.Weights);
+                        modifications = new CTMModifications(renderOptions.RenderingCtm);
                     }
                     else
                     {
@@ -242,28 +242,28 @@ namespace Welsavex.PdfToImage
             }
         }
 
-        private void MarkCurrentPage()
+        private void MarkVisibleText()
         {
-            // The flag is set only if the rotation already exists as a key, so no new key is
+            // The flag is set only if the page number already exists as a key, so no new key is
             // added. The break leaves the loop before the enumeration would see the change to the
             // dictionary.
             foreach (KeyValuePair<int, bool> entry in pageFlags)
             {
-                if (entry.Key == renderOptions.Rotation)
+                if (entry.Key == renderOptions.PageNumber)
                 {
-                    pageFlags[renderOptions.Rotation] = true;
+                    pageFlags[renderOptions.PageNumber] = true;
                     break;
                 }
             }
         }
 
-        private void MarkCurrentImage()
+        private void MarkHiddenText()
         {
             foreach (KeyValuePair<int, bool> entry in renderOptions.PageFlags)
             {
-                if (entry.Key == renderOptions.Rotation)
+                if (entry.Key == renderOptions.PageNumber)
                 {
-                    renderOptions.PageFlags[renderOptions.Rotation] = true;
+                    renderOptions.PageFlags[renderOptions.PageNumber] = true;
                     break;
                 }
             }

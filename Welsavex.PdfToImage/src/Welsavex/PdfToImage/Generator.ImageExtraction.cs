@@ -6,8 +6,6 @@ using FreeImageAPI;
 using Welsavex.OCR.Definitions;
 using Welsavex.OCR.Definitions.Interfaces;
 using System.Drawing.Imaging;
-using PdfImaging;
-using ImageConverter = PdfImaging.ImageConverter;
 
 
 namespace Welsavex.PdfToImage
@@ -43,7 +41,7 @@ namespace Welsavex.PdfToImage
 					// levels, because they all share one list. Walking at this level then stops.
 					ClearImages();
 
-					if ((renderOptions.PageIndex & 256) > 0)
+					if ((renderOptions.DebugFlags & 256) > 0)
 						ImageConverter.PrintValue(BitmapUtilities.ResolveTableString('¾', 1985803083, null, 6), 514, 611);
 
 					// Leaving the set balanced before the early return lets callers higher up walk
@@ -125,13 +123,13 @@ namespace Welsavex.PdfToImage
 
 							localImageData.bitsPerComponent = GetPixelFormat(bitsPerComponent);
 
-							// ResolutionDpi is raised to the highest bits per component seen and
+							// MaxBitsPerComponent is raised to the highest bits per component seen and
 							// never lowered here.
-							if (bitsPerComponent > renderOptions.ResolutionDpi)
+							if (bitsPerComponent > renderOptions.MaxBitsPerComponent)
 							{
-								renderOptions.ResolutionDpi = bitsPerComponent;
+								renderOptions.MaxBitsPerComponent = bitsPerComponent;
 
-								ImageConverter.PrintValue(ConcatStrings(BitmapUtilities.ResolveTableString('V', 1985802888, null, 2), (object)bitsPerComponent, 19, '\u0007'), 1007, 910);
+								ImageConverter.PrintValue(ConcatStrings(BitmapUtilities.ResolveTableString('V', 1985802888, null, 2), bitsPerComponent, 19, '\u0007'), 1007, 910);
 							}
 						}
 						else if (entryName == BitmapUtilities.ResolveTableString('Ó', 1985802982, null, 4))
@@ -256,7 +254,7 @@ namespace Welsavex.PdfToImage
 
 			if (pdfStream.Get(PdfName.Filter) != null)
 			{
-				var pdfFilters = (PdfObject)pdfStream.Get(PdfName.Filter);
+				var pdfFilters = pdfStream.Get(PdfName.Filter);
 
 				if (pdfFilters.ToString().Contains(BitmapUtilities.ResolveTableString('\u0089', 1985802858, null, 2)))
 				{
@@ -273,11 +271,11 @@ namespace Welsavex.PdfToImage
 			strByte = data;
 		}
 
-		private unsafe void CopyPixelRow(byte* bgr, byte* num, byte[] imageData, int samplesPerPixel)
+		private unsafe void CopyPixelRow(byte* bgr, byte* pixelIndex, byte[] imageData, int samplesPerPixel)
 		{
-			// The byte at num picks the pixel, and it is scaled by the sample count; for example 5
+			// The byte at pixelIndex picks the pixel, and it is scaled by the sample count; for example 5
 			// with 3 samples starts at byte 15.
-			var pixelOffset = *num * samplesPerPixel;
+			var pixelOffset = *pixelIndex * samplesPerPixel;
 
 			// Three-sample input is written in reverse order, so the first sample lands at bgr +
 			// 2, matching the blue-green-red layout of the bitmap. Four-sample input is written
