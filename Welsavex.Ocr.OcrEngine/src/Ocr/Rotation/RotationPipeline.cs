@@ -158,8 +158,7 @@ namespace Ocr.Rotation
 		/// </summary>
 		internal static void ScanPageMatches(string sOut, ref int goodWords, ref int okWords, ref int badWords, ref int emptyOutputs, ref int unmatchedWords, ref int wordCount, ref int missingWordCount, int verbosity)
 		{
-			var flag = (verbosity & 1) > 0;
-			if (flag)
+			if ((verbosity & (int)DebugMask.AllLevels) > 0)
 			{
 				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.StringUtilities.ConcatValues<object, object>(PumaHelper.DecodeString(831018393, verbosity, verbosity, 8), GetMinWordLength(), 866, '͂'), 638, 'ɤ');
 				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.DecodeString(831018471, verbosity, 10, 6), 579, 'ə');
@@ -208,7 +207,7 @@ namespace Ocr.Rotation
 					{
 						foundCount++;
 					}
-					if ((verbosity & 2) > 0)
+					if ((verbosity & (int)DebugMask.WordDetails) > 0)
 					{
 						global::TextHelpers.LogMessage<object, object, string>(PumaHelper.DecodeString(831018293, 2, 12, 3), cleaned, exists, '\u0083', 200);
 					}
@@ -228,7 +227,7 @@ namespace Ocr.Rotation
 						if (PumaHelper.TextHelpers.RegexMatches<Regex, string>(GetGoodPatterns()[j], text[i], 697, '˭'))
 						{
 							goodWords++;
-							if ((verbosity & 2) > 0)
+							if ((verbosity & (int)DebugMask.WordDetails) > 0)
 							{
 								PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018253, verbosity, 10, 2), text[i], 615, 'Ƞ'), 972, 'ϖ');
 							}
@@ -243,7 +242,7 @@ namespace Ocr.Rotation
 							if (PumaHelper.TextHelpers.RegexMatches<Regex, string>(GetOkPatterns()[j], text[i], 421, 'Ǳ'))
 							{
 								okWords++;
-								if ((verbosity & 2) > 0)
+								if ((verbosity & (int)DebugMask.WordDetails) > 0)
 								{
 									PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018262, 11, 13, 8), text[i], 550, 'ɡ'), 108, 'v');
 								}
@@ -259,7 +258,7 @@ namespace Ocr.Rotation
 							if (PumaHelper.TextHelpers.RegexMatches<Regex, string>(GetBadPatterns()[j], text[i], 62, 'j'))
 							{
 								badWords++;
-								if ((verbosity & 2) > 0)
+								if ((verbosity & (int)DebugMask.WordDetails) > 0)
 								{
 									PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018337, 4, verbosity, 2), text[i], 411, 'ǜ'), 1004, '϶');
 								}
@@ -271,7 +270,7 @@ namespace Ocr.Rotation
 					if (!matched)
 					{
 						unmatchedWords++;
-						if ((verbosity & 2) > 0)
+						if ((verbosity & (int)DebugMask.WordDetails) > 0)
 						{
 							PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.TextHelpers.ConcatText<string, string>(PumaHelper.DecodeString(831018353, 2, verbosity, 4), text[i], 235, '¬'), 833, '͛');
 						}
@@ -287,8 +286,7 @@ namespace Ocr.Rotation
 			wordCount = GetFoundCount();
 			missingWordCount = GetFailureCount();
 			Console.WriteLine(PumaHelper.DecodeString(831018311, verbosity, verbosity, 7), GetFoundCount(), GetFailureCount(), GetFoundCount() + GetFailureCount());
-			var flag2 = (verbosity & 1) > 0;
-			if (flag2)
+			if ((verbosity & (int)DebugMask.AllLevels) > 0)
 			{
 				Console.WriteLine(PumaHelper.DecodeString(831018680, verbosity, verbosity, 3));
 				Console.WriteLine(PumaHelper.DecodeString(831018631, 1, 1, 7) + goodWords);
@@ -306,7 +304,7 @@ namespace Ocr.Rotation
 		/// </summary>
 		internal static int RotateDecision(int totalWords, int detectConfidence0, int detectConfidence90, int detectConfidence180, int detectConfidence270, int verbosity)
 		{
-			var flag = (verbosity & 1) > 0;
+			var flag = (verbosity & (int)DebugMask.AllLevels) > 0;
 			if (flag)
 			{
 				var format = PumaHelper.DecodeString(831018735, 6, 5, 0);
@@ -395,8 +393,7 @@ namespace Ocr.Rotation
 				// Exceptions from the native call are logged only when verbosity bit 16 is set,
 				// and are always rethrown.
 				num = RotationPipeline.leptonicaRotateJPEG(fileToRotate, outputFile, rotationAngle);
-				var flag = (verbosity & 32) > 0;
-				if (flag)
+				if ((verbosity & (int)DebugMask.Images) > 0)
 				{
 					PumaHelper.TextHelpers.PrintFormatted<string>(PumaHelper.DecodeString(831018927, verbosity, rotationAngle, 0), new object[]
 					{
@@ -409,8 +406,7 @@ namespace Ocr.Rotation
 			}
 			catch (Exception ex)
 			{
-				var flag2 = (verbosity & 16) > 0;
-				if (flag2)
+				if ((verbosity & (int)DebugMask.Exceptions) > 0)
 				{
 					PumaHelper.TextHelpers.PrintFormatted<string>(PumaHelper.DecodeString(831018896, rotationAngle, verbosity, 7), new object[]
 					{
@@ -434,7 +430,7 @@ namespace Ocr.Rotation
 					rotationAngle,
 					num
 				}, 920, 901);
-				if ((verbosity & 8) > 0)
+				if ((verbosity & (int)DebugMask.Errors) > 0)
 				{
 					Console.WriteLine(message);
 				}
@@ -451,8 +447,7 @@ namespace Ocr.Rotation
 			try
 			{
 				num = RotationPipeline.leptonicaRotateGroup4(fileToRotate, outputFile, rotationAngle);
-				var flag = (verbosity & 32) > 0;
-				if (flag)
+				if ((verbosity & (int)DebugMask.Images) > 0)
 				{
 					PumaHelper.TextHelpers.PrintFormatted<string>(PumaHelper.DecodeString(831018800, verbosity, 1, 4), new object[]
 					{
@@ -465,8 +460,7 @@ namespace Ocr.Rotation
 			}
 			catch (Exception ex)
 			{
-				var flag2 = (verbosity & 16) > 0;
-				if (flag2)
+				if ((verbosity & (int)DebugMask.Exceptions) > 0)
 				{
 					PumaHelper.TextHelpers.PrintFormatted<string>(PumaHelper.DecodeString(831018777, verbosity, 8, 2), new object[]
 					{
@@ -488,7 +482,7 @@ namespace Ocr.Rotation
 					rotationAngle,
 					num
 				}, 467, 462);
-				if ((verbosity & 8) > 0)
+				if ((verbosity & (int)DebugMask.Errors) > 0)
 				{
 					Console.WriteLine(message);
 				}
@@ -505,8 +499,7 @@ namespace Ocr.Rotation
 			try
 			{
 				num = RotationPipeline.leptonicaRotateBMP(fileToRotate, outputFile, rotationAngle);
-				var flag = (verbosity & 32) > 0;
-				if (flag)
+				if ((verbosity & (int)DebugMask.Images) > 0)
 				{
 					PumaHelper.TextHelpers.PrintFormatted<string>(PumaHelper.DecodeString(831017090, 7, 10, 0), new object[]
 					{
@@ -519,8 +512,7 @@ namespace Ocr.Rotation
 			}
 			catch (Exception ex)
 			{
-				var flag2 = (verbosity & 16) > 0;
-				if (flag2)
+				if ((verbosity & (int)DebugMask.Exceptions) > 0)
 				{
 					PumaHelper.TextHelpers.PrintFormatted<string>(PumaHelper.DecodeString(831017193, 1, verbosity, 3), new object[]
 					{
@@ -542,7 +534,7 @@ namespace Ocr.Rotation
 					rotationAngle,
 					num
 				}, 934, 955);
-				if ((verbosity & 8) > 0)
+				if ((verbosity & (int)DebugMask.Errors) > 0)
 				{
 					Console.WriteLine(message);
 				}
@@ -576,8 +568,7 @@ namespace Ocr.Rotation
 			}
 			catch (Exception ex)
 			{
-				var flag = (verbosity & 16) > 0;
-				if (flag)
+				if ((verbosity & (int)DebugMask.Exceptions) > 0)
 				{
 					PumaHelper.TextHelpers.PrintFormatted<string>(PumaHelper.DecodeString(831016991, verbosity, 9, 4), new object[]
 					{
@@ -593,7 +584,7 @@ namespace Ocr.Rotation
 			if (!IsNonEmptyFile(outFile))
 			{
 				var message = PumaHelper.FormatText<object, object, object, string>(PumaHelper.DecodeString(831017041, verbosity, verbosity, 0), inFile, outFile, format, 'ˤ', 757);
-				if ((verbosity & 8) > 0)
+				if ((verbosity & (int)DebugMask.Errors) > 0)
 				{
 					Console.WriteLine(message);
 				}
@@ -625,8 +616,7 @@ namespace Ocr.Rotation
 		internal static int DetectFlipState(string fileToProcessNoRotation, int verbosity)
 		{
 			var num = RotationPipeline.flipDetect(fileToProcessNoRotation);
-			var flag = (verbosity & 1) > 0;
-			if (flag)
+			if ((verbosity & (int)DebugMask.AllLevels) > 0)
 			{
 				PumaHelper.StringUtilities.SystemUtilities.WriteLine<string>(PumaHelper.StringUtilities.ConcatValues<object, object>(PumaHelper.DecodeString(831017346, 4, 0, 0), num, 312, 'Ę'), 983, 'ύ');
 			}
@@ -641,7 +631,7 @@ namespace Ocr.Rotation
 		internal static bool IsBadOrUnknownUsingLookup(int totalWords, int missingWordCount, int verbosity)
 		{
 			var result = true;
-			var flag = (verbosity & 1) > 0;
+			var flag = (verbosity & (int)DebugMask.AllLevels) > 0;
 			if (totalWords < minWordCount)
 			{
 				if (flag)
