@@ -255,11 +255,11 @@ namespace Welsavex.PdfToImageOD
                 {
                     continue;
                 }
-                string p = ((PdfDictionary)image).Get(PdfName.Filter).ToString();
+                string filter = ((PdfDictionary)image).Get(PdfName.Filter).ToString();
 
                 // A DCT (JPEG) filter forces 24 bits, even when the image declares a lower value.
                 // The filter may be a single name or an array, so both forms are checked.
-                if (p.Equals(PdfName.Dctdecode.ToString()))
+                if (filter.Equals(PdfName.Dctdecode.ToString()))
                 {
                     _bitsPerComponent = 24;
                     continue;
@@ -269,18 +269,18 @@ namespace Welsavex.PdfToImageOD
                 {
                     continue;
                 }
-                IList<PdfObject> pa = filterArray.ArrayList;
-                int pah = 0;
+                IList<PdfObject> filters = filterArray.ArrayList;
+                int i = 0;
 
-                while (pah < pa.Count)
+                while (i < filters.Count)
                 {
-                    string p2 = pa[pah].ToString();
-                    if (p2.Equals(PdfName.Dctdecode.ToString()))
+                    string filterName = filters[i].ToString();
+                    if (filterName.Equals(PdfName.Dctdecode.ToString()))
                     {
                         _bitsPerComponent = 24;
                         break;
                     }
-                    pah++;
+                    i++;
                 }
             }
             return count;
@@ -289,7 +289,7 @@ namespace Welsavex.PdfToImageOD
         public bool StripPdfText(string outputFilePath, int page, int startPage)
         {
             //writes the page without its text, or sets the page content without its hidden text
-            bool ss = false;
+            bool stripped = false;
             byte[] content, content2;
             FileStream fos = null;
             try
@@ -307,12 +307,12 @@ namespace Welsavex.PdfToImageOD
                     // writing only this page to stream
                     pdfReader.SelectPages(string.Format("{0}-{1}", startPage + page - 1, startPage + page - 1));
                     pdfStamper.Close();
-                    ss = true;
+                    stripped = true;
                 }
                 else
                 {
                     PdfReader.SetPageContent(page, content);
-                    ss = true;
+                    stripped = true;
                 }
             }
             catch (Exception) { }
@@ -323,7 +323,7 @@ namespace Welsavex.PdfToImageOD
                     fos.Close();
                 }
             }
-            return ss;
+            return stripped;
         }
 
         private void stripInvisibleText(int pg, out byte[] content, out byte[] content2)
@@ -338,17 +338,17 @@ namespace Welsavex.PdfToImageOD
 
             bool invisibleText = false, hiddenTextFound = false, visibleTextFound = false;
             PdfContentParser pg_par = new PdfContentParser(new PrTokeniser(canvas));
-            List<PdfObject> otr = new List<PdfObject>();
-            pg_par.Parse(otr);
+            List<PdfObject> operands = new List<PdfObject>();
+            pg_par.Parse(operands);
 
             int textStart = 0, textEnd = 0, tokenEnd = 0, segmentStart = 0, length1 = 0;
             int length2 = 0;
             bool begText = false, invisibleMode = false;
 
-            while (otr.Count > 0)
+            while (operands.Count > 0)
             {
                 tokenEnd = pg_par.Tokeniser.FilePointer;
-                string pdfInstruction = otr[otr.Count - 1].ToString();
+                string pdfInstruction = operands[operands.Count - 1].ToString();
 
                 if ("BT".Equals(pdfInstruction))
                 {
@@ -360,7 +360,7 @@ namespace Welsavex.PdfToImageOD
                 if ("Tr".Equals(pdfInstruction))
                 {
                     // rendering mode 3 is invisible text
-                    if (Convert.ToInt32(otr[0].ToString()) == 3)
+                    if (Convert.ToInt32(operands[0].ToString()) == 3)
                     {
                         if (begText)
                         {
@@ -420,7 +420,7 @@ namespace Welsavex.PdfToImageOD
                     segmentStart = pg_par.Tokeniser.FilePointer;
                 }
 
-                pg_par.Parse(otr);
+                pg_par.Parse(operands);
             }
 
             // reached end of the stream, the rest is copied
